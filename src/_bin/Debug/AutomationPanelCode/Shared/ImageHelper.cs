@@ -1,0 +1,31 @@
+using System.Drawing;
+using System.IO;
+
+namespace Console.Shared
+{
+
+   public class ImageHelper
+   {
+      public static Image FromFile(string FilePath,out string FullFilePath)
+      {
+         FullFilePath = INI.ResolveArtPath(FilePath);
+
+         Image i = null;
+         try
+         {
+            if (0 == string.Compare(".ico", Path.GetExtension(FullFilePath), true))
+            {
+               Icon ico = new Icon(FullFilePath);
+               i = ico.ToBitmap();
+            }
+            else
+            {
+               i = Image.FromFile(FullFilePath);
+            }
+         }
+         catch (System.Exception)
+         { }
+         return i;
+      }
+   }
+}

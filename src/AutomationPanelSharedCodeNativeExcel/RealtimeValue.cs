@@ -1,4 +1,3 @@
-using Console.RDB;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,7 +14,7 @@ namespace Console.Shared
 		{
 			get { return Console.Shared.AppInfo.DesignMode ? null : _SharedDoubleReader; }
 		}
-		protected static RDBStringReader _SharedStringReader = new Console.Shared.RDBStringReader(Console.RDB.RDB.RDBGetMaxStrLength());
+		protected static RDBStringReader _SharedStringReader = new Console.Shared.RDBStringReader(RDB.RDBGetMaxStrLength());
 		public static RDBStringReader SharedStringReader
 		{
 			get { return Console.Shared.AppInfo.DesignMode ? null : _SharedStringReader; }
@@ -23,6 +22,8 @@ namespace Console.Shared
 		public static char NumericFormatType = 'F';
 		public static char NumericFormatTypeSci = 'E';
 		public static bool ClipInputValue = INI.ReadBOOL("APClipInputValue", true);
+
+		public enum LimitStatus : int { OK = 0, BROKEN_WARNING_LO = 1, BROKEN_WARNING_HI = 2, BROKEN_CRITICAL_LO = 3, BROKEN_CRITICAL_HI = 4 }
 
 		public enum RTField : int
 		{
@@ -138,9 +139,9 @@ namespace Console.Shared
 		}
 		LABEL_FIELD_TYPE _LabelField = LABEL_FIELD_TYPE.AUTO;
 
-		protected RDB.RDB.Flags _Flags;
-		public RDB.RDB.Flags Flags => _Flags;
-		public bool IsBigInt => _Flags.HasFlag(Console.RDB.RDB.Flags.UINT64) || _Flags.HasFlag(Console.RDB.RDB.Flags.INT64);
+		protected RDB.Flags _Flags;
+		public RDB.Flags Flags => _Flags;
+		public bool IsBigInt => _Flags.HasFlag(RDB.Flags.UINT64) || _Flags.HasFlag(RDB.Flags.INT64);
 
 		protected int _nLongStrMaxLen;
 		protected int _CircBufferHandle = -1;
@@ -160,20 +161,20 @@ namespace Console.Shared
 					_iGlobalBufferInstance = value;
 					if (0 <= _iGlobalBufferInstance)
 					{
-						_CircBufferHandle = Console.RDB.RDB.GBMReadChannelHandle(_iGlobalBufferInstance, _Name);
+						_CircBufferHandle = RDB.GBMReadChannelHandle(_iGlobalBufferInstance, _Name);
 						if (-1 == _CircBufferHandle) //support source buffered points using "post" algorithm
 						{
 							int h = -1;
 							short dummy = -1;
-							RDB.RDB.RDBGetHandle(_Name, "Channel Name", ref dummy, ref h);
+							RDB.RDBGetHandle(_Name, "Channel Name", ref dummy, ref h);
 							string sAliasedChannel = null;
 							if (-1 != h)
 							{
-								RDB.RDB.RDBRead(h, out sAliasedChannel);
+								RDB.RDBRead(h, out sAliasedChannel);
 							}
 							if (null != sAliasedChannel)
 							{
-								_CircBufferHandle = Console.RDB.RDB.GBMReadChannelHandle(_iGlobalBufferInstance, sAliasedChannel);
+								_CircBufferHandle = RDB.GBMReadChannelHandle(_iGlobalBufferInstance, sAliasedChannel);
 							}
 						}
 					}
@@ -213,7 +214,7 @@ namespace Console.Shared
 				this._rdr = rdr;
 			}
 		}
-		Dictionary<Console.RDB.RDB.FieldType, RDBReaderHelper> _Readers = new Dictionary<RDB.RDB.FieldType, RDBReaderHelper>();
+		Dictionary<RDB.FieldType, RDBReaderHelper> _Readers = new Dictionary<RDB.FieldType, RDBReaderHelper>();
 		List<RTFieldReaderInfo> _ReaderFields = new List<RTFieldReaderInfo>(16);
 		protected int _hStringValue = -1;
 		protected int _hStringValueIndex = -1;
@@ -222,7 +223,7 @@ namespace Console.Shared
 		protected int _hDoubleValueWrite = -1;
 		protected int _hGlobalLimitStatus = -1;
 		protected int _hGlobalLimitStatusIndex = -1;
-		StringBuilder sbScratch = new StringBuilder(Console.RDB.RDB.MaxStrLength);
+		StringBuilder sbScratch = new StringBuilder(RDB.MaxStrLength);
 
 		private RealtimeValue(string name)
 		{
@@ -358,7 +359,7 @@ namespace Console.Shared
 				if (_UnitSystem == UNIT_SYSTEM_TYPE.AUTO)
 				{
 					float display_type = 3; //default to display in same units as database file (inch-lbm)
-					var res = RDB.RDB.RDBGetHandleRead("voSysDisplayUnitsType", "EU", ref display_type);
+					var res = RDB.RDBGetHandleRead("voSysDisplayUnitsType", "EU", ref display_type);
 					_iDisplayUnitsType = (int)display_type;
 
 				}
@@ -389,9 +390,9 @@ namespace Console.Shared
 			if (LABEL_FIELD_TYPE.AUTO == _LabelField)
 			{
 				float flType = default(float);
-				if (Console.RDB.RDB.RDBGetHandleRead("voSysDisplayLabelType", "EU", ref flType) == 0)
+				if (RDB.RDBGetHandleRead("voSysDisplayLabelType", "EU", ref flType) == 0)
 				{
-					sLabelField = RDB.RDB.GetLabelField(flType);
+					sLabelField = RDB.GetLabelField(flType);
 				}
 			}
 			else
@@ -426,11 +427,11 @@ namespace Console.Shared
 		public string GetValueBigInt(bool bHex)
 		{
 			var res = "";
-			if (Flags.HasFlag(Console.RDB.RDB.Flags.UINT64))
+			if (Flags.HasFlag(RDB.Flags.UINT64))
 			{
 				res = bHex ? ("0x" + _uliEU.ToString("X16")) : _uliEU.ToString("G");
 			}
-			else if (Flags.HasFlag(Console.RDB.RDB.Flags.INT64))
+			else if (Flags.HasFlag(RDB.Flags.INT64))
 			{
 				res = bHex ? ("0x" + _liEU.ToString("X16")) : _liEU.ToString("G");
 			}
@@ -478,7 +479,7 @@ namespace Console.Shared
 
 		public bool UpdateLabel(string toLabelField)
 		{
-			var bRes = Console.RDB.RDB.RDBGetHandleRead(_Name, toLabelField, sbScratch) == 0;
+			var bRes = RDB.RDBGetHandleRead(_Name, toLabelField, sbScratch) == 0;
 			if (bRes)
 			{
 				_NameDisplay = sbScratch.ToString();
@@ -495,7 +496,7 @@ namespace Console.Shared
 		public bool UpdateDecimalPoints()
 		{
 			float flPrecision = default(float);
-			var bRes = Console.RDB.RDB.RDBGetHandleRead(_Name, "Decimal Point", ref flPrecision) == 0;
+			var bRes = RDB.RDBGetHandleRead(_Name, "Decimal Point", ref flPrecision) == 0;
 			if (bRes)
 			{
 				_PrecisionDefault = (int)flPrecision;
@@ -507,11 +508,11 @@ namespace Console.Shared
 		bool AddField(RTField idxField)
 		{
 			RTFieldReaderInfo rti = new RTFieldReaderInfo(null, -1);
-			Console.RDB.RDB.FieldType eType = Console.RDB.RDB.FieldType.NO_TYPE;
+			RDB.FieldType eType = RDB.FieldType.NO_TYPE;
 			short asps = 0;
 			int hStringValue = -1;
 			string sField = GetFieldName(idxField);
-			bool bRes = Console.RDB.RDB.RDBGetHandleEx(_Name, sField, ref eType, ref asps, ref hStringValue) == 0;
+			bool bRes = RDB.RDBGetHandleEx(_Name, sField, ref eType, ref asps, ref hStringValue) == 0;
 			if (bRes)
 			{
 				RDBReaderHelper rdr = null;
@@ -535,29 +536,29 @@ namespace Console.Shared
 			_ReaderFields.Clear();
 			_Readers.Clear();
 			float flType = default(float);
-			if (Console.RDB.RDB.RDBGetHandleRead("voSysDisplayLabelType", "EU", ref flType) == 0)
+			if (RDB.RDBGetHandleRead("voSysDisplayLabelType", "EU", ref flType) == 0)
 			{
-				UpdateLabel(RDB.RDB.GetLabelField(flType));
+				UpdateLabel(RDB.GetLabelField(flType));
 			}
 			_hStringValueIndex = -1;
 			_hDoubleValueIndex = -1;
 			_hGlobalLimitStatusIndex = -1;
-			Console.RDB.RDB.FieldType eType = Console.RDB.RDB.FieldType.NO_TYPE;
+			RDB.FieldType eType = RDB.FieldType.NO_TYPE;
 			short asps = 0;
-			bool bRes = Console.RDB.RDB.RDBGetHandleEx(_Name, "String Value", ref eType, ref asps, ref _hStringValue) == 0;
+			bool bRes = RDB.RDBGetHandleEx(_Name, "String Value", ref eType, ref asps, ref _hStringValue) == 0;
 			if (bRes)
 			{
 				if (null != _SharedStringReader)
 				{
 					_hStringValueIndex = _SharedStringReader.AddHandle(_hStringValue);
 				}
-				_nLongStrMaxLen = Console.RDB.RDB.RDBGetLongStringMaxLen(_Name);
+				_nLongStrMaxLen = RDB.RDBGetLongStringMaxLen(_Name);
 			}
 			else
 			{
 				short dEUSize = 0;
 				float flPrecision = default(float);
-				Console.RDB.RDB.RDBGetHandle(_Name, "dEU", ref dEUSize, ref _hDoubleValue);
+				RDB.RDBGetHandle(_Name, "dEU", ref dEUSize, ref _hDoubleValue);
 				bRes = (-1 != _hDoubleValue);
 				if (bRes)
 				{
@@ -565,20 +566,20 @@ namespace Console.Shared
 					{
 						_hDoubleValueIndex = SharedDoubleReader.AddHandle(_hDoubleValue);
 					}
-					bRes = Console.RDB.RDB.RDBGetHandleRead(_Name, "Units Label", sbScratch) == 0;
+					bRes = RDB.RDBGetHandleRead(_Name, "Units Label", sbScratch) == 0;
 					if (bRes)
 					{
 						_UnitsDefault = sbScratch.ToString();
 						float display_type = 4;
-						RDB.RDB.RDBGetHandleRead("voSysDisplayUnitsType", "EU", ref display_type);
+						RDB.RDBGetHandleRead("voSysDisplayUnitsType", "EU", ref display_type);
 						UpdateUnits((int)display_type);
 						sbScratch.Clear();
 					}
-					Console.RDB.RDB.RDBGetHandle(_Name, "Pending dEU", ref dEUSize, ref _hDoubleValueWrite);
+					RDB.RDBGetHandle(_Name, "Pending dEU", ref dEUSize, ref _hDoubleValueWrite);
 				}
 				if (bRes)
 				{
-					bRes = Console.RDB.RDB.RDBGetHandleRead(_Name, "Decimal Point", ref flPrecision) == 0;
+					bRes = RDB.RDBGetHandleRead(_Name, "Decimal Point", ref flPrecision) == 0;
 					if (bRes)
 					{
 						_PrecisionDefault = (int)flPrecision;
@@ -588,16 +589,16 @@ namespace Console.Shared
 				}
 				if (bRes)
 				{
-					bRes = Console.RDB.RDB.RDBGetHandle("LimitStatus", "dEU", ref dEUSize, ref _hGlobalLimitStatus) == 0;
+					bRes = RDB.RDBGetHandle("LimitStatus", "dEU", ref dEUSize, ref _hGlobalLimitStatus) == 0;
 					if (bRes && null != SharedDoubleReader)
 					{
 						_hGlobalLimitStatusIndex = SharedDoubleReader.AddHandle(_hGlobalLimitStatus);
 					}
 				}
 				short flags = 0;
-				if (RDB.RDB.RDBGetHandleRead(_Name, "Flags", ref flags) == 0)
+				if (RDB.RDBGetHandleRead(_Name, "Flags", ref flags) == 0)
 				{
-					_Flags = (RDB.RDB.Flags)flags;
+					_Flags = (RDB.Flags)flags;
 				}
 				if (bRes)
 				{
@@ -698,7 +699,7 @@ namespace Console.Shared
 			{
 				if (0 < _nLongStrMaxLen)
 				{
-					_StringValue = Console.RDB.RDB.RDBReadLongString(_hStringValue, _nLongStrMaxLen);
+					_StringValue = RDB.RDBReadLongString(_hStringValue, _nLongStrMaxLen);
 				}
 				else
 				{
@@ -708,7 +709,7 @@ namespace Console.Shared
 					}
 					if (null == _StringValue)
 					{
-						Console.RDB.RDB.RDBRead(_hStringValue, out _StringValue);
+						RDB.RDBRead(_hStringValue, out _StringValue);
 					}
 				}
 			}
@@ -717,18 +718,18 @@ namespace Console.Shared
 				if (_hDoubleValueIndex >= 0)
 				{
 					_dEU = SharedDoubleReader.GetValue(_hDoubleValueIndex);
-					if (Flags.HasFlag(RDB.RDB.Flags.UINT64))
+					if (Flags.HasFlag(RDB.Flags.UINT64))
 					{
 						_uliEU = SharedDoubleReader.ValueUInt64(_hDoubleValueIndex);
 					}
-					else if (Flags.HasFlag(RDB.RDB.Flags.INT64))
+					else if (Flags.HasFlag(RDB.Flags.INT64))
 					{
 						_liEU = SharedDoubleReader.ValueInt64(_hDoubleValueIndex);
 					}
 				}
 				else
 				{
-					Console.RDB.RDB.RDBReadDouble(_hDoubleValue, ref _dEU);
+					RDB.RDBReadDouble(_hDoubleValue, ref _dEU);
 				}
 
 				if (_ResetMinMax)
@@ -750,7 +751,7 @@ namespace Console.Shared
 				}
 				else
 				{
-					Console.RDB.RDB.RDBReadDouble(_hGlobalLimitStatus, ref _GlobalLimitStatus);
+					RDB.RDBReadDouble(_hGlobalLimitStatus, ref _GlobalLimitStatus);
 				}
 			}
 			foreach (var rdr in _Readers.Values)
@@ -768,11 +769,11 @@ namespace Console.Shared
 			OnUpdateData();
 			if (CircBufferSecsLast != 0)
 			{
-				Console.RDB.RDB.GBMReadChannelSince(_CircBufferHandle, CircBufferSecsLast, CircBufferNanoSecsLast, nPoints, ref ncount, CircBuffPtr);
+				RDB.GBMReadChannelSince(_CircBufferHandle, CircBufferSecsLast, CircBufferNanoSecsLast, nPoints, ref ncount, CircBuffPtr);
 			}
 			else
 			{
-				Console.RDB.RDB.GBMReadChannelAll(_CircBufferHandle, nPoints, ref ncount, CircBuffPtr);
+				RDB.GBMReadChannelAll(_CircBufferHandle, nPoints, ref ncount, CircBuffPtr);
 			}
 			return ncount;
 		}
@@ -782,10 +783,10 @@ namespace Console.Shared
 			if (-1 != _hDoubleValueWrite)
 			{
 				var dEU = (dValue - _UnitsOffset) / _UnitsGain;
-				bRes = Console.RDB.RDB.RDBWriteDouble(_hDoubleValueWrite, ref dEU) == 0;
+				bRes = RDB.RDBWriteDouble(_hDoubleValueWrite, ref dEU) == 0;
 				if (bRes && CopyToEU)
 				{
-					bRes = Console.RDB.RDB.RDBWriteDouble(_hDoubleValue, ref dEU) == 0;
+					bRes = RDB.RDBWriteDouble(_hDoubleValue, ref dEU) == 0;
 				}
 			}
 			return bRes;
@@ -796,7 +797,7 @@ namespace Console.Shared
 			bool bRes = false;
 			if (-1 != _hDoubleValue)
 			{
-				bRes = Console.RDB.RDB.RDBWrite(_hDoubleValue, ref uliValue, (short)8) == 0;
+				bRes = RDB.RDBWrite(_hDoubleValue, ref uliValue, (short)8) == 0;
 			}
 			return bRes;
 		}
@@ -805,7 +806,7 @@ namespace Console.Shared
 			bool bRes = false;
 			if (-1 != _hDoubleValue)
 			{
-				bRes = Console.RDB.RDB.RDBWrite(_hDoubleValue, ref liValue, (short)8) == 0;
+				bRes = RDB.RDBWrite(_hDoubleValue, ref liValue, (short)8) == 0;
 			}
 			return bRes;
 		}
@@ -864,10 +865,10 @@ namespace Console.Shared
 			bool bRes = false;
 			if (_nLongStrMaxLen > 0)
 			{
-				bRes = Console.RDB.RDB.RDBWriteLongString(_hStringValue, sValue, _nLongStrMaxLen) == 0;
+				bRes = RDB.RDBWriteLongString(_hStringValue, sValue, _nLongStrMaxLen) == 0;
 			}
 			else
-				bRes = Console.RDB.RDB.RDBWrite(_hStringValue, sValue) == 0;
+				bRes = RDB.RDBWrite(_hStringValue, sValue) == 0;
 			return bRes;
 		}
 		public bool IsString => -1 != _hStringValue;
@@ -880,7 +881,7 @@ namespace Console.Shared
 		public void UpdateDefaultUnits()
 		{
 			StringBuilder sb = new StringBuilder(33);
-			RDB.RDB.RDBGetHandleRead(_Name, "Units Label", sb);
+			RDB.RDBGetHandleRead(_Name, "Units Label", sb);
 			_UnitsDefault = sb.ToString();
 			this.UnitSystem = _UnitSystem;
 		}

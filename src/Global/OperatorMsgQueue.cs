@@ -1,4 +1,3 @@
-using DevExpress.Utils.Design;
 using System;
 
 namespace Console.Shared

@@ -152,81 +152,81 @@ namespace Console.Shared
                     switch(icontype)
                     {
                         case MSG_ICON_CHECK_TYPE.UNCHECKED: 
-                            return AutomationPanel.Shared.Properties.Resources.msg_error_unchecked;
+                            return Resources.msg_error_unchecked;
                         case MSG_ICON_CHECK_TYPE.CHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.msg_error_checked;
+                            return Resources.msg_error_checked;
                         default:
-                            return AutomationPanel.Shared.Properties.Resources.msg_error;
+                            return Resources.msg_error;
                     }
                 case -2:
                     switch (icontype)
                     {
                         case MSG_ICON_CHECK_TYPE.UNCHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.msg_limits_unchecked;
+                            return Resources.msg_limits_unchecked;
                         case MSG_ICON_CHECK_TYPE.CHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.msg_limits_checked;
+                            return Resources.msg_limits_checked;
                         default:
-                            return AutomationPanel.Shared.Properties.Resources.msg_limits;
+                            return Resources.msg_limits;
                     }
                 case -3:
                     switch (icontype)
                     {
                         case MSG_ICON_CHECK_TYPE.UNCHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.syslog_img_log_unchecked;
+                            return Resources.syslog_img_log_unchecked;
                         case MSG_ICON_CHECK_TYPE.CHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.syslog_img_log_checked;
+                            return Resources.syslog_img_log_checked;
                         default:
-                            return AutomationPanel.Shared.Properties.Resources.syslog_img_log;
+                            return Resources.syslog_img_log;
                     }
                 case -4:
                     switch (icontype)
                     {
                         case MSG_ICON_CHECK_TYPE.UNCHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.syslog_img_comment_unchecked;
+                            return Resources.syslog_img_comment_unchecked;
                         case MSG_ICON_CHECK_TYPE.CHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.syslog_img_comment_checked;
+                            return Resources.syslog_img_comment_checked;
                         default:
-                            return AutomationPanel.Shared.Properties.Resources.syslog_img_comment;
+                            return Resources.syslog_img_comment;
                     }
                 case -5:
                     switch (icontype)
                     {
                         case MSG_ICON_CHECK_TYPE.UNCHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.syslog_img_security_unchecked;
+                            return Resources.syslog_img_security_unchecked;
                         case MSG_ICON_CHECK_TYPE.CHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.syslog_img_security_checked;
+                            return Resources.syslog_img_security_checked;
                         default:
-                            return AutomationPanel.Shared.Properties.Resources.syslog_img_security;
+                            return Resources.syslog_img_security;
                     }
                 case -6:
                     switch (icontype)
                     {
                         case MSG_ICON_CHECK_TYPE.UNCHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.msg_mail_unchecked;
+                            return Resources.msg_mail_unchecked;
                         case MSG_ICON_CHECK_TYPE.CHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.msg_mail_checked;
+                            return Resources.msg_mail_checked;
                         default:
-                            return AutomationPanel.Shared.Properties.Resources.msg_mail;
+                            return Resources.msg_mail;
                     }
                 case -7:
                     switch (icontype)
                     {
                         case MSG_ICON_CHECK_TYPE.UNCHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.msg_check_unchecked;
+                            return Resources.msg_check_unchecked;
                         case MSG_ICON_CHECK_TYPE.CHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.msg_check_checked;
+                            return Resources.msg_check_checked;
                         default:
-                            return AutomationPanel.Shared.Properties.Resources.msg_check;
+                            return Resources.msg_check;
                     }
                 default:
                     switch (icontype)
                     {
                         case MSG_ICON_CHECK_TYPE.UNCHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.msg_malformed_unchecked;
+                            return Resources.msg_malformed_unchecked;
                         case MSG_ICON_CHECK_TYPE.CHECKED:
-                            return AutomationPanel.Shared.Properties.Resources.msg_malformed_checked;
+                            return Resources.msg_malformed_checked;
                         default:
-                            return AutomationPanel.Shared.Properties.Resources.msg_malformed;
+                            return Resources.msg_malformed;
                     }
             }
         }

@@ -868,6 +868,8 @@ public struct RDB
     }
   }
 
+  public static string ReplaceChannelValues(string Src) => ReplaceChannelValues(Src, "%<", ">%", -1);
+
   public static string ReplaceChannelValues(string Src, string BeginDelim, string EndDelim, int ArrayIndex)
   {
     return ReplaceChannelValuesEx(Src, BeginDelim, EndDelim, (string Name, ref string Value, object data) =>

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Console.Shared;
 using DevExpress.XtraEditors.Controls;
-using Console.UI;
-using Console.RemoteDB.Models;
 
  
 namespace Console.Shared

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml;
 using System.Drawing.Drawing2D;
-using ConnectorDraw;
 using DevExpress.XtraEditors;
 using Console.Shared;
 using Blue.Windows;
@@ -257,7 +256,7 @@ namespace Console
 
         Padding _paddingOriginal;
 
-        public CDWindowHandles ConnectorHandles;
+        public ConnectorDraw.CDWindowHandles ConnectorHandles;
 
         protected override void WndProc(ref Message m)
         {

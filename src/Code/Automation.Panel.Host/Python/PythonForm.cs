@@ -12,7 +12,6 @@ using DevExpress.UserSkins;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using Console.Shared;
 
 namespace Console

@@ -12,29 +12,18 @@ using DevExpress.XtraEditors.Controls;
 using System.Drawing;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraVerticalGrid;
-using IndicatorState = Console.Shared.EquipmentResources.LightStackPanel.ModeIndicator.IndicatorState;
-using ComSpec = Console.Shared.EquipmentResources.TwinSpec.ComSpec;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
-using DevExpress.Data;
 using DevExpress.Utils;
 using DevExpress.XtraBars;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Repository;
 using DevExpress.XtraGrid.Views.Base;
-using DevExpress.XtraGrid.Views.BandedGrid;
-using DevExpress.XtraGrid.Views.BandedGrid.ViewInfo;
 using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using DevExpress.XtraVerticalGrid.Rows;
 using System.ComponentModel;
 using DevExpress.Utils.Menu;
-using DevExpress.XtraEditors.DXErrorProvider;
-using ComboBox = Console.Simulator.ComboBox;
 using DevExpress.XtraTreeList.Columns;
-using DevExpress.Data.Filtering;
-using Console.Shared.EquipmentResources.LightStackPanel;
 
 namespace Console.Shared
 {
@@ -256,7 +245,7 @@ namespace Console.Shared
         public static void SendMailslotResponse(string Dest, int Error, string Value)
         {
             string szResponse = string.Format("Response(GetItemProperty,{0},{1})", Error, Value);
-            Mailbox.Send(@"\\.\mailslot\" + Pelrolia.Mailbox.MAILSLOT_NAME, Dest, szResponse);
+            Mailbox.Send(@"\\.\mailslot\" + Mailbox.MAILSLOT_NAME, Dest, szResponse);
         }
 
         public static void GetSet(string name, string value, bool bSet)

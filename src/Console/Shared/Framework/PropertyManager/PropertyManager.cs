@@ -4,7 +4,6 @@ namespace Console.Shared
 
     using DevExpress.Utils;
     using DevExpress.Utils.Menu;
-    using DevExpress.Utils.Svg;
     using DevExpress.XtraBars;
     using DevExpress.XtraEditors;
     using DevExpress.XtraEditors.Controls;

@@ -1,5 +1,4 @@
 using DevExpress.XtraTreeList;
-using PowerOnUI;
 using System;
 using System.Collections.Generic;
 using System.Security.Policy;

@@ -13,7 +13,6 @@ using DevExpress.XtraBars;
 using Microsoft.Win32;
 using DevExpress.XtraTreeList.Nodes;
 using DevExpress.XtraTreeList;
-using Console.RemoteDB.Models;
 
 namespace Console.Shared
 {

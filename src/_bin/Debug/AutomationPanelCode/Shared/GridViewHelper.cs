@@ -64,7 +64,7 @@ namespace Console.Shared
             bool HasSelectionCheckBox = false;
             if (gview.OptionsSelection.MultiSelectMode == GridMultiSelectMode.CheckBoxRowSelect)
             {
-               strLine = PowerOnUI.Resources.EXPORT_GRID_SELECTION;
+               strLine = Resources.EXPORT_GRID_SELECTION;
                HasSelectionCheckBox = true;
             }
 
@@ -88,7 +88,7 @@ namespace Console.Shared
                int rh = gview.GetRowHandle(n);
                if (HasSelectionCheckBox)
                {
-                  strLine = gview.IsRowSelected(rh) ? PowerOnUI.Resources.EXPORT_GRID_CHECKED : PowerOnUI.Resources.EXPORT_GRID_UNCHECKED;
+                  strLine = gview.IsRowSelected(rh) ? Resources.EXPORT_GRID_CHECKED : Resources.EXPORT_GRID_UNCHECKED;
                }
                for (int ncols = 0; ncols < VisibleColms.Count; ncols++)
                {

@@ -27,7 +27,8 @@ namespace AutomationPanel.Tests
                 {
                     if (_Dir == null)
                     {
-                        string repo = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(TestSupport).Assembly.Location), "..", "..", "..", "..", ".."));
+                        string bin = Path.GetDirectoryName(new Uri(typeof(TestSupport).Assembly.CodeBase).LocalPath);
+                        string repo = Path.GetFullPath(Path.Combine(bin, "..", "..", "..", "..", ".."));
                         _Dir = Path.Combine(Path.GetTempPath(), "ap-tests-" + Guid.NewGuid().ToString("N"));
                         Copy(Path.Combine(repo, "support"), _Dir);
                         Environment.SetEnvironmentVariable("SUPPORTDIR", _Dir);

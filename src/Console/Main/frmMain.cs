@@ -75,11 +75,13 @@ namespace Console
             return lf;
         }
 
-        /// <summary>One tick of the update timer: data, then UI, of each open layout, then the automated properties.</summary>
+        /// <summary>One tick of the update timer: the mailslot, the shared channel readers, data then UI of each open layout, the automated properties.</summary>
         public void UpdateLayouts()
         {
             foreach (var kv in Mailbox.Receive(Mailbox.MAILSLOT_NAME))
                 OnMailslotMessage(kv.Value);
+            RealtimeValue.SharedDoubleReader?.ReadMany();
+            RealtimeValue.SharedStringReader?.ReadMany();
             foreach (LayoutForm lf in _Layouts.ToList())
             {
                 lf.OnUpdateData();

@@ -739,7 +739,7 @@ namespace Console.Shared
 
 				if (item as IUndoItemObject is IUndoItemObject iuio)
 				{
-					if (o == iuio)
+					if (o == iuio.Object)
 						listRemove.Add(item);
 				}
 			}

@@ -448,6 +448,7 @@ namespace DevExpress.XtraEditors
                 }
             };
             Combo.DrawItem += Combo_DrawItem;
+            Combo.DropDown += (s, e) => ApplyProperties();   // the data source may have grown since it was set
         }
 
         public int ItemIndex
@@ -472,6 +473,10 @@ namespace DevExpress.XtraEditors
 
         internal override void ShowValue(object newValue)
         {
+            if (newValue != null && !Combo.Items.Contains(newValue))
+            {
+                ApplyProperties();
+            }
             loading = true;
             try
             {

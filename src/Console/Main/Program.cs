@@ -32,6 +32,7 @@ namespace Console
                 MessageBox.Show(string.Format("Could not connect to the RDB on '{0}' (solution folder {1}).", machine, INI.SupportDir), AppInfo.Name, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
             Application.Run(new frmMain(layout));
+            AutomatedProperties.LeakCheck(new MsgLog());
         }
     }
 }

@@ -613,6 +613,9 @@ namespace DevExpress.XtraEditors.Controls
     {
         internal readonly List<object> List = new List<object>();
 
+        public int Count => List.Count;
+        public object this[int index] => List[index];
+
         public int Add(object item)
         {
             List.Add(item);

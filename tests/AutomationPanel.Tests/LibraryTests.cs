@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Console.Shared;
+using DevExpress.XtraEditors.Repository;
+using Xunit;
+
+namespace AutomationPanel.Tests
+{
+    /// <summary>The shared library's calls that the program itself does not make: circuits, system log, LabCentral, helpers.</summary>
+    public class LibraryTests
+    {
+        private static string Dir => TestSupport.Dir;
+
+        private static string Write(string relPath, string text)
+        {
+            string path = Path.Combine(Dir, relPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        private static double Num(string chan)
+        {
+            double d = double.NaN;
+            Assert.Equal(0, RDB.RDBGetHandleRead(chan, "dEU", ref d));
+            return d;
+        }
+
+        [Theory]
+        [InlineData("Cct2.StateInfo.CurStep", 2, "Cct2.StateInfo.CurStep")]
+        [InlineData("Cct0.StateInfo.CurStep", 2, "Cct2.StateInfo.CurStep")]
+        [InlineData("vsTestName", 2, "vsTestName[2]")]
+        [InlineData("vsTestName[1]", 2, "vsTestName[1]")]
+        [InlineData("voCellTemp", 2, "voCellTemp")]
+        [InlineData("Cct0.StateInfo.CurStep", -1, "Cct0.StateInfo.CurStep")]
+        public void CircuitChannelNameIsPersonModeOrTheCircuitsArrayElement(string name, int circuit, string expected)
+        {
+            _ = Dir;
+            Assert.Equal(expected, RaldeMex.GetRaldeMexChannelName(name, circuit));
+        }
+
+        [Fact]
+        public void CircuitChannelsAreWrittenAsStringElseNumberAndCopiedBetweenKinds()
+        {
+            _ = Dir;
+            Assert.Equal(new[] { "Cct1", "Cct2" }, RaldeMex.GetCircuitNames());
+            RaldeMex.SetCircuitChannel("vsTestName", 2, "Endurance");
+            Assert.Equal("Endurance", RaldeMex.GetCircuitChanStrValue("vsTestName", 2));
+            RaldeMex.SetCircuitChannel("voCellTemp", 2, "7.5");
+            Assert.Equal(7.5, Num("voCellTemp[2]"));
+
+            RaldeMex.SetCircuitChanChan("vsTestName", 2, "voOilPressure");
+            Assert.Equal("3.5", RaldeMex.GetCircuitChanStrValue("vsTestName", 2));
+            RaldeMex.SetCircuitChannel("vsTestName", 1, "12.5");
+            RaldeMex.SetCircuitChanChan("voCellTemp", 2, "vsTestName[1]");
+            Assert.Equal(12.5, Num("voCellTemp[2]"));
+            RaldeMex.SetCircuitChannel("voCellTemp", 2, "22");
+
+            Assert.Equal("01:02:05.5", RaldeMex.GetTimeFormat(3725.5, 1));
+            Assert.Equal("00:00:59", RaldeMex.GetTimeFormat(59.9, 0));
+        }
+
+        [Fact]
+        public void BatteryDataFillsTheCircuitChannelsAndIniWhichReloadsThem()
+        {
+            Write(@"Specimen/B100.sc2", "[STARTCONTENTS]\nvsTestName=Cycle life\nvoCellTemp=31.5\nTable=a\tb\n[ENDCONTENTS]\nvoCellTemp=1\n");
+            Write(@"varlists/Cct.uvl", "vsTestName\tString\n");
+            RaldeMex.LoadBatteryData("B100", "Cct2");
+            Assert.Equal("Cycle life", RaldeMex.GetCircuitChanStrValue("vsTestName", 2));
+            Assert.Equal(31.5, Num("voCellTemp[2]"));
+            string ini = Path.Combine(Dir, "Cct2.ini");
+            Assert.Equal("Cycle life", INI.Read("vsTestName", "", ini));
+            Assert.Equal("31.5", INI.Read("voCellTemp", "", ini));
+            Assert.Equal("", INI.Read("Table", "", ini));
+
+            RaldeMex.SetCircuitBatteryID("Cct2", "B200", "", 2, false);
+            RaldeMex.SetCircuitBatteryID("Cct2", "B300", "", 2, false);
+            Assert.Equal("B300", RaldeMex.GetCircuitChanStrValue("vsBattID", 2));
+            Assert.Equal("B200", RaldeMex.GetCircuitChanStrValue("vsBattIDPrev", 2));
+            Assert.Equal("B200", INI.Read("vsBattIDPrev", "", ini));
+
+            RaldeMex.SetCircuitChannel("vsTestName", 2, "");
+            RaldeMex.SetCircuitChannel("vsBattID", 2, "x");
+            RaldeMex.SetCircuitChannel("voCellTemp", 2, "22");
+            Assert.True(RaldeMex.ReloadChannelsFromINI("Cct2"));
+            Assert.Equal("Cycle life", RaldeMex.GetCircuitChanStrValue("vsTestName", 2));
+            Assert.Equal("B300", RaldeMex.GetCircuitChanStrValue("vsBattID", 2));
+            Assert.Equal(31.5, Num("voCellTemp[2]"));
+            Assert.False(RaldeMex.ReloadChannelsFromINI("Cct9"));
+            RaldeMex.SetCircuitChannel("voCellTemp", 2, "22");
+        }
+
+        [Fact]
+        public void ScheduleHeaderLoadsOnlyTheListPages()
+        {
+            Write(@"Schedules/Warmup.sc2", "pagetype=LIST\nname= Settings\npagetype=TABLE\nname= Steps\n[STARTCONTENTS]\n[Settings]\nvsTestName=Warmup run\n[Steps]\nvoCellTemp=99\n[ENDCONTENTS]\n");
+            RaldeMex.LoadSC2Header("Warmup", "Cct2");
+            Assert.Equal("Warmup run", RaldeMex.GetCircuitChanStrValue("vsTestName", 2));
+            Assert.NotEqual(99, Num("voCellTemp[2]"));
+        }
+
+        [Fact]
+        public void ParameterDbFilesAndComboItemsComeFromTheSolutionFiles()
+        {
+            Write(@"DB/North.db", "");
+            INI.Write(null, "BTSPARAMDBFILES", "North.db,South.db,", null);
+            try
+            {
+                Assert.Equal(new[] { "North", "South" }, RaldeMex.GetBTSParameterDBFiles());
+                Assert.Equal(new[] { "North" }, RaldeMex.GetBTSParameterDBFiles(true));
+            }
+            finally
+            {
+                INI.Write(null, "BTSPARAMDBFILES", null, null);
+            }
+            RepositoryItemComboBox cbo = new RepositoryItemComboBox();
+            RaldeMex.FillComboboxFromFile(ref cbo, Write("steps.csv", "Charge,1\n Rest \n"));
+            Assert.Equal(new object[] { "Charge", "Rest" }, Enumerable.Range(0, cbo.Items.Count).Select(i => cbo.Items[i]));
+        }
+    }
+}

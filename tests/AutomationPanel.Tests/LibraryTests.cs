@@ -119,5 +119,59 @@ namespace AutomationPanel.Tests
             RaldeMex.FillComboboxFromFile(ref cbo, Write("steps.csv", "Charge,1\n Rest \n"));
             Assert.Equal(new object[] { "Charge", "Rest" }, Enumerable.Range(0, cbo.Items.Count).Select(i => cbo.Items[i]));
         }
+        [Fact]
+        public void SystemLogHasItsTypesInfoAndTheEventsOfASection()
+        {
+            string path = Write("Logs/sys.log", "#TYPE -1 Error\n#TYPE -3 Log\n2024-01-02 03:04:05.25\t-3\tstarted\n[Run 2]\n"
+                + "2024-01-02 03:05:00\t-1\tline1\\nline2\n2024-01-02 03:06:00\t-9\todd\n");
+            SysLog log = new SysLog();
+            Assert.True(log.Open(path));
+            Assert.Equal("Error,Log", string.Join(",", log.mapTypeText.OrderBy(t => -t.Key).Select(t => t.Value)));
+            Assert.Equal(3, log.Info.nEvents);
+            Assert.Equal(2, log.Info.nSections);
+            Assert.Equal(new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc), DateTimeOffset.FromUnixTimeSeconds(log.Info.FirstTime).UtcDateTime);
+
+            IntPtr h = log.GetFirstEventHandle(1);
+            SysLogEvent e = new SysLogEvent();
+            Assert.True(log.GetNextEvent(ref h, ref e));
+            Assert.Equal("Error/line1\nline2", e.TypeText + "/" + e.Text);
+            Assert.Equal(new DateTime(2024, 1, 2, 3, 5, 0, DateTimeKind.Utc).ToLocalTime(), e.Time);
+            Assert.Equal(16, e.TypeImage.Width);
+            Assert.True(log.GetNextEvent(ref h, ref e));
+            Assert.Equal("Unknown/odd", e.TypeText + "/" + e.Text);
+            Assert.NotNull(e.TypeImage);
+            Assert.False(log.GetNextEvent(ref h, ref e));
+            log.Close();
+        }
+
+        [Fact]
+        public void DisplaySettingsGoToTheirChannelAndTheIni()
+        {
+            _ = Dir;
+            float f = 0;
+            foreach (var c in new[] { Tuple.Create(2f, "Customer Name", "SI Units", 0f), Tuple.Create(0f, "Channel Name", "Original Units", 3f) })
+            {
+                DisplayUtil.SetVoSysDisplayLabelType(c.Item1);
+                DisplayUtil.SetVoSysDisplayUnits(c.Item4);
+                RDB.RDBGetHandleRead("voSysDisplayLabelType", "EU", ref f);
+                Assert.Equal(c.Item1, f);
+                RDB.RDBGetHandleRead("voSysDisplayUnitsType", "EU", ref f);
+                Assert.Equal(c.Item4, f);
+                Assert.Equal(c.Item2, INI.Read("CurrentChannelNameDisplay", "", null));
+                Assert.Equal(c.Item3, INI.Read("CurrentChannelUnitsDisplay", "", null));
+            }
+
+            Assert.Equal("vsSysSchName", DisplayUtil.GetActiveScheduleNameChannel(2));
+            INI.Write(null, "SolutionType", "RaldeMex", null);
+            try
+            {
+                Assert.Equal("vsTestName[2]", DisplayUtil.GetActiveScheduleNameChannel(2));
+                Assert.Equal("vsSysSchName", DisplayUtil.GetActiveScheduleNameChannel(-1));
+            }
+            finally
+            {
+                INI.Write(null, "SolutionType", "", null);
+            }
+        }
     }
 }

@@ -173,5 +173,46 @@ namespace AutomationPanel.Tests
                 INI.Write(null, "SolutionType", "", null);
             }
         }
+        [Fact]
+        public void LabCentralServerConnectionAndFileStore()
+        {
+            string cfg = Path.Combine(INI.SystemDir, "Config.ini");
+            INI.Write(null, "ICENTRAL", @"\\labserver\share", cfg);
+            try
+            {
+                Assert.Equal("labserver", iCentralAPI.GetServerName());
+                Assert.False(iCentralAPI.ConnectToiCentral("", "", "", 0));
+                RDB.RDBGetHandleWriteDouble("flgSysICentral", 1);
+                Assert.False(iCentralAPI.ConnectToiCentral("", "", "", 0));
+                INI.Write(null, "ICentralServerPort", "4000", cfg);
+                // Mono has no COM activation: GetTypeFromProgID("iCentralAPI.TestData") throws (see README)
+                Assert.Throws<NotImplementedException>(() => iCentralAPI.ConnectToiCentral("", "", "", 0));
+            }
+            finally
+            {
+                RDB.RDBGetHandleWriteDouble("flgSysICentral", 0);
+                INI.Write(null, "ICENTRAL", null, cfg);
+                INI.Write(null, "ICentralServerPort", null, cfg);
+            }
+
+            string local = Write("r1.txt", "report one"), other = Write("r2.txt", "report two");
+            ulong flags = 0;
+            string id = "", who = "";
+            Assert.True(iCentralAPI.PutFile("", local, ref flags, ref id, "first", "op"));
+            Assert.Equal("r1.txt", id);
+            Assert.True(iCentralAPI.AreFilesEqual(local, Path.Combine(Dir, "LabCentral", "r1.txt")));
+            Assert.False(iCentralAPI.AreFilesEqual(local, other));
+            Assert.False(iCentralAPI.AreFilesEqual(local, Write("r3.txt", "report")));
+            Assert.False(iCentralAPI.FileLocked("r1.txt", ref who));
+            Write("LabCentral/r1.txt.lock", "alice\n");
+            Assert.True(iCentralAPI.FileLocked("r1.txt", ref who));
+            Assert.Equal("alice", who);
+            Assert.False(iCentralAPI.PutFile("r1.txt", other, ref flags, ref id, "second", "op"));
+
+            StringBuilder sb = new StringBuilder(4);
+            Assert.Equal(0, iCentralAPI.GetReport("http://labserver/reports/r1.txt?id=7", sb, "op", ""));
+            Assert.Equal("report one", sb.ToString());
+            Assert.Equal(-1, iCentralAPI.GetReport("http://labserver/none.txt", sb, "op", ""));
+        }
     }
 }

@@ -122,7 +122,7 @@ namespace AutomationPanel.Tests
         [Fact]
         public void SystemLogHasItsTypesInfoAndTheEventsOfASection()
         {
-            string path = Write("Logs/sys.log", "#TYPE -1 Error\n#TYPE -3 Log\n2024-01-02 03:04:05.25\t-3\tstarted\n[Run 2]\n"
+            string path = Write("sys.log", "#TYPE -1 Error\n#TYPE -3 Log\n2024-01-02 03:04:05.25\t-3\tstarted\n[Run 2]\n"
                 + "2024-01-02 03:05:00\t-1\tline1\\nline2\n2024-01-02 03:06:00\t-9\todd\n");
             SysLog log = new SysLog();
             Assert.True(log.Open(path));
@@ -213,6 +213,30 @@ namespace AutomationPanel.Tests
             Assert.Equal(0, iCentralAPI.GetReport("http://labserver/reports/r1.txt?id=7", sb, "op", ""));
             Assert.Equal("report one", sb.ToString());
             Assert.Equal(-1, iCentralAPI.GetReport("http://labserver/none.txt", sb, "op", ""));
+        }
+        [Fact]
+        public void PerformanceCountersGoToTheirChannelsAndTheLog()
+        {
+            string logs = Directory.CreateDirectory(Path.Combine(Dir, "logs")).FullName;
+            AppInfo.PerfLogEnabled = true;
+            try
+            {
+                double n = Num("voSysPerfTotal.n");
+                Console.PerfLog.Start("Lib");
+                Console.PerfLog.End("Lib");
+                Console.PerfLog.Write("lib.perf.log");
+                Assert.Equal(n + 1, Num("voSysPerfTotal.n"));
+                Assert.True(Num("voSysPerfTotal.t") > 0);
+                string[] lines = File.ReadAllLines(Path.Combine(logs, "lib.perf.log"));
+                Assert.StartsWith("Name\tElapsed (ms)", lines[0]);
+                Assert.Contains(lines, l => l.StartsWith("lib\t"));
+                Assert.Contains(lines, l => l.StartsWith("Total\t"));
+            }
+            finally
+            {
+                AppInfo.PerfLogEnabled = false;
+                Directory.Delete(logs, true);
+            }
         }
     }
 }

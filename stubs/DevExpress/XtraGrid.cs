@@ -299,7 +299,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
     public class GridOptionsSelection
     {
-        public GridMultiSelectMode MultiSelectMode { get; } = GridMultiSelectMode.RowSelect;
+        public GridMultiSelectMode MultiSelectMode { get; set; } = GridMultiSelectMode.RowSelect;
     }
 
     public class GridOptionsView

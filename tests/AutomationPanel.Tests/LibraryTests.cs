@@ -2,8 +2,14 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
+using System.Xml;
 using Console.Shared;
 using DevExpress.XtraEditors.Repository;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Columns;
+using DevExpress.XtraGrid.Views.Grid;
+using DevExpress.XtraTreeList;
 using Xunit;
 
 namespace AutomationPanel.Tests
@@ -237,6 +243,90 @@ namespace AutomationPanel.Tests
                 AppInfo.PerfLogEnabled = false;
                 Directory.Delete(logs, true);
             }
+        }
+        public class Row
+        {
+            public string A { get; set; }
+            public string B { get; set; }
+            public int C { get; set; }
+        }
+
+        [Fact]
+        public void GridPastesTabSeparatedLinesFromTheFocusedCellAndExportsVisibleColumns()
+        {
+            TestSupport.Ui(() =>
+            {
+                using (Form form = new Form())
+                {
+                    var rows = new System.ComponentModel.BindingList<Row> { new Row { A = "a0", B = "b0" }, new Row { A = "a1" }, new Row { A = "a2" } };
+                    GridControl grid = new GridControl { Dock = DockStyle.Fill };
+                    GridView view = new GridView();
+                    grid.MainView = view;
+                    view.Columns.AddRange(new[] { new GridColumn { FieldName = "A" }, new GridColumn { FieldName = "B" }, new GridColumn { FieldName = "C", Visible = false } });
+                    grid.DataSource = rows;
+                    form.Controls.Add(grid);
+                    form.Show();
+                    TestSupport.Pump();
+                    DataGridView dgv = (DataGridView)grid.Controls[0];
+                    dgv.CurrentCell = dgv[0, 1];
+                    Clipboard.SetText("x\ty\t5\t9\r\np\tq");
+                    Assert.True(GridViewHelper.HandleGridViewPaste(view, new KeyPressEventArgs('\x16')));
+                    Assert.Equal("x y 5 p q", string.Join(" ", rows[1].A, rows[1].B, rows[1].C, rows[2].A, rows[2].B));
+
+                    string file = Path.Combine(Dir, "grid.txt");
+                    Assert.True(GridViewHelper.ExportToFile(grid, file));
+                    Assert.Equal("A\tB", File.ReadAllLines(file)[0]);
+                    view.OptionsSelection.MultiSelectMode = GridMultiSelectMode.CheckBoxRowSelect;
+                    dgv.CurrentCell = dgv[0, 0];
+                    Assert.True(GridViewHelper.ExportToFile(grid, file));
+                    Assert.Equal(new[] { "Selected\tA\tB", "Checked\ta0\tb0", "Unchecked\tx\ty", "Unchecked\tp\tq" }, File.ReadAllLines(file));
+                }
+            });
+        }
+
+        [Fact]
+        public void ItemsAreCopiedAsXmlWithTheirTypesToADataObjectOrTheClipboard()
+        {
+            TestSupport.Ui(() =>
+            {
+                using (Console.Panels.TilePanel tile = new Console.Panels.TilePanel { ChannelNames = "voOilTemp" })
+                {
+                    DataObject o = new DataObject();
+                    ClipboardHelper.CopyItem("AP.Items", tile, o);
+                    XmlDocument d = new XmlDocument();
+                    d.LoadXml((string)o.GetData("AP.Items"));
+                    Assert.Equal(typeof(Console.Panels.TilePanel).AssemblyQualifiedName, d.SelectSingleNode("/Items/Item/ItemType").InnerText);
+                    Assert.Equal("voOilTemp", d.SelectSingleNode("/Items/Item/Properties/ChannelNames").InnerText);
+
+                    ClipboardHelper.CopyItems("AP.Items", new System.Collections.Generic.List<IXmlNodeSerialize> { tile, tile });
+                    d.LoadXml((string)Clipboard.GetData("AP.Items"));
+                    Assert.Equal(2, d.SelectNodes("/Items/Item").Count);
+                }
+            });
+        }
+
+        [Fact]
+        public void PlainClickOnATreeListNodeLeavesOnlyThatNodeSelected()
+        {
+            TestSupport.Ui(() =>
+            {
+                using (Form form = new Form())
+                {
+                    TreeList tl = new TreeList { Dock = DockStyle.Fill };
+                    form.Controls.Add(tl);
+                    var nodes = new[] { "n0", "n1", "n2" }.Select(n => tl.AppendNode(n, null)).ToList();
+                    form.Show();
+                    TestSupport.Pump();
+                    nodes.ForEach(n => n.Selected = true);
+                    TreeView tv = (TreeView)tl.Controls[0];
+                    var r = tv.Nodes[1].Bounds;
+                    var p = tl.PointToClient(tv.PointToScreen(new System.Drawing.Point(r.X + 2, r.Y + r.Height / 2)));
+                    TreeListHelper.FixMultiSelect(tl, new MouseEventArgs(MouseButtons.Right, 1, p.X, p.Y, 0));
+                    Assert.Equal(3, tl.Selection.Count);
+                    TreeListHelper.FixMultiSelect(tl, new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+                    Assert.Same(nodes[1], tl.Selection.Cast<object>().Single());
+                }
+            });
         }
     }
 }

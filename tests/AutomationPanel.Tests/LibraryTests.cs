@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -320,13 +321,91 @@ namespace AutomationPanel.Tests
                     nodes.ForEach(n => n.Selected = true);
                     TreeView tv = (TreeView)tl.Controls[0];
                     var r = tv.Nodes[1].Bounds;
-                    var p = tl.PointToClient(tv.PointToScreen(new System.Drawing.Point(r.X + 2, r.Y + r.Height / 2)));
+                    var p = tl.PointToClient(tv.PointToScreen(new Point(r.X + 2, r.Y + r.Height / 2)));
                     TreeListHelper.FixMultiSelect(tl, new MouseEventArgs(MouseButtons.Right, 1, p.X, p.Y, 0));
                     Assert.Equal(3, tl.Selection.Count);
                     TreeListHelper.FixMultiSelect(tl, new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
                     Assert.Same(nodes[1], tl.Selection.Cast<object>().Single());
                 }
             });
+        }
+        [Fact]
+        public void ImagesAreLoadedFromFileOrArtAndResizedWithOrWithoutAspectRatio()
+        {
+            string art = Path.Combine(INI.SystemDir, "Art"), path;
+            Directory.CreateDirectory(art);
+            using (Bitmap red = new Bitmap(40, 20))
+            {
+                using (Graphics g = Graphics.FromImage(red))
+                    g.Clear(Color.Red);
+                red.Save(Path.Combine(art, "lib.png"), System.Drawing.Imaging.ImageFormat.Png);
+            }
+            using (FileStream fs = File.Create(Path.Combine(Dir, "lib.ico")))
+                SystemIcons.Application.Save(fs);
+            Image png;
+            try
+            {
+                png = ImageHelper.FromFile("lib.png", out path);
+                Assert.Equal(Path.Combine(art, "lib.png"), path);
+            }
+            finally
+            {
+                Directory.Delete(art, true);
+            }
+            Assert.True(ImageHelper.FromFile(Path.Combine(Dir, "lib.ico"), out path).Width > 0);
+            Assert.Null(ImageHelper.FromFile("none.png", out path));
+
+            Bitmap kept = (Bitmap)ImagePlacement.resizeImage(20, 20, png, true);
+            Bitmap full = (Bitmap)ImagePlacement.resizeImage(20, 20, png, false);
+            Assert.Equal(0, kept.GetPixel(10, 2).A);
+            Assert.Equal(Color.Red.ToArgb(), kept.GetPixel(10, 10).ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), full.GetPixel(10, 2).ToArgb());
+            Assert.Equal(DevExpress.XtraEditors.ImageLocation.Squeeze, ImageLocationEx.Zoom.ToImageLocation());
+
+            Rectangle off = new Rectangle(-5000, -5000, 100, 50), on = new Rectangle(10, 10, 100, 50);
+            Rectangle wa = Screen.PrimaryScreen.WorkingArea;
+            DrawingHelper.EnsureVisible(ref off);
+            DrawingHelper.EnsureVisible(ref on);
+            Assert.Equal(new Rectangle(wa.Left + (wa.Width - 100) / 2, wa.Top + (wa.Height - 50) / 2, 100, 50), off);
+            Assert.Equal(new Rectangle(10, 10, 100, 50), on);
+        }
+
+        [Fact]
+        public void ApplicationSettingsSetTheUiLanguageAndTheBrowserEmulation()
+        {
+            const string Key = @"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Key).Close();
+            ConsoleAppHelper.SetBrowserControlEmulationVersion(11001);
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Key, true))
+            {
+                Assert.Equal(11001, (int)key.GetValue(AppDomain.CurrentDomain.FriendlyName));
+                key.DeleteValue(AppDomain.CurrentDomain.FriendlyName);
+            }
+            ConsoleAppHelper.EnableSkins();
+
+            // LANGID is read from \powertek.app\config.ini: the product's folder at the root of the drive
+            System.Globalization.CultureInfo ui = System.Threading.Thread.CurrentThread.CurrentUICulture;
+            try
+            {
+                Directory.CreateDirectory("/powertek.app");
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return;
+            }
+            try
+            {
+                File.WriteAllText("/powertek.app/config.ini", "LANGID=1031\n");
+                Assert.Equal(1031, ConsoleAppHelper.SetGUILanguage());
+                Assert.Equal(1031, System.Threading.Thread.CurrentThread.CurrentUICulture.LCID);
+                File.WriteAllText("/powertek.app/config.ini", "LANGID=12345678\n");
+                Assert.Equal(-1, ConsoleAppHelper.SetGUILanguage());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentUICulture = ui;
+                Directory.Delete("/powertek.app", true);
+            }
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using Console.Shared;
+using DevExpress.XtraBars;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
@@ -406,6 +407,127 @@ namespace AutomationPanel.Tests
                 System.Threading.Thread.CurrentThread.CurrentUICulture = ui;
                 Directory.Delete("/powertek.app", true);
             }
+        }
+        private static void Raise(Control c, string on, EventArgs e)
+        {
+            typeof(Control).GetMethod(on, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(c, new object[] { e });
+        }
+
+        private static MouseEventArgs Mouse(MouseButtons b, int x, int y) => new MouseEventArgs(b, 1, x, y, 0);
+
+        [Fact]
+        public void DragBeginsPastTheClipSizeUnlessRefused()
+        {
+            using (Panel c = new Panel())
+            {
+                DragHelper drag = new DragHelper(c);
+                bool refuse = true, cancel = false;
+                int begun = 0;
+                drag.CanDrag += (s, e) => e.Cancel = refuse;
+                drag.BeginDrag += (s, e) => { begun++; e.Cancel = cancel; };
+                Raise(c, "OnMouseDown", Mouse(MouseButtons.Left, 10, 10));
+                Raise(c, "OnMouseMove", Mouse(MouseButtons.Left, 30, 30));
+                Assert.Equal(0, begun);
+                refuse = false;
+                Raise(c, "OnMouseDown", Mouse(MouseButtons.Left, 10, 10));
+                Raise(c, "OnMouseMove", Mouse(MouseButtons.Left, 15, 5));
+                Raise(c, "OnMouseMove", Mouse(MouseButtons.Right, 30, 30));
+                Assert.Equal(0, begun);
+                Raise(c, "OnMouseMove", Mouse(MouseButtons.Left, 16, 10));
+                Assert.Equal(1, begun);
+                Assert.Equal(new Point(10, 10), drag.BeginPoint);
+                cancel = true;
+                Raise(c, "OnMouseMove", Mouse(MouseButtons.Left, 17, 10));
+                Raise(c, "OnMouseMove", Mouse(MouseButtons.Left, 18, 10));
+                Assert.Equal(2, begun);
+                Raise(c, "OnMouseDown", Mouse(MouseButtons.Left, 10, 10));
+                Raise(c, "OnMouseUp", Mouse(MouseButtons.Left, 10, 10));
+                Assert.Equal(Point.Empty, drag.BeginPoint);
+            }
+        }
+
+        [Fact]
+        public void RightClickSelectsTheItemUnderTheMouseAndWhiteSpaceNone()
+        {
+            TestSupport.Ui(() =>
+            {
+                using (Form form = new Form())
+                {
+                    UserControl uc = new UserControl { Dock = DockStyle.Fill };
+                    Panel pnl = new Panel { Dock = DockStyle.Fill };
+                    ConsolePanelBase[] items = { new ConsolePanelBase { Bounds = new Rectangle(0, 0, 50, 50) }, new ConsolePanelBase { Bounds = new Rectangle(60, 0, 50, 50) } };
+                    pnl.Controls.AddRange(items);
+                    uc.Controls.Add(pnl);
+                    form.Controls.Add(uc);
+                    BarManager bm = new BarManager();
+                    SelectionMgr mgr = new SelectionMgr();
+                    bm.QueryShowPopupMenu += (s, e) => mgr.HandleQueryShowPopupMenu(uc, s, e);
+                    bm.SetPopupContextMenu(uc, new PopupMenu(bm));
+                    form.Show();
+                    TestSupport.Pump();
+
+                    items[0].Selected = true;
+                    Raise(items[1], "OnMouseUp", Mouse(MouseButtons.Right, 5, 5));
+                    Assert.Equal(new Control[] { items[1] }, mgr.GetSelection(uc));
+                    AppInfo.DesignMode = true;
+                    try
+                    {
+                        items[0].Selected = true;
+                        Raise(items[0], "OnMouseUp", Mouse(MouseButtons.Right, 5, 5));
+                        Assert.Equal(2, mgr.GetSelection(uc).Count);
+                    }
+                    finally
+                    {
+                        AppInfo.DesignMode = false;
+                    }
+                    Raise(pnl, "OnMouseUp", Mouse(MouseButtons.Right, 200, 100));
+                    Assert.Empty(mgr.GetSelection(uc));
+                }
+            });
+        }
+        [Fact]
+        public void CollectionsAddRangesNotifyRemovalsAndFindMessagesById()
+        {
+            SmartCollection<int> smart = new SmartCollection<int>(new[] { 1 });
+            var changes = new System.Collections.Generic.List<string>();
+            smart.CollectionChanged += (s, e) => changes.Add(e.Action + ":" + string.Join(",", smart));
+            smart.AddRange(new[] { 2, 3 });
+            smart.Reset(new[] { 4 });
+            Assert.Equal(new[] { "Reset:1,2,3", "Reset:4" }, changes);
+
+            BindingListEx<string> list = new BindingListEx<string> { "a", "b" };
+            list.BeforeRemove += (s, e) => changes.Add(e.NewIndex + ":" + list[e.NewIndex] + "/" + list.Count);
+            list.RemoveAt(1);
+            Assert.Equal("1:b/2", changes.Last());
+
+            BaseGridCollection grid = new BaseGridCollection(typeof(MailMsg));
+            grid.ListChanged += (s, e) => changes.Add(e.ListChangedType + " " + e.NewIndex);
+            MailMsg m0 = new MailMsg("s", "zero"), m1 = new MailMsg("s", "one"), m2 = new MailMsg("s", "two");
+            Assert.Equal(1, grid.Add(m0) + grid.Add(m1));
+            grid.Insert(0, m2);
+            Assert.Equal(2, grid.IndexOf(m1));
+            Assert.True(grid.Contains(m2));
+            grid.Remove(m0);
+            Assert.Same(m1, grid[1]);
+            Assert.Null(grid[2]);
+            Assert.Contains("displaymsg", ((System.ComponentModel.ITypedList)grid).GetItemProperties(null).Cast<System.ComponentModel.PropertyDescriptor>().Select(p => p.Name));
+            grid.Clear();
+            Assert.Equal(0, grid.Count);
+            Assert.Equal(new[] { "ItemAdded 0", "ItemAdded 1", "ItemDeleted 1", "Reset -1" }, changes.Skip(3));
+        }
+
+        [Theory]
+        [InlineData("8, 6", null)]
+        [InlineData("0,0", null)]
+        [InlineData("8", "Separate the arrow width and height with a comma, for example 8, 6.")]
+        [InlineData("-1,6", "Enter the arrow size as two numbers of 0 or more: width, height.")]
+        [InlineData("a,b", "Enter the arrow size as two numbers of 0 or more: width, height.")]
+        [InlineData("", "Enter the arrow size as two numbers of 0 or more: width, height.")]
+        public void ArrowSizeIsTwoNumbersOfZeroOrMore(string value, string error)
+        {
+            var rule = (System.ComponentModel.DataAnnotations.ValidationAttribute)Activator.CreateInstance(typeof(RDB).Assembly.GetType("Console.ArrowSizeValidation"));
+            var result = rule.GetValidationResult(value, new System.ComponentModel.DataAnnotations.ValidationContext(this));
+            Assert.Equal(error, result?.ErrorMessage);
         }
     }
 }

@@ -70,6 +70,7 @@ namespace DevExpress.XtraTabbedMdi
             this.form = form;
         }
 
+        public Form MdiChild => form;
         public XtraTabbedMdiManager TabControl { get; }
 
         public string Text
@@ -79,13 +80,37 @@ namespace DevExpress.XtraTabbedMdi
         }
     }
 
-    /// <summary>Holds the pages given to it; their headers lie side by side along the top of the owner control.</summary>
+    public class XtraMdiTabPageCollection : List<XtraMdiTabPage>
+    {
+        public XtraMdiTabPage this[Form form] => Find(p => p.MdiChild == form);
+    }
+
+    /// <summary>A page per MDI child of MdiParent; their headers lie side by side along the top of its MDI client area.</summary>
     public class XtraTabbedMdiManager : Component
     {
         private const int HeaderWidth = 120;
+        private Form mdiParent;
 
-        internal List<XtraMdiTabPage> Pages { get; } = new List<XtraMdiTabPage>();
+        public XtraMdiTabPageCollection Pages { get; } = new XtraMdiTabPageCollection();
         public Control OwnerControl { get; internal set; }
+
+        public Form MdiParent
+        {
+            get => mdiParent;
+            set
+            {
+                mdiParent = value;
+                OwnerControl = value?.Controls.OfType<MdiClient>().FirstOrDefault();
+                Pages.Clear();
+                if (OwnerControl == null)
+                {
+                    return;
+                }
+                Pages.AddRange(value.MdiChildren.Select(f => new XtraMdiTabPage(this, f)));
+                OwnerControl.ControlAdded += (s, e) => Pages.Add(new XtraMdiTabPage(this, (Form)e.Control));
+                OwnerControl.ControlRemoved += (s, e) => Pages.RemoveAll(p => p.MdiChild == e.Control);
+            }
+        }
 
         public BaseTabControlViewInfo ViewInfo
         {

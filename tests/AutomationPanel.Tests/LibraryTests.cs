@@ -7,10 +7,14 @@ using System.Windows.Forms;
 using System.Xml;
 using Console.Shared;
 using DevExpress.XtraBars;
+using DevExpress.XtraBars.Docking;
+using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
+using DevExpress.XtraTab;
+using DevExpress.XtraTabbedMdi;
 using DevExpress.XtraTreeList;
 using Xunit;
 
@@ -528,6 +532,55 @@ namespace AutomationPanel.Tests
             var rule = (System.ComponentModel.DataAnnotations.ValidationAttribute)Activator.CreateInstance(typeof(RDB).Assembly.GetType("Console.ArrowSizeValidation"));
             var result = rule.GetValidationResult(value, new System.ComponentModel.DataAnnotations.ValidationContext(this));
             Assert.Equal(error, result?.ErrorMessage);
+        }
+        /// <summary>Starts the rename, types the text into the editor that shows on the host and presses the key.</summary>
+        private static Rectangle Rename<T>(InlineRenameBase<T> rename, T item, Control host, string text, Keys key)
+        {
+            Assert.True(rename.BeginRename(item));
+            TextEdit edit = host.Controls.OfType<TextEdit>().Single(e => e.Visible);
+            Rectangle bounds = edit.Bounds;
+            edit.Text = text;
+            Raise(edit.Controls[0], "OnKeyDown", new KeyEventArgs(key));
+            Assert.False(edit.Visible);
+            return bounds;
+        }
+
+        [Fact]
+        public void InlineRenameOfTabPagesDockPanelsAndFormsTakesEnterNotEscapeNorAnEmptyName()
+        {
+            TestSupport.Ui(() =>
+            {
+                using (XtraForm form = new XtraForm { IsMdiContainer = true, Size = new Size(600, 400) })
+                {
+                    Panel host = new Panel { Bounds = new Rectangle(0, 0, 300, 200) };
+                    XtraTabPage page = new XtraTabPage { Text = "Page", Bounds = new Rectangle(10, 20, 200, 100) };
+                    DockPanel dock = new DockPanel { Text = "Dock", Location = new Point(20, 30) };
+                    XtraForm panel = new XtraForm { TopLevel = false, Text = "Panel", Location = new Point(40, 50) };
+                    host.Controls.AddRange(new Control[] { page, dock, panel });
+                    form.Controls.Add(host);
+                    XtraTabbedMdiManager mdi = new XtraTabbedMdiManager { MdiParent = form };
+                    Form child = new Form { MdiParent = form, Text = "Child" };
+                    form.Show();
+                    child.Show();
+                    panel.Show();
+                    TestSupport.Pump();
+
+                    var renamed = new System.Collections.Generic.List<object>();
+                    TabPageRename tabRename = new TabPageRename();
+                    tabRename.Renamed += (s, e) => renamed.Add(s);
+                    Assert.Equal(new Rectangle(12, 22, 196, page.Font.Height + 6), Rename(tabRename, page, host, "First", Keys.Escape));
+                    Rename(tabRename, page, host, " ", Keys.Return);
+                    Assert.Equal("Page", page.Text);
+                    Rename(tabRename, page, host, "First", Keys.Return);
+                    Assert.Equal("First", page.Text);
+                    Assert.Equal(new object[] { page }, renamed);
+
+                    Rename(new MdiTabPageRename(), mdi.Pages[child], form, "Second", Keys.Return);
+                    Assert.Equal(new Rectangle(24, 34, 100, 24), Rename(new DockPanelRename(), dock, host, "Third", Keys.Return));
+                    Assert.Equal(new Rectangle(44, 54, 100, 24), Rename(new XtraFormRename(), panel, host, "Fourth", Keys.Return));
+                    Assert.Equal("Second Third Fourth", string.Join(" ", child.Text, dock.Text, panel.Text));
+                }
+            });
         }
     }
 }

@@ -1,11 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Console.Shared;
+using Microsoft.Win32;
 using DevExpress.XtraBars;
 using DevExpress.XtraBars.Docking;
 using DevExpress.XtraEditors;
@@ -38,6 +43,25 @@ namespace AutomationPanel.Tests
             double d = double.NaN;
             Assert.Equal(0, RDB.RDBGetHandleRead(chan, "dEU", ref d));
             return d;
+        }
+
+        private static void Raise(Control c, string on, EventArgs e)
+        {
+            typeof(Control).GetMethod(on, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+        }
+
+        private static MouseEventArgs Mouse(MouseButtons b, int x, int y) => new MouseEventArgs(b, 1, x, y, 0);
+
+        /// <summary>Starts the rename, types the text into the editor that shows on the host and presses the key.</summary>
+        private static Rectangle Rename<T>(InlineRenameBase<T> rename, T item, Control host, string text, Keys key)
+        {
+            Assert.True(rename.BeginRename(item));
+            TextEdit edit = host.Controls.OfType<TextEdit>().Single(e => e.Visible);
+            Rectangle bounds = edit.Bounds;
+            edit.Text = text;
+            Raise(edit.Controls[0], "OnKeyDown", new KeyEventArgs(key));
+            Assert.False(edit.Visible);
+            return bounds;
         }
 
         [Theory]
@@ -131,6 +155,7 @@ namespace AutomationPanel.Tests
             RaldeMex.FillComboboxFromFile(ref cbo, Write("steps.csv", "Charge,1\n Rest \n"));
             Assert.Equal(new object[] { "Charge", "Rest" }, Enumerable.Range(0, cbo.Items.Count).Select(i => cbo.Items[i]));
         }
+
         [Fact]
         public void SystemLogHasItsTypesInfoAndTheEventsOfASection()
         {
@@ -185,6 +210,7 @@ namespace AutomationPanel.Tests
                 INI.Write(null, "SolutionType", "", null);
             }
         }
+
         [Fact]
         public void LabCentralServerConnectionAndFileStore()
         {
@@ -226,6 +252,7 @@ namespace AutomationPanel.Tests
             Assert.Equal("report one", sb.ToString());
             Assert.Equal(-1, iCentralAPI.GetReport("http://labserver/none.txt", sb, "op", ""));
         }
+
         [Fact]
         public void PerformanceCountersGoToTheirChannelsAndTheLog()
         {
@@ -250,6 +277,7 @@ namespace AutomationPanel.Tests
                 Directory.Delete(logs, true);
             }
         }
+
         public class Row
         {
             public string A { get; set; }
@@ -264,7 +292,7 @@ namespace AutomationPanel.Tests
             {
                 using (Form form = new Form())
                 {
-                    var rows = new System.ComponentModel.BindingList<Row> { new Row { A = "a0", B = "b0" }, new Row { A = "a1" }, new Row { A = "a2" } };
+                    var rows = new BindingList<Row> { new Row { A = "a0", B = "b0" }, new Row { A = "a1" }, new Row { A = "a2" } };
                     GridControl grid = new GridControl { Dock = DockStyle.Fill };
                     GridView view = new GridView();
                     grid.MainView = view;
@@ -304,7 +332,7 @@ namespace AutomationPanel.Tests
                     Assert.Equal(typeof(Console.Panels.TilePanel).AssemblyQualifiedName, d.SelectSingleNode("/Items/Item/ItemType").InnerText);
                     Assert.Equal("voOilTemp", d.SelectSingleNode("/Items/Item/Properties/ChannelNames").InnerText);
 
-                    ClipboardHelper.CopyItems("AP.Items", new System.Collections.Generic.List<IXmlNodeSerialize> { tile, tile });
+                    ClipboardHelper.CopyItems("AP.Items", new List<IXmlNodeSerialize> { tile, tile });
                     d.LoadXml((string)Clipboard.GetData("AP.Items"));
                     Assert.Equal(2, d.SelectNodes("/Items/Item").Count);
                 }
@@ -334,6 +362,7 @@ namespace AutomationPanel.Tests
                 }
             });
         }
+
         [Fact]
         public void ImagesAreLoadedFromFileOrArtAndResizedWithOrWithoutAspectRatio()
         {
@@ -355,7 +384,7 @@ namespace AutomationPanel.Tests
             }
             finally
             {
-                Directory.Delete(art, true);
+                File.Delete(Path.Combine(art, "lib.png"));
             }
             Assert.True(ImageHelper.FromFile(Path.Combine(Dir, "lib.ico"), out path).Width > 0);
             Assert.Null(ImageHelper.FromFile("none.png", out path));
@@ -379,9 +408,9 @@ namespace AutomationPanel.Tests
         public void ApplicationSettingsSetTheUiLanguageAndTheBrowserEmulation()
         {
             const string Key = @"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
-            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Key).Close();
+            Registry.CurrentUser.CreateSubKey(Key).Close();
             ConsoleAppHelper.SetBrowserControlEmulationVersion(11001);
-            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Key, true))
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Key, true))
             {
                 Assert.Equal(11001, (int)key.GetValue(AppDomain.CurrentDomain.FriendlyName));
                 key.DeleteValue(AppDomain.CurrentDomain.FriendlyName);
@@ -389,7 +418,8 @@ namespace AutomationPanel.Tests
             ConsoleAppHelper.EnableSkins();
 
             // LANGID is read from \powertek.app\config.ini: the product's folder at the root of the drive
-            System.Globalization.CultureInfo ui = System.Threading.Thread.CurrentThread.CurrentUICulture;
+            System.Globalization.CultureInfo ui = Thread.CurrentThread.CurrentUICulture;
+            bool existed = Directory.Exists("/powertek.app");
             try
             {
                 Directory.CreateDirectory("/powertek.app");
@@ -402,22 +432,18 @@ namespace AutomationPanel.Tests
             {
                 File.WriteAllText("/powertek.app/config.ini", "LANGID=1031\n");
                 Assert.Equal(1031, ConsoleAppHelper.SetGUILanguage());
-                Assert.Equal(1031, System.Threading.Thread.CurrentThread.CurrentUICulture.LCID);
+                Assert.Equal(1031, Thread.CurrentThread.CurrentUICulture.LCID);
                 File.WriteAllText("/powertek.app/config.ini", "LANGID=12345678\n");
                 Assert.Equal(-1, ConsoleAppHelper.SetGUILanguage());
             }
             finally
             {
-                System.Threading.Thread.CurrentThread.CurrentUICulture = ui;
-                Directory.Delete("/powertek.app", true);
+                Thread.CurrentThread.CurrentUICulture = ui;
+                File.Delete("/powertek.app/config.ini");
+                if (!existed)
+                    Directory.Delete("/powertek.app");
             }
         }
-        private static void Raise(Control c, string on, EventArgs e)
-        {
-            typeof(Control).GetMethod(on, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(c, new object[] { e });
-        }
-
-        private static MouseEventArgs Mouse(MouseButtons b, int x, int y) => new MouseEventArgs(b, 1, x, y, 0);
 
         [Fact]
         public void DragBeginsPastTheClipSizeUnlessRefused()
@@ -489,11 +515,12 @@ namespace AutomationPanel.Tests
                 }
             });
         }
+
         [Fact]
         public void CollectionsAddRangesNotifyRemovalsAndFindMessagesById()
         {
             SmartCollection<int> smart = new SmartCollection<int>(new[] { 1 });
-            var changes = new System.Collections.Generic.List<string>();
+            var changes = new List<string>();
             smart.CollectionChanged += (s, e) => changes.Add(e.Action + ":" + string.Join(",", smart));
             smart.AddRange(new[] { 2, 3 });
             smart.Reset(new[] { 4 });
@@ -514,7 +541,7 @@ namespace AutomationPanel.Tests
             grid.Remove(m0);
             Assert.Same(m1, grid[1]);
             Assert.Null(grid[2]);
-            Assert.Contains("displaymsg", ((System.ComponentModel.ITypedList)grid).GetItemProperties(null).Cast<System.ComponentModel.PropertyDescriptor>().Select(p => p.Name));
+            Assert.Contains("displaymsg", ((ITypedList)grid).GetItemProperties(null).Cast<PropertyDescriptor>().Select(p => p.Name));
             grid.Clear();
             Assert.Equal(0, grid.Count);
             Assert.Equal(new[] { "ItemAdded 0", "ItemAdded 1", "ItemDeleted 1", "Reset -1" }, changes.Skip(3));
@@ -532,17 +559,6 @@ namespace AutomationPanel.Tests
             var rule = (System.ComponentModel.DataAnnotations.ValidationAttribute)Activator.CreateInstance(typeof(RDB).Assembly.GetType("Console.ArrowSizeValidation"));
             var result = rule.GetValidationResult(value, new System.ComponentModel.DataAnnotations.ValidationContext(this));
             Assert.Equal(error, result?.ErrorMessage);
-        }
-        /// <summary>Starts the rename, types the text into the editor that shows on the host and presses the key.</summary>
-        private static Rectangle Rename<T>(InlineRenameBase<T> rename, T item, Control host, string text, Keys key)
-        {
-            Assert.True(rename.BeginRename(item));
-            TextEdit edit = host.Controls.OfType<TextEdit>().Single(e => e.Visible);
-            Rectangle bounds = edit.Bounds;
-            edit.Text = text;
-            Raise(edit.Controls[0], "OnKeyDown", new KeyEventArgs(key));
-            Assert.False(edit.Visible);
-            return bounds;
         }
 
         [Fact]
@@ -565,7 +581,7 @@ namespace AutomationPanel.Tests
                     panel.Show();
                     TestSupport.Pump();
 
-                    var renamed = new System.Collections.Generic.List<object>();
+                    var renamed = new List<object>();
                     TabPageRename tabRename = new TabPageRename();
                     tabRename.Renamed += (s, e) => renamed.Add(s);
                     Assert.Equal(new Rectangle(12, 22, 196, page.Font.Height + 6), Rename(tabRename, page, host, "First", Keys.Escape));

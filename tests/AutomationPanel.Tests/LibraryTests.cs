@@ -101,11 +101,12 @@ namespace AutomationPanel.Tests
         [Fact]
         public void BatteryDataFillsTheCircuitChannelsAndIniWhichReloadsThem()
         {
-            Write(@"Specimen/B100.sc2", "[STARTCONTENTS]\nvsTestName=Cycle life\nvoCellTemp=31.5\nTable=a\tb\n[ENDCONTENTS]\nvoCellTemp=1\n");
+            Write(@"Specimen/B100.sc2", "[STARTCONTENTS]\nvsTestName=Cycle life\nvoCellTemp=31.5\nvoTorqueSetpoint=42\nTable=a\tb\n[ENDCONTENTS]\nvoCellTemp=1\n");
             Write(@"varlists/Cct.uvl", "vsTestName\tString\n");
             RaldeMex.LoadBatteryData("B100", "Cct2");
             Assert.Equal("Cycle life", RaldeMex.GetCircuitChanStrValue("vsTestName", 2));
             Assert.Equal(31.5, Num("voCellTemp[2]"));
+            Assert.Equal(42, Num("voTorqueSetpoint"));
             string ini = Path.Combine(Dir, "Cct2.ini");
             Assert.Equal("Cycle life", INI.Read("vsTestName", "", ini));
             Assert.Equal("31.5", INI.Read("voCellTemp", "", ini));
@@ -126,6 +127,7 @@ namespace AutomationPanel.Tests
             Assert.Equal(31.5, Num("voCellTemp[2]"));
             Assert.False(RaldeMex.ReloadChannelsFromINI("Cct9"));
             RaldeMex.SetCircuitChannel("voCellTemp", 2, "22");
+            RDB.RDBGetHandleWriteDouble("voTorqueSetpoint", 0);
         }
 
         [Fact]

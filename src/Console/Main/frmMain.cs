@@ -68,6 +68,8 @@ namespace Console
                 doc.Load(path);
                 lf.LoadFromXml(doc.SelectSingleNode("Layout"));
                 lf.FileName = Path.GetFileNameWithoutExtension(path);
+                foreach (ChildForm cf in lf.Panels)
+                    OnPanelAdded(cf.Panel);
             }
             lf.MdiParent = this;
             lf.WindowState = FormWindowState.Maximized;

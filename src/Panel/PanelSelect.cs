@@ -258,7 +258,7 @@ namespace Console
             newRootNode.SetValue("Name", strNodeName);
             foreach (PanelItem pi in lstTemplates)
             {
-                string strType = pi.Type;
+                string strType = pi.Type.Replace('/', '\\');
                 int nPanelDllPos = strType.ToLower().IndexOf(@"\panels\");
                 if (nPanelDllPos != -1)
                 {                    

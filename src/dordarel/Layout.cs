@@ -3002,7 +3002,7 @@ namespace Console
                 }
 
 
-                string file = Path.ChangeExtension(FilePath, strExtension);
+                string file = Path.ChangeExtension(FilePath, strExtension).Replace('\\', Path.DirectorySeparatorChar);
                 try
                 {
                     Bitmap bitmap = new Bitmap(iWidth, iHeight);

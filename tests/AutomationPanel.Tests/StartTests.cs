@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.Linq;
 using Console;
 using Console.Shared;
+using DevExpress.XtraTreeList.Nodes;
 using Xunit;
 
 namespace AutomationPanel.Tests
@@ -26,6 +27,59 @@ namespace AutomationPanel.Tests
                     main.UpdateLayouts();
                     Label tile = lf.Panels[0].Panel.Controls[0].Controls.OfType<Label>().First();
                     Assert.Contains("1234 rpm", tile.Text);
+                }
+            });
+        }
+
+        [Fact]
+        public void TheMailslotHandsGroupsToTheLayoutsAndAnswersGetItemProperty()
+        {
+            TestSupport.Ui(() =>
+            {
+                using (frmMain main = new frmMain(null))
+                {
+                    main.Show();
+                    TestSupport.Pump();
+                    LayoutForm lf = main.Layouts.Single();
+                    Mailbox.Receive("start-reply");
+                    Mailbox.Send("test", Mailbox.MAILSLOT_NAME, "$HIDEGROUP;Engine");
+                    Mailbox.Send("test", Mailbox.MAILSLOT_NAME, @"GetItemProperty(Tiles2.ChannelNames,\\.\mailslot\start-reply)");
+                    Mailbox.Send("test", Mailbox.MAILSLOT_NAME, @"GetItemProperty(NoSuchID.ChannelNames,\\.\mailslot\start-reply)");
+                    main.UpdateLayouts();
+                    Assert.Equal(new[] { false, true }, lf.Panels.Select(cf => cf.Visible));
+                    Assert.Equal(new[] { "Response(GetItemProperty,0,vsTestName, voCellTemp, voSysTotalCycles)", "Response(GetItemProperty,-1,NoSuchID.ChannelNames)" },
+                        Mailbox.Receive("start-reply").Select(kv => kv.Value));
+
+                    Mailbox.Send("test", Mailbox.MAILSLOT_NAME, "$SHOWGROUP;Engine");
+                    main.UpdateLayouts();
+                    Assert.True(lf.Panels[0].Visible);
+                }
+            });
+        }
+
+        [Fact]
+        public void TheDesignSwitchOpensTheLayoutWithThePropertyManagerDocked()
+        {
+            TestSupport.Ui(() =>
+            {
+                AppInfo.DesignMode = true;
+                try
+                {
+                    using (frmMain main = new frmMain(null))
+                    {
+                        main.Show();
+                        TestSupport.Pump();
+                        Assert.Equal("Engine", main.Layouts.Single().FileName);
+                        Assert.NotNull(main.UndoManager);
+                        var pm = main.Controls.OfType<Console.Shared.PropertyManager>().Single();
+                        Assert.Equal(DockStyle.Right, pm.Dock);
+                        TreeListNode layout = pm.treeList1.Nodes.Cast<TreeListNode>().Single();
+                        Assert.Equal(2, layout.Nodes.Count);
+                    }
+                }
+                finally
+                {
+                    AppInfo.DesignMode = false;
                 }
             });
         }

@@ -22,6 +22,7 @@ namespace AutomationPanel.Tests
                     LayoutForm lf = main.Layouts.Single();
                     Assert.Equal("Engine", lf.FileName);
                     Assert.Equal(2, lf.Panels.Count);
+                    Assert.False(lf.IsDirty);
 
                     RDB.RDBGetHandleWriteDouble("voEngineSpeed", 1234);
                     main.UpdateLayouts();

@@ -82,7 +82,7 @@ namespace Console.Panels
             {
                 RealtimeValue rv = _Values[i];
                 string text = rv == null ? "***" + _ChannelNames.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ElementAt(i) + "***"
-                                         : rv.Label + Environment.NewLine + rv.Value + " " + rv.Units;
+                                         : rv.Label + Environment.NewLine + (rv.IsBigInt ? rv.GetValueBigInt(false) : rv.Value) + " " + rv.Units;
                 if (_Tiles[i].Text != text)
                     _Tiles[i].Text = text;
             }

@@ -28,6 +28,7 @@ namespace AutomationPanel.Tests
                     main.UpdateLayouts();
                     Label tile = lf.Panels[0].Panel.Controls[0].Controls.OfType<Label>().First();
                     Assert.Contains("1234 rpm", tile.Text);
+                    Assert.Contains("123456789", lf.Panels[1].Panel.Controls[0].Controls.OfType<Label>().Last().Text);
                 }
             });
         }

@@ -278,7 +278,7 @@ namespace Console
 
         #endregion
 
-        /// <summary>The property tree: each open layout with its panels.</summary>
+        /// <summary>The property tree: each open layout with its panels and connectors.</summary>
         public void ShowAllProperties(PropertyManager Manager)
         {
             foreach (LayoutForm lf in _Layouts)
@@ -286,6 +286,9 @@ namespace Console
                 var node = Manager.AddObject(lf, null, lf.Text);
                 foreach (ChildForm cf in lf.Panels)
                     Manager.AddObject(cf.Panel, node);
+                foreach (ConnectorDraw.CDItem item in lf.Connectors.Items)
+                    if (!(item is ConnectorDraw.CDWindowHandles))
+                        Manager.AddObject(item, node);
             }
         }
 

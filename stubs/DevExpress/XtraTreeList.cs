@@ -254,6 +254,11 @@ namespace DevExpress.XtraTreeList
                 node.SetValue(0, nodeData);
             }
             Restructure(() => Children(parentNode).Add(node.TreeNode));
+            if (focusedNode == null)
+            {
+                // the first node of a tree list without a focused node gets the focus (and the selection)
+                FocusedNode = node;
+            }
             return node;
         }
 
@@ -594,7 +599,9 @@ namespace DevExpress.XtraTreeList.Nodes
         public void SetValue(object column, object value)
         {
             values[Key(column)] = value;
-            TreeNode.Text = Convert.ToString(GetValue(0));
+            // the columns' values side by side, as the tree list shows its cells
+            TreeNode.Text = TreeList.Columns.List.Count < 2 ? Convert.ToString(GetValue(0))
+                : string.Join("    ", TreeList.Columns.List.Select(c => Convert.ToString(GetValue(c))).Where(t => t.Length > 0));
         }
 
         internal bool IsDescendantOf(TreeListNode node)

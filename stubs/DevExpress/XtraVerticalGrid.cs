@@ -207,6 +207,7 @@ namespace DevExpress.XtraVerticalGrid
                 RemoveHiders();
                 selectedObjects = value == null ? new object[0] : value.Where(o => o != null).ToArray();
                 BuildRows();
+                AddHiders();
                 grid.SelectedObjects = selectedObjects;
             }
         }
@@ -316,15 +317,6 @@ namespace DevExpress.XtraVerticalGrid
         /// <summary>Called by a row whose Visible changed: the PropertyGrid then leaves hidden rows out.</summary>
         internal void OnRowVisibilityChanged()
         {
-            if (hiders.Count == 0)
-            {
-                foreach (object target in selectedObjects)
-                {
-                    var hider = new HidingProvider(TypeDescriptor.GetProvider(target), this);
-                    TypeDescriptor.AddProvider(hider, target);
-                    hiders.Add(new KeyValuePair<object, TypeDescriptionProvider>(target, hider));
-                }
-            }
             if (reloadPending)
             {
                 return;
@@ -362,6 +354,17 @@ namespace DevExpress.XtraVerticalGrid
             grid.SelectedObjects = selectedObjects;
         }
 
+        /// <summary>The PropertyGrid is given only the rows' properties (Mono's PropertyGrid ignores BrowsableAttributes).</summary>
+        private void AddHiders()
+        {
+            foreach (object target in selectedObjects)
+            {
+                var hider = new HidingProvider(TypeDescriptor.GetProvider(target), this);
+                TypeDescriptor.AddProvider(hider, target);
+                hiders.Add(new KeyValuePair<object, TypeDescriptionProvider>(target, hider));
+            }
+        }
+
         private void RemoveHiders()
         {
             foreach (KeyValuePair<object, TypeDescriptionProvider> hider in hiders)
@@ -374,12 +377,8 @@ namespace DevExpress.XtraVerticalGrid
         private bool IsHidden(PropertyDescriptor property)
         {
             BaseRow category = Rows.List.FirstOrDefault(r => r.Properties.Caption == property.Category);
-            if (category == null)
-            {
-                return false;
-            }
-            BaseRow row = category.ChildRows.List.FirstOrDefault(r => r.Properties.FieldName == property.Name);
-            return !category.Visible || (row != null && !row.Visible);
+            BaseRow row = category?.ChildRows.List.FirstOrDefault(r => r.Properties.FieldName == property.Name);
+            return row == null || !category.Visible || !row.Visible;
         }
 
         private PropertyDescriptorCollection Properties(object target)

@@ -172,6 +172,7 @@ namespace DevExpress.XtraVerticalGrid
             get => focusedRow;
             set
             {
+                grid.Refresh(); // shows the objects' current values, as the vertical grid does when it repaints
                 SetFocusedRow(value);
                 GridItem item = ItemOf(value);
                 if (item != null && item != grid.SelectedGridItem)

@@ -23,7 +23,7 @@ namespace Console.Shared
             if (f == null)
                 return;
             f.BringToFront();
-            if (Activate)
+            if (Activate && !f.ContainsFocus) // an active window keeps its focus (Mono's Activate of an MDI frame moves it to the child)
                 f.Activate();
         }
 

@@ -370,6 +370,7 @@ namespace DevExpress.XtraTreeList
             if (focusedNode != null && removed(focusedNode))
             {
                 focusedNode = NodeOf(Tree.SelectedNode);
+                focusedNode = focusedNode != null && removed(focusedNode) ? null : focusedNode;
                 FocusedNodeChanged?.Invoke(this, new FocusedNodeChangedEventArgs());
             }
             if (selectionChanged)

@@ -177,7 +177,7 @@ namespace Console.Shared
             PropRoot = ipr;
             try
             {
-                Image imgPanel = Image.FromFile(INI.Read(null, "$SYSTEMDIR\\Art\\PropertyManager\\Panel.png", ""));
+                Image imgPanel = Image.FromStream(new MemoryStream(File.ReadAllBytes(INI.Read(null, "$SYSTEMDIR\\Art\\PropertyManager\\Panel.png", ""))));
                 _Images.Images.Add(imgPanel);
                 _IndexPanel = _Images.Images.Count - 1;
             }
@@ -417,7 +417,7 @@ namespace Console.Shared
                 {
                     try
                     {
-                        var img = Image.FromFile(sPath);
+                        var img = Image.FromStream(new MemoryStream(File.ReadAllBytes(sPath)));
                         iIndex = _Images.Images.Add(img);
                     }
                     catch (Exception)

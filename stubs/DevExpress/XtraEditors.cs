@@ -79,6 +79,8 @@ namespace DevExpress.XtraEditors
 
     public class LabelControl : Label
     {
+        public LabelControl() => AutoSize = true; // sized to its text, as the label control is by default
+
         public AppearanceObject Appearance { get; } = new AppearanceObject();
     }
 
@@ -231,6 +233,13 @@ namespace DevExpress.XtraEditors
         protected override void OnSizeChanged(EventArgs e)
         {
             base.OnSizeChanged(e);
+            ApplyPosition();
+        }
+
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+            PerformLayout(); // a size set while the layout was suspended (ResumeLayout(false)) is laid out now
             ApplyPosition();
         }
     }
@@ -472,6 +481,7 @@ namespace DevExpress.XtraEditors
 
         internal override void ShowValue(object newValue)
         {
+            ApplyProperties(); // the items its data source holds now (a list may have grown since it was set)
             loading = true;
             try
             {

@@ -624,10 +624,33 @@ namespace DevExpress.XtraVerticalGrid
                 return Filter(base.GetProperties(attributes));
             }
 
+            /// <summary>The rows' properties; those of an object marked [ReadOnly(true)] can't be edited.</summary>
             private PropertyDescriptorCollection Filter(PropertyDescriptorCollection properties)
             {
-                return new PropertyDescriptorCollection(properties.Cast<PropertyDescriptor>().Where(p => !owner.IsHidden(p)).ToArray());
+                bool readOnly = GetAttributes().Contains(ReadOnlyAttribute.Yes);
+                return new PropertyDescriptorCollection(properties.Cast<PropertyDescriptor>().Where(p => !owner.IsHidden(p))
+                    .Select(p => readOnly ? new ReadOnlyDescriptor(p) : p).ToArray());
             }
+        }
+
+        private sealed class ReadOnlyDescriptor : PropertyDescriptor
+        {
+            private readonly PropertyDescriptor inner;
+
+            internal ReadOnlyDescriptor(PropertyDescriptor inner)
+                : base(inner, new Attribute[] { ReadOnlyAttribute.Yes })
+            {
+                this.inner = inner;
+            }
+
+            public override Type ComponentType => inner.ComponentType;
+            public override bool IsReadOnly => true;
+            public override Type PropertyType => inner.PropertyType;
+            public override bool CanResetValue(object component) => false;
+            public override object GetValue(object component) => inner.GetValue(component);
+            public override void ResetValue(object component) { }
+            public override void SetValue(object component, object value) { }
+            public override bool ShouldSerializeValue(object component) => inner.ShouldSerializeValue(component);
         }
     }
 }

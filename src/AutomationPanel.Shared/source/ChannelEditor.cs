@@ -69,7 +69,7 @@ namespace Console.Shared
 
 					if (this.NumericOnly && RDB.GetChanType(RDB.GetChannelType(sb.ToString())).StartsWith("Virtual String"))
 					{
-						DevExpress.XtraEditors.XtraMessageBox.Show(Resources.VSNotAllowed, Form.ActiveForm.Text);
+						DevExpress.XtraEditors.XtraMessageBox.Show(Resources.VSNotAllowed, Form.ActiveForm?.Text);
 						continue;
 					}
 					return sb.ToString();

@@ -172,6 +172,7 @@ namespace DevExpress.XtraVerticalGrid
             get => focusedRow;
             set
             {
+                grid.Refresh(); // shows the objects' current values, as the vertical grid does when it repaints
                 SetFocusedRow(value);
                 GridItem item = ItemOf(value);
                 if (item != null && item != grid.SelectedGridItem)
@@ -207,6 +208,7 @@ namespace DevExpress.XtraVerticalGrid
                 RemoveHiders();
                 selectedObjects = value == null ? new object[0] : value.Where(o => o != null).ToArray();
                 BuildRows();
+                AddHiders();
                 grid.SelectedObjects = selectedObjects;
             }
         }
@@ -316,15 +318,6 @@ namespace DevExpress.XtraVerticalGrid
         /// <summary>Called by a row whose Visible changed: the PropertyGrid then leaves hidden rows out.</summary>
         internal void OnRowVisibilityChanged()
         {
-            if (hiders.Count == 0)
-            {
-                foreach (object target in selectedObjects)
-                {
-                    var hider = new HidingProvider(TypeDescriptor.GetProvider(target), this);
-                    TypeDescriptor.AddProvider(hider, target);
-                    hiders.Add(new KeyValuePair<object, TypeDescriptionProvider>(target, hider));
-                }
-            }
             if (reloadPending)
             {
                 return;
@@ -362,6 +355,17 @@ namespace DevExpress.XtraVerticalGrid
             grid.SelectedObjects = selectedObjects;
         }
 
+        /// <summary>The PropertyGrid is given only the rows' properties (Mono's PropertyGrid ignores BrowsableAttributes).</summary>
+        private void AddHiders()
+        {
+            foreach (object target in selectedObjects)
+            {
+                var hider = new HidingProvider(TypeDescriptor.GetProvider(target), this);
+                TypeDescriptor.AddProvider(hider, target);
+                hiders.Add(new KeyValuePair<object, TypeDescriptionProvider>(target, hider));
+            }
+        }
+
         private void RemoveHiders()
         {
             foreach (KeyValuePair<object, TypeDescriptionProvider> hider in hiders)
@@ -374,12 +378,8 @@ namespace DevExpress.XtraVerticalGrid
         private bool IsHidden(PropertyDescriptor property)
         {
             BaseRow category = Rows.List.FirstOrDefault(r => r.Properties.Caption == property.Category);
-            if (category == null)
-            {
-                return false;
-            }
-            BaseRow row = category.ChildRows.List.FirstOrDefault(r => r.Properties.FieldName == property.Name);
-            return !category.Visible || (row != null && !row.Visible);
+            BaseRow row = category?.ChildRows.List.FirstOrDefault(r => r.Properties.FieldName == property.Name);
+            return row == null || !category.Visible || !row.Visible;
         }
 
         private PropertyDescriptorCollection Properties(object target)
@@ -624,10 +624,33 @@ namespace DevExpress.XtraVerticalGrid
                 return Filter(base.GetProperties(attributes));
             }
 
+            /// <summary>The rows' properties; those of an object marked [ReadOnly(true)] can't be edited.</summary>
             private PropertyDescriptorCollection Filter(PropertyDescriptorCollection properties)
             {
-                return new PropertyDescriptorCollection(properties.Cast<PropertyDescriptor>().Where(p => !owner.IsHidden(p)).ToArray());
+                bool readOnly = GetAttributes().Contains(ReadOnlyAttribute.Yes);
+                return new PropertyDescriptorCollection(properties.Cast<PropertyDescriptor>().Where(p => !owner.IsHidden(p))
+                    .Select(p => readOnly ? new ReadOnlyDescriptor(p) : p).ToArray());
             }
+        }
+
+        private sealed class ReadOnlyDescriptor : PropertyDescriptor
+        {
+            private readonly PropertyDescriptor inner;
+
+            internal ReadOnlyDescriptor(PropertyDescriptor inner)
+                : base(inner, new Attribute[] { ReadOnlyAttribute.Yes })
+            {
+                this.inner = inner;
+            }
+
+            public override Type ComponentType => inner.ComponentType;
+            public override bool IsReadOnly => true;
+            public override Type PropertyType => inner.PropertyType;
+            public override bool CanResetValue(object component) => false;
+            public override object GetValue(object component) => inner.GetValue(component);
+            public override void ResetValue(object component) { }
+            public override void SetValue(object component, object value) { }
+            public override bool ShouldSerializeValue(object component) => inner.ShouldSerializeValue(component);
         }
     }
 }

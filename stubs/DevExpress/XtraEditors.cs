@@ -54,6 +54,20 @@ namespace DevExpress.XtraEditors
 
         public FormIconOptions IconOptions { get; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel();
+
+        /// <summary>Set only when it changes: Mono stops drawing the caption and border of a non-top-level form
+        /// whose border style is set (even to the same value) once its window exists.</summary>
+        public new FormBorderStyle FormBorderStyle
+        {
+            get => base.FormBorderStyle;
+            set
+            {
+                if (base.FormBorderStyle != value)
+                {
+                    base.FormBorderStyle = value;
+                }
+            }
+        }
     }
 
     public class FormIconOptions

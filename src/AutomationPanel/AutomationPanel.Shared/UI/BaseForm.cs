@@ -10,6 +10,7 @@ namespace Console.Shared
         protected const int HTCAPTION = 2;
         protected const int WM_SETCURSOR = 0x20;
         protected const int WM_WINDOWPOSCHANGING = 0x46;
+        protected const int WM_NCPAINT = 0x85;
         protected const int WM_NCACTIVATE = 0x86;
         protected const int WM_NCLBUTTONDOWN = 0xA1;
         protected const int WM_NCLBUTTONUP = 0xA2;
@@ -32,6 +33,15 @@ namespace Console.Shared
         protected const uint RDW_INVALIDATE = 0x1;
         protected const uint RDW_UPDATENOW = 0x100;
         protected const uint RDW_FRAME = 0x400;
+
+        protected override void WndProc(ref Message m)
+        {
+            base.WndProc(ref m);
+            // Mono's frame paint waits in its X output buffer; a round trip (the cursor position) sends it before
+            // ChildForm draws the selection frame over it on a connection of its own (stubs/native/user32.c).
+            if (m.Msg == WM_NCPAINT)
+                _ = Cursor.Position;
+        }
 
         /// <summary>Raised when the user right-clicks the window or its content.</summary>
         public new event EventHandler ContextMenu;

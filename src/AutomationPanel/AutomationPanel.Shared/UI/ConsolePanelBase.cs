@@ -115,7 +115,7 @@ namespace Console.Shared
         [Browsable(false)]
         public IAutomationSupport AutomationParent { get; set; }
 
-        /// <summary>Design-mode selection; the hosting window redraws its border.</summary>
+        /// <summary>Design-mode selection; the hosting window redraws its border (and its frame, where ChildForm.NCPaint marks the selection).</summary>
         [Browsable(false)]
         public bool Selected
         {
@@ -124,6 +124,7 @@ namespace Console.Shared
             {
                 _Selected = value;
                 ParentForm?.Invalidate();
+                (ParentForm as ChildForm)?.ForceRedrawFrame();
             }
         }
 

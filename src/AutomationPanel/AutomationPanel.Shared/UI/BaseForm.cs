@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 
@@ -33,6 +34,13 @@ namespace Console.Shared
         protected const uint RDW_INVALIDATE = 0x1;
         protected const uint RDW_UPDATENOW = 0x100;
         protected const uint RDW_FRAME = 0x400;
+
+        /// <summary>The display area has the client size, as in .NET while no scroll bar shows: Mono lays out with the extent
+        /// of the children, so the panel, anchored to all sides, never shrank with its window (and scroll bars showed).</summary>
+        public override Rectangle DisplayRectangle
+        {
+            get { return new Rectangle(base.DisplayRectangle.Location, ClientSize); }
+        }
 
         protected override void WndProc(ref Message m)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 
@@ -17,6 +18,7 @@ namespace Console.Shared
         protected const int WM_NCLBUTTONUP = 0xA2;
         protected const int WM_SYSCOMMAND = 0x112;
         protected const int WM_LBUTTONDOWN = 0x201;
+        protected const int WM_LBUTTONUP = 0x202;
         protected const int WM_RBUTTONDOWN = 0x204;
         protected const int WM_PARENTNOTIFY = 0x210;
         protected const int WM_SIZING = 0x214;
@@ -42,6 +44,13 @@ namespace Console.Shared
             get { return new Rectangle(base.DisplayRectangle.Location, ClientSize); }
         }
 
+        /// <summary>The last bounds Mono's window manager asked for while it moves or sizes the window with the mouse.</summary>
+        private Rectangle? _SizeMove;
+
+        /// <summary>
+        /// Mono moves and sizes a child form itself, without Windows' move loop: the loop's messages are sent here
+        /// (WM_ENTERSIZEMOVE when the frame is grabbed, WM_MOVING/WM_SIZING with each step, WM_EXITSIZEMOVE on release).
+        /// </summary>
         protected override void WndProc(ref Message m)
         {
             base.WndProc(ref m);
@@ -49,6 +58,46 @@ namespace Console.Shared
             // ChildForm draws the selection frame over it on a connection of its own (stubs/native/user32.c).
             if (m.Msg == WM_NCPAINT)
                 _ = Cursor.Position;
+            if (m.Msg == WM_NCLBUTTONDOWN && Capture && _SizeMove == null)
+            {
+                _SizeMove = Bounds;
+                SendToSelf(WM_ENTERSIZEMOVE, 0, IntPtr.Zero);
+            }
+            else if (_SizeMove != null && (m.Msg == WM_LBUTTONUP || m.Msg == WM_NCLBUTTONUP))
+            {
+                _SizeMove = null;
+                SendToSelf(WM_EXITSIZEMOVE, 0, IntPtr.Zero);
+            }
+        }
+
+        private void SendToSelf(int Msg, int WParam, IntPtr LParam)
+        {
+            Message m = Message.Create(Handle, Msg, (IntPtr)WParam, LParam);
+            WndProc(ref m);
+        }
+
+        protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
+        {
+            if (_SizeMove is Rectangle last && Parent != null && specified != BoundsSpecified.None) // not a layout of the parent
+            {
+                // Windows proposes the window's rectangle moved by the mouse's step, in screen coordinates, and takes it back changed
+                Rectangle want = new Rectangle(x, y, width, height);
+                _SizeMove = want;
+                Rectangle r = Parent.RectangleToScreen(Rectangle.FromLTRB(Left + want.Left - last.Left, Top + want.Top - last.Top, Right + want.Right - last.Right, Bottom + want.Bottom - last.Bottom));
+                int side = (want.Left != last.Left ? WMSZ_LEFT : want.Right != last.Right ? WMSZ_RIGHT : 0) + (want.Top != last.Top ? WMSZ_TOP : want.Bottom != last.Bottom ? WMSZ_BOTTOM : 0);
+                int[] ltrb = { r.Left, r.Top, r.Right, r.Bottom };
+                IntPtr rect = Marshal.AllocHGlobal(16);
+                Marshal.Copy(ltrb, 0, rect, 4);
+                SendToSelf(want.Size == last.Size ? WM_MOVING : WM_SIZING, side, rect);
+                Marshal.Copy(rect, ltrb, 0, 4);
+                Marshal.FreeHGlobal(rect);
+                r = Parent.RectangleToClient(Rectangle.FromLTRB(ltrb[0], ltrb[1], ltrb[2], ltrb[3]));
+                x = r.X;
+                y = r.Y;
+                width = r.Width;
+                height = r.Height;
+            }
+            base.SetBoundsCore(x, y, width, height, specified);
         }
 
         /// <summary>Raised when the user right-clicks the window or its content.</summary>

@@ -100,13 +100,23 @@ namespace Console.Shared
             base.SetBoundsCore(x, y, width, height, specified);
         }
 
-        /// <summary>Raised when the user right-clicks the window or its content.</summary>
+        /// <summary>A panel taken out of its layout (deleted or cut; undo puts it back) keeps no window: Mono makes it a
+        /// top-level window of its own, whose paint then found no layout (ChildForm.OnPaint threw, ending the program).</summary>
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+            if (Parent == null && IsHandleCreated)
+                DestroyHandle();
+        }
+
+        /// <summary>Raised when the user right-clicks the window or its content at run time (in design mode ChildForm opens
+        /// the menu of a selected panel itself, on WM_PARENTNOTIFY: a second menu stayed open behind the first).</summary>
         public new event EventHandler ContextMenu;
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
             base.OnMouseUp(e);
-            if (e.Button == MouseButtons.Right)
+            if (e.Button == MouseButtons.Right && !AppInfo.DesignMode)
                 ContextMenu?.Invoke(this, EventArgs.Empty);
         }
 
@@ -126,7 +136,7 @@ namespace Console.Shared
 
         private void Content_MouseUp(object sender, MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Right && (sender as Control)?.ContextMenuStrip == null)
+            if (e.Button == MouseButtons.Right && (sender as Control)?.ContextMenuStrip == null && !AppInfo.DesignMode)
                 ContextMenu?.Invoke(this, EventArgs.Empty);
         }
     }

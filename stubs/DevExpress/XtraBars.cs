@@ -402,7 +402,9 @@ namespace DevExpress.XtraBars
             strip?.Dispose();
             strip = new ContextMenuStrip();
             Fill(strip.Items, ItemLinks.List);
-            strip.Closed += (s, e) => CloseUp?.Invoke(this, EventArgs.Empty);
+            ContextMenuStrip shown = strip;
+            // after the clicked item's ItemClick, as DevExpress raises them (Mono closes the strip before the item's Click)
+            strip.Closed += (s, e) => shown.BeginInvoke(new Action(() => CloseUp?.Invoke(this, EventArgs.Empty)));
             if (strip.Items.Count == 0)
             {
                 CloseUp?.Invoke(this, EventArgs.Empty);

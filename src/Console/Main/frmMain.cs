@@ -72,6 +72,7 @@ namespace Console
             lf.MdiParent = this;
             lf.WindowState = FormWindowState.Maximized;
             lf.Show();
+            lf.IsDirty = false; // loading set it (DisplayName, WallpaperFile, ... mark the layout changed)
             return lf;
         }
 

@@ -172,7 +172,7 @@ namespace Console.Shared
         {
             path = Expand(path);
             if (string.IsNullOrEmpty(path) || Path.IsPathRooted(ToNative(path)))
-                return path;
+                return string.IsNullOrEmpty(path) ? path : ToNative(path); // GDI+ opens it: MONO_IOMAP does not reach there
             string art = Path.Combine(SystemDir, "Art", ToNative(path));
             return File.Exists(art) ? art : path;
         }

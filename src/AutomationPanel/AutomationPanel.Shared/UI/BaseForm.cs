@@ -41,7 +41,7 @@ namespace Console.Shared
         /// of the children, so the panel, anchored to all sides, never shrank with its window (and scroll bars showed).</summary>
         public override Rectangle DisplayRectangle
         {
-            get { return new Rectangle(base.DisplayRectangle.Location, ClientSize); }
+            get { return new Rectangle(base.DisplayRectangle.Location, ClientSize - Padding.Size); }
         }
 
         /// <summary>The last bounds Mono's window manager asked for while it moves or sizes the window with the mouse.</summary>
@@ -98,6 +98,28 @@ namespace Console.Shared
                 height = r.Height;
             }
             base.SetBoundsCore(x, y, width, height, specified);
+        }
+
+        /// <summary>The window is made once the layout has one (ChildForm.FixupBorder asks for the handle while the layout
+        /// loads): Mono made it a top-level window, which only a visible panel left when the layout showed, so a hidden
+        /// one (ParentVisible false) showed outside the layout.</summary>
+        protected override void CreateHandle()
+        {
+            Control parent = Parent;
+            if (TopLevel || parent == null || parent.IsHandleCreated)
+                base.CreateHandle();
+            else
+            {
+                parent.HandleCreated -= Parent_HandleCreated;
+                parent.HandleCreated += Parent_HandleCreated;
+            }
+        }
+
+        private void Parent_HandleCreated(object sender, EventArgs e)
+        {
+            ((Control)sender).HandleCreated -= Parent_HandleCreated;
+            if (!IsHandleCreated && !IsDisposed && Parent == sender)
+                CreateHandle();
         }
 
         /// <summary>A panel taken out of its layout (deleted or cut; undo puts it back) keeps no window: Mono makes it a

@@ -16,6 +16,7 @@ namespace Console.Shared
     {
         private string _DisplayName = "";
         private bool _Selected;
+        private bool _ParentVisible = true;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -58,7 +59,16 @@ namespace Console.Shared
         DescriptionLocalized(typeof(Resources), "PanelParentVisibleDesc"),
         AutomationEnabled
         ]
-        public bool ParentVisible { get; set; } = true;
+        public bool ParentVisible
+        {
+            get { return _ParentVisible; }
+            set
+            {
+                _ParentVisible = value;
+                if (ParentForm != null)
+                    ParentForm.Visible = value; // the hosting window (LayoutForm.ShowInvisiblePanels shows it again)
+            }
+        }
 
         [
         ConsoleBrowsable(true, false),

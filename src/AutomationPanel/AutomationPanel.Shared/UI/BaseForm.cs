@@ -53,6 +53,8 @@ namespace Console.Shared
         /// </summary>
         protected override void WndProc(ref Message m)
         {
+            if (m.Msg == WM_NCLBUTTONDOWN && m.WParam == IntPtr.Zero)
+                return; // the window answered HTNOWHERE (ChildForm: a panel that may not move); Mono's manager moved it anyway
             base.WndProc(ref m);
             // Mono's frame paint waits in its X output buffer; a round trip (the cursor position) sends it before
             // ChildForm draws the selection frame over it on a connection of its own (stubs/native/user32.c).
@@ -107,7 +109,15 @@ namespace Console.Shared
         {
             Control parent = Parent;
             if (TopLevel || parent == null || parent.IsHandleCreated)
+            {
+                // Mono's frame (a fixed border) can leave a client area other than the one it assumed without a window:
+                // the panel, anchored to all sides, keeps filling it
+                Size before = ClientSize;
                 base.CreateHandle();
+                foreach (Control c in Controls)
+                    if (c.Anchor == (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right))
+                        c.Size += ClientSize - before;
+            }
             else
             {
                 parent.HandleCreated -= Parent_HandleCreated;

@@ -7,7 +7,7 @@ namespace Console
     static class Program
     {
         /// <summary>
-        /// AutomationPanel [layout name or file] [/design] [/support=folder]
+        /// AutomationPanel [layout name or file ...] [/design] [/support=folder]
         /// </summary>
         [STAThread]
         static void Main(string[] args)
@@ -20,7 +20,7 @@ namespace Console
                 else if (arg.StartsWith("/support=", StringComparison.OrdinalIgnoreCase))
                     Environment.SetEnvironmentVariable("SUPPORTDIR", arg.Substring(9));
                 else
-                    layout = arg;
+                    layout = layout == null ? arg : layout + "|" + arg;
             }
             AppInfo.PerfLogEnabled = INI.ReadBOOL("PerfLog", false);
 

@@ -46,7 +46,8 @@ namespace Console
 
         private void frmMain_Load(object sender, EventArgs e)
         {
-            OpenLayout(_LayoutArg);
+            foreach (string name in (_LayoutArg ?? "").Split('|')) // several layouts: the panel menu duplicates to the others
+                OpenLayout(name);
             _PropertyManager?.ShowProperties(null);
             _Timer.Start();
         }
@@ -72,7 +73,7 @@ namespace Console
             lf.MdiParent = this;
             lf.WindowState = FormWindowState.Maximized;
             lf.Show();
-            lf.IsDirty = false; // loading set it (DisplayName, WallpaperFile, ... mark the layout changed)
+            lf.IsDirty = false;
             return lf;
         }
 

@@ -48,7 +48,7 @@ static XID frame(void *hwnd)
 {
     XID root, parent, *children = NULL;
     unsigned n;
-    if (!load() || !x_tree(dpy, (XID)hwnd, &root, &parent, &children, &n)) return 0;
+    if (!hwnd || !load() || !x_tree(dpy, (XID)hwnd, &root, &parent, &children, &n)) return 0;
     if (children) x_free(children);
     return parent;
 }
@@ -97,7 +97,7 @@ EXPORT void *SetCapture(void *hwnd) { (void)hwnd; return NULL; }
 EXPORT int RedrawWindow(void *hwnd, void *rc, void *rgn, unsigned flags)
 {
     (void)rc; (void)rgn;
-    if (!load()) return 0;
+    if (!hwnd || !load()) return 0;
     if (flags & 0x1) expose((XID)hwnd);       /* RDW_INVALIDATE */
     if (flags & 0x400) expose(frame(hwnd));   /* RDW_FRAME */
     x_flush(dpy);

@@ -39,6 +39,7 @@ namespace Console
             }
             _Timer.Interval = int.Parse(INI.Read("UpdateInterval", "500", ""));
             _Timer.Tick += (s, e) => UpdateLayouts();
+            Disposed += (s, e) => _Timer.Dispose();
             Load += frmMain_Load;
         }
 

@@ -103,12 +103,12 @@ namespace Console.Shared
         }
 
         /// <summary>The window is made once the layout has one (ChildForm.FixupBorder asks for the handle while the layout
-        /// loads): Mono made it a top-level window, which only a visible panel left when the layout showed, so a hidden
-        /// one (ParentVisible false) showed outside the layout.</summary>
+        /// loads), none out of a layout (a redraw of a cut panel asks for it): Mono made such a window top-level, a hidden
+        /// panel (ParentVisible false) then showed outside the layout, a cut one painted without a layout.</summary>
         protected override void CreateHandle()
         {
             Control parent = Parent;
-            if (TopLevel || parent == null || parent.IsHandleCreated)
+            if (TopLevel || (parent != null && parent.IsHandleCreated))
             {
                 // Mono's frame (a fixed border) can leave a client area other than the one it assumed without a window:
                 // the panel, anchored to all sides, keeps filling it
@@ -118,7 +118,7 @@ namespace Console.Shared
                     if (c.Anchor == (AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right))
                         c.Size += ClientSize - before;
             }
-            else
+            else if (parent != null)
             {
                 parent.HandleCreated -= Parent_HandleCreated;
                 parent.HandleCreated += Parent_HandleCreated;

@@ -47,7 +47,8 @@ namespace Console
 
         private void frmMain_Load(object sender, EventArgs e)
         {
-            OpenLayout(_LayoutArg);
+            foreach (string name in (_LayoutArg ?? "").Split('|')) // several layouts: the panel menu duplicates to the others
+                OpenLayout(name);
             _PropertyManager?.ShowProperties(null);
             _Timer.Start();
         }

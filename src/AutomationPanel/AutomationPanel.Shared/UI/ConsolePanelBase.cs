@@ -16,6 +16,7 @@ namespace Console.Shared
     {
         private string _DisplayName = "";
         private bool _Selected;
+        private bool _ParentVisible = true;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -58,7 +59,16 @@ namespace Console.Shared
         DescriptionLocalized(typeof(Resources), "PanelParentVisibleDesc"),
         AutomationEnabled
         ]
-        public bool ParentVisible { get; set; } = true;
+        public bool ParentVisible
+        {
+            get { return _ParentVisible; }
+            set
+            {
+                _ParentVisible = value;
+                if (ParentForm != null)
+                    ParentForm.Visible = value; // the hosting window (LayoutForm.ShowInvisiblePanels shows it again)
+            }
+        }
 
         [
         ConsoleBrowsable(true, false),
@@ -115,7 +125,7 @@ namespace Console.Shared
         [Browsable(false)]
         public IAutomationSupport AutomationParent { get; set; }
 
-        /// <summary>Design-mode selection; the hosting window redraws its border.</summary>
+        /// <summary>Design-mode selection; the hosting window redraws its border (and its frame, where ChildForm.NCPaint marks the selection).</summary>
         [Browsable(false)]
         public bool Selected
         {
@@ -124,6 +134,7 @@ namespace Console.Shared
             {
                 _Selected = value;
                 ParentForm?.Invalidate();
+                (ParentForm as ChildForm)?.ForceRedrawFrame();
             }
         }
 

@@ -231,5 +231,141 @@ namespace AutomationPanel.Tests
                 Assert.Equal(Panel(lf, "P3").Panel, main.Controls.OfType<PropertyManager>().Single().SelectedObjects.Single());
             });
         }
+
+        /// <summary>A borderless layout on circuit Cct2 with a red wallpaper and a maximum size: A and B in group G1, Hidden (G2) invisible.</summary>
+        private static void WriteSpecial()
+        {
+            Directory.CreateDirectory(Path.Combine(TestSupport.Dir, "Art"));
+            using (Bitmap red = new Bitmap(8, 8))
+            {
+                using (Graphics g = Graphics.FromImage(red))
+                    g.Clear(Color.Red);
+                red.Save(Path.Combine(TestSupport.Dir, "Art", "red.png"), System.Drawing.Imaging.ImageFormat.Png);
+            }
+            Write("Special", "<CircuitID>Cct2</CircuitID><WallpaperFile>$SUPPORTDIR\\Art\\red.png</WallpaperFile><WallpaperSizeMode>Stretch</WallpaperSizeMode>" +
+                "<ShowPanelBorder>False</ShowPanelBorder><MaxSize>500, 300</MaxSize>",
+                "A", 10, 10, 200, 120, true, "G1", "B", 220, 10, 200, 120, true, "G1", "Hidden", 10, 150, 200, 120, false, "G2");
+        }
+
+        [Fact]
+        public void SpecialLayoutShowsInvisiblePanelsGroupsByMailslotCircuitWallpaperAndNoBordersAtRunTime()
+        {
+            WriteSpecial();
+            Open("Special", false, (main, lf) =>
+            {
+                ChildForm a = Panel(lf, "A"), b = Panel(lf, "B"), hidden = Panel(lf, "Hidden");
+                Assert.Equal("Special (Cct2)", lf.Text);
+                lf.SetCircuit("Cct1");
+                Assert.Equal("Special (Cct1)", lf.Text);
+                Assert.Equal(RaldeMex.GetCircuitIndex("Cct1"), ((ConsolePanelBase)a.Panel).CircuitIndex);
+                Assert.Equal(Color.Red.ToArgb(), ((Bitmap)lf.BackgroundImage).GetPixel(4, 4).ToArgb());
+                Assert.Equal(ImageLayout.Stretch, lf.WallpaperSizeMode);
+                Assert.All(lf.Panels, cf => Assert.Equal(FormBorderStyle.None, cf.FormBorderStyle));
+                Assert.False(lf.CheckAddPanel(false)); // no new panels in a borderless layout at run time
+
+                Assert.Equal(new[] { true, true, false }, new[] { a.Visible, b.Visible, hidden.Visible });
+                Click(lf, "menuShowInvisiblePanels");
+                Assert.True(hidden.Visible);
+                Click(lf, "menuShowInvisiblePanels");
+                Assert.False(hidden.Visible);
+
+                Mailbox.Send("test", Mailbox.MAILSLOT_NAME, "$HIDEGROUP;G1");
+                Mailbox.Send("test", Mailbox.MAILSLOT_NAME, "$SHOWGROUP;g2");
+                main.UpdateLayouts();
+                Assert.Equal(new[] { false, false, true }, new[] { a.Visible, b.Visible, hidden.Visible });
+                Assert.Same(lf, hidden.Parent);
+            });
+        }
+
+        [Fact]
+        public void MaxSizeIsHatchedInDesignMode()
+        {
+            WriteSpecial();
+            Open("Special", true, (main, lf) =>
+            {
+                lf.ShowSnapGrid = false;
+                using (Bitmap shot = new Bitmap(lf.ClientSize.Width, lf.ClientSize.Height))
+                {
+                    lf.DrawToBitmap(shot, new Rectangle(Point.Empty, shot.Size));
+                    Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(480, 280).ToArgb());
+                    Assert.Contains(shot.GetPixel(520, 320).ToArgb(), new[] { Color.Black.ToArgb(), Color.Gray.ToArgb() });
+                }
+            });
+        }
+
+        [Theory]
+        [InlineData("", false)]
+        [InlineData("Operators", true)] // the user's group (channel GroupName) may manage this layout's panels
+        public void RefusedManagePanelsFixesThePanelsAndNotifiesUnlessTheUsersGroupMayModify(string Group, bool Allowed)
+        {
+            string permissions = Path.Combine(TestSupport.Dir, "Permissions.ini");
+            File.WriteAllText(permissions, "[Menus]\nAP: Manage Panels=deny\nAP: All Tasks=deny\n");
+            Write("Perm", "<ShowPanelBorder>True</ShowPanelBorder><ModifyPropertiesGroup>" + Group + "</ModifyPropertiesGroup>",
+                "P1", 10, 10, 200, 120, true, "", "P2", 300, 40, 200, 120, true, "");
+            try
+            {
+                Mailbox.Receive("softpanel");
+                Open("Perm", false, (main, lf) =>
+                {
+                    ChildForm p1 = Panel(lf, "P1");
+                    Assert.Equal(Allowed, lf.HasPermission("AP: Manage Panels"));
+                    Assert.Equal(Allowed ? FormBorderStyle.Sizable : FormBorderStyle.FixedDialog, p1.FormBorderStyle);
+
+                    // a drag of the caption: the window answers the hit test, Mono's window manager moves it only on the caption
+                    Point grab = p1.PointToScreen(new Point(60, -8));
+                    object[] hit = { Message.Create(p1.Handle, 0x84 /*WM_NCHITTEST*/, IntPtr.Zero, (IntPtr)(grab.X | (grab.Y << 16))) };
+                    Cursor.Position = grab;
+                    typeof(Control).GetMethod("WndProc", Hidden).Invoke(p1, hit);
+                    Send(p1, 0xA1, ((Message)hit[0]).Result.ToInt32(), grab);
+                    Cursor.Position = grab + new Size(40, 30);
+                    Send(p1, 0x200, 1, Point.Empty);
+                    Send(p1, 0x202, 0, Point.Empty);
+                    Assert.Equal(Allowed ? new Point(50, 40) : new Point(10, 10), p1.Location);
+
+                    Panel(lf, "P2").Close();
+                    Assert.Equal(Allowed ? 1 : 2, lf.Panels.Count);
+                    Assert.Equal(Allowed, lf.CheckAddPanel(true));
+                    Assert.Equal(Allowed ? new string[0] : new[] { "$NOTIFY;LEVEL=3;TEXT=You are not authorized to use AP: Manage Panels." },
+                        Mailbox.Receive("softpanel").Select(m => m.Value));
+                });
+            }
+            finally
+            {
+                File.Delete(permissions);
+            }
+        }
+
+        [Fact]
+        public void EditLayoutStartsTheEditorClosingAsksOnlyWhenChangedAndANewLayoutIsSavedUnderItsName()
+        {
+            WriteEdit();
+            string fresh = Path.Combine(TestSupport.Dir, "Layouts", "Fresh.layout");
+            File.Delete(fresh);
+            Open("Fresh|Edit", false, (main, edit) =>
+            {
+                Assert.False(edit.IsDirty);
+                Click(edit, "menuEditLayout");
+                var editor = (System.Diagnostics.Process)typeof(SolutionBuilderLock).GetField("_Editor", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                try
+                {
+                    Assert.EndsWith("Edit.layout\" /design", editor.StartInfo.Arguments);
+                    Assert.False(edit.HasPermission("AP: Manage Panels")); // while the editor has it
+                }
+                finally
+                {
+                    editor.Kill();
+                    editor.WaitForExit();
+                }
+                edit.Close(); // unchanged: no question
+                Assert.Equal(1, main.Layouts.Count);
+
+                LayoutForm lf = main.Layouts.Single();
+                Assert.Equal("", lf.FileName);
+                lf.DisplayName = "Fresh";
+                Assert.True(lf.Save());
+                Assert.Equal("Fresh", lf.FileName);
+                Assert.Contains("<DisplayName>Fresh</DisplayName>", File.ReadAllText(fresh));
+            });
+        }
     }
 }

@@ -6,7 +6,8 @@ using DevExpress.XtraEditors;
 
 namespace Console.Shared
 {
-    /// <summary>Base of the panel window (ChildForm): the Win32 message numbers it handles and its ContextMenu event.</summary>
+    /// <summary>Base of the panel window (ChildForm): the Win32 message numbers it handles, its ContextMenu event, and under
+    /// Mono what a Windows child window does by itself (the move loop's messages, its window, its layout).</summary>
     public class BaseForm : XtraForm
     {
         protected const int HTCAPTION = 2;

@@ -203,7 +203,7 @@ namespace Console
 
         public bool IsPanelToHide(string PanelType)
         {
-            return IsListed("HidePanels", PanelType);
+            return IsListed("HiddenPanels", PanelType);
         }
 
         public bool IsPropertyToHide(string TypeName, string PropertyName, object[] Objects)

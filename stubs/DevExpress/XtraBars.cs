@@ -278,6 +278,7 @@ namespace DevExpress.XtraBars
         private static readonly ConditionalWeakTable<Control, object> Hooked = new ConditionalWeakTable<Control, object>();
         private BarAndDockingController controller;
         private BarManagerProperties properties;
+        private Control form;
 
         public BarManager() { }
 
@@ -289,7 +290,16 @@ namespace DevExpress.XtraBars
         public Bars Bars { get; } = new Bars();
         public BarDockControls DockControls { get; } = new BarDockControls();
         public DockManager DockManager { get; set; }
-        public Control Form { get; set; }
+        public Control Form
+        {
+            get => form;
+            set
+            {
+                form = value;
+                ShortcutFilter.Add(this);
+            }
+        }
+
         public BarManagerItems Items { get; } = new BarManagerItems();
         public Bar MainMenu { get; set; }
         public int MaxItemId { get; set; }
@@ -357,6 +367,59 @@ namespace DevExpress.XtraBars
                     return;
                 }
             }
+        }
+    }
+
+    /// <summary>Fires the items' shortcuts, as DevExpress does for the items of a manager's form.</summary>
+    internal sealed class ShortcutFilter : IMessageFilter
+    {
+        private static readonly List<WeakReference<BarManager>> Managers = new List<WeakReference<BarManager>>();
+        private static bool added;
+
+        internal static void Add(BarManager manager)
+        {
+            Managers.Add(new WeakReference<BarManager>(manager));
+            if (!added)
+            {
+                added = true;
+                Application.AddMessageFilter(new ShortcutFilter());
+            }
+        }
+
+        public bool PreFilterMessage(ref Message m)
+        {
+            if (m.Msg != 0x100 && m.Msg != 0x104) // WM_KEYDOWN, WM_SYSKEYDOWN
+            {
+                return false;
+            }
+            Keys keys = ((Keys)(int)m.WParam & Keys.KeyCode) | Control.ModifierKeys;
+            Control target = Control.FromChildHandle(m.HWnd);
+            Managers.RemoveAll(r => !r.TryGetTarget(out _));
+            foreach (WeakReference<BarManager> reference in Managers.ToArray())
+            {
+                BarManager manager;
+                reference.TryGetTarget(out manager);
+                Control form = manager?.Form;
+                if (form == null || !form.Visible)
+                {
+                    continue;
+                }
+                // the manager's form holds the focus, or (with no focus anywhere) is the active MDI child
+                bool active = target != null ? form == target || form.Contains(target) : (form as Form)?.MdiParent?.ActiveMdiChild == form;
+                if (!active)
+                {
+                    continue;
+                }
+                foreach (BarItem item in manager.Items.List)
+                {
+                    if (item.ItemShortcut != null && item.ItemShortcut.Key == keys && item.Enabled && item.Visibility != BarItemVisibility.Never)
+                    {
+                        item.OnClick(); // once: the message goes no further
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
     }
 

@@ -68,6 +68,63 @@ namespace DevExpress.XtraEditors
                 }
             }
         }
+
+        /// <summary>Draws the form with its child windows as they are on screen, as Windows does (Mono's draws the form alone).</summary>
+        public new void DrawToBitmap(Bitmap bitmap, Rectangle targetBounds)
+        {
+            base.DrawToBitmap(bitmap, targetBounds);
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                g.IntersectClip(targetBounds);
+                g.TranslateTransform(targetBounds.X, targetBounds.Y);
+                DrawChildren(this, g);
+            }
+        }
+
+        private void DrawChildren(Control parent, Graphics g)
+        {
+            for (int i = parent.Controls.Count - 1; i >= 0; i--) // the bottom of the z-order first
+            {
+                Control child = parent.Controls[i];
+                if (!child.Visible || !child.IsHandleCreated)
+                {
+                    continue;
+                }
+                Point origin = parent.PointToClient(child.PointToScreen(Point.Empty)); // its client area, inside any border
+                var client = new Rectangle(Point.Empty, child.ClientSize);
+                DrawFrame(child, g, new Rectangle(origin, child.ClientSize));
+                var state = g.Save();
+                g.TranslateTransform(origin.X, origin.Y);
+                g.IntersectClip(client);
+                var e = new PaintEventArgs(g, client);
+                InvokePaintBackground(child, e);
+                InvokePaint(child, e);
+                DrawChildren(child, g);
+                g.Restore(state);
+            }
+        }
+
+        /// <summary>A child's border (and a form's caption) around its client area, drawn plainly.</summary>
+        private static void DrawFrame(Control child, Graphics g, Rectangle client)
+        {
+            Rectangle bounds = child.Bounds;
+            if (bounds == client)
+            {
+                return;
+            }
+            using (var frame = new Region(bounds))
+            {
+                frame.Exclude(client);
+                g.FillRegion(SystemBrushes.ControlDark, frame);
+            }
+            int border = client.Left - bounds.Left;
+            if (child is Form && client.Top - bounds.Top > border)
+            {
+                var caption = Rectangle.FromLTRB(client.Left, bounds.Top + border, client.Right, client.Top - border);
+                g.FillRectangle(SystemBrushes.ActiveCaption, caption);
+                TextRenderer.DrawText(g, child.Text, SystemFonts.CaptionFont, caption, SystemColors.ActiveCaptionText, TextFormatFlags.Left | TextFormatFlags.VerticalCenter);
+            }
+        }
     }
 
     public class FormIconOptions

@@ -9,7 +9,8 @@
  *   Permissions.ini, sections [Menus] and [Applications] with "name=allow|deny"
  *   lines (a bare "name" line also denies; "*" is the default of the section;
  *   applications match by full path or file name); [Users] lists user names.
- *   No file (or no entry): everything allowed.
+ *   No file (or no entry): everything allowed, but for an "All Tasks" name,
+ *   which the file must allow by its own line or by "*".
  * - LogCreate/LogWrite/LogSetMode/LogDestroy: lines "time<TAB>type<TAB>text"
  *   appended to $SUPPORTDIR/Logs/<title>.log; mode 0 pauses a log.
  * - FindSupportFiles_* / _FindSupportFile: files under $SUPPORTDIR\<SubDir>
@@ -180,8 +181,10 @@ static int allowed(const char *section, const char *a, const char *b)
         ap_ini(ini, section, "*", v, sizeof v)) {
         static const char *no[] = { "", "deny", "denied", "no", "false", "0", "off", "refuse", "refused" };
         for (int i = 0; i < 9; i++) if (!strcasecmp(ap_trim(v), no[i])) return 0;
+        return 1;
     }
-    return 1;
+    struct stat st; /* an "All Tasks" right is given only to those it is assigned to: unlisted, it is refused */
+    return !(a && strstr(a, "All Tasks") && stat(ini, &st) == 0);
 }
 EXPORT int CheckMenuSecurity(const char *item) { return allowed("Menus", item, NULL); }
 EXPORT int CheckApplicationSecurity(const char *file)

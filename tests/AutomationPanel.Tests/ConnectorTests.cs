@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
+using System.Drawing.Design;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -106,6 +108,28 @@ namespace AutomationPanel.Tests
         }
 
         [Fact]
+        public void ASelectedConnectorsGroupAndImageFileAreEditedInThePropertyManagerUndoneAndSaved()
+        {
+            InDesignMode((main, lf) =>
+            {
+                var image = Add<CD.CDImage>(lf, "btnAddImage", 400, 400);
+                Drag(lf, 400, 500, 400, 500);
+                var grid = main.Controls.OfType<Console.Shared.PropertyManager>().Single().propertyGridControl1;
+                Assert.IsType<FilePathEditor>(TypeDescriptor.GetProperties(image)["ImageFile"].GetEditor(typeof(UITypeEditor)));
+                foreach (var edit in new[] { ("ImageFile", @"$SUPPORTDIR\logo.png"), ("GroupID", "Pics") })
+                {
+                    var row = grid.GetRowByFieldName(edit.Item1);
+                    Assert.True(row.Visible);
+                    grid.FocusedRow = row;
+                    grid.SetCellValue(row, 0, edit.Item2);
+                }
+                Assert.Contains(@"File=""$SUPPORTDIR\logo.png"" Group=""Pics""", Xml(lf.Connectors));
+                main.UndoManager.UndoRedo(true);
+                Assert.Equal("", image.GroupID);
+            });
+        }
+
+        [Fact]
         public void AnEndDroppedOnAPanelHandleConnectsUndoesAndFollowsThePanel()
         {
             InDesignMode((main, lf) =>
@@ -162,6 +186,7 @@ namespace AutomationPanel.Tests
                 lf.Save(path);
 
                 LayoutForm read = main.OpenLayout(path);
+                File.Delete(path); // it loads on startup, as Engine does
                 Assert.Equal(Xml(lf.Connectors), Xml(read.Connectors));
                 Assert.Equal(5, read.Connectors.ItemCount);
                 Assert.Contains(End(read.Connectors.Items[0]).Master, read.Panels[0].ConnectorHandles);

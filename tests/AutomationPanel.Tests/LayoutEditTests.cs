@@ -201,6 +201,56 @@ namespace AutomationPanel.Tests
         }
 
         [Fact]
+        public void AGridEditMarksTheLayoutChangedIsSavedAndIsUndoneInOrderWithTheLayoutEdits()
+        {
+            WriteEdit();
+            Open("Edit", true, (main, lf) =>
+            {
+                PropertyManager pm = main.Controls.OfType<PropertyManager>().Single();
+                Band(lf, 5, 5, 220, 140);
+                var row = pm.propertyGridControl1.GetRowByFieldName("DisplayName");
+                pm.propertyGridControl1.FocusedRow = row;
+                pm.propertyGridControl1.SetCellValue(row, 0, "Motor");
+                Assert.True(lf.IsDirty);
+                Band(lf, 290, 30, 510, 170);
+                Click(lf, "menuRemove");
+
+                Click(lf, "menuUndo");
+                Assert.Equal(new[] { "Motor", "P2", "P3" }, lf.Panels.Select(cf => ((ConsolePanelBase)cf.Panel).DisplayName).OrderBy(n => n));
+                Click(lf, "menuUndo");
+                Assert.Equal("P1", ((ConsolePanelBase)Panel(lf, "P1").Panel).DisplayName);
+                Assert.False(lf.IsDirty);
+                Click(lf, "menuRedo");
+                Assert.True(lf.Save());
+                Assert.Contains("<DisplayName>Motor</DisplayName>", File.ReadAllText(Path.Combine(TestSupport.Dir, "Layouts", "Edit.layout")));
+            });
+        }
+
+        [Fact]
+        public void CtrlZRightAfterTheMenusDeleteBringsThePanelBack()
+        {
+            WriteEdit();
+            Open("Edit", true, (main, lf) =>
+            {
+                Band(lf, 290, 30, 510, 170);
+                Panel(lf, "P2").Panel.Focus();
+                Click(lf, "menuRemove"); // the deleted panel had the focus
+                Assert.Equal(2, lf.Panels.Count);
+
+                // the keys as the user types them, through the program's message loop
+                ApplicationContext loop = new ApplicationContext();
+                Timer timer = new Timer { Interval = 100 };
+                int ticks = 0;
+                timer.Tick += (s, e) => { if (++ticks > 50 || lf.Panels.Count == 3) loop.ExitThread(); };
+                timer.Start();
+                System.Diagnostics.Process.Start("xdotool", "key ctrl+z");
+                Application.Run(loop);
+                timer.Dispose();
+                Assert.Equal(3, lf.Panels.Count);
+            });
+        }
+
+        [Fact]
         public void PanelMenuRenamesInPlaceDuplicatesToTheOtherLayoutAndShowsTheProperties()
         {
             WriteEdit();
@@ -299,7 +349,7 @@ namespace AutomationPanel.Tests
         public void RefusedManagePanelsFixesThePanelsAndNotifiesUnlessTheUsersGroupMayModify(string Group, bool Allowed)
         {
             string permissions = Path.Combine(TestSupport.Dir, "Permissions.ini");
-            File.WriteAllText(permissions, "[Menus]\nAP: Manage Panels=deny\nAP: All Tasks=deny\n");
+            File.WriteAllText(permissions, "[Menus]\nAP: Manage Panels=deny\n"); // a single deny: "AP: All Tasks" is not granted unless listed
             Write("Perm", "<ShowPanelBorder>True</ShowPanelBorder><ModifyPropertiesGroup>" + Group + "</ModifyPropertiesGroup>",
                 "P1", 10, 10, 200, 120, true, "", "P2", 300, 40, 200, 120, true, "");
             try

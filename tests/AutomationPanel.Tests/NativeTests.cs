@@ -246,7 +246,7 @@ namespace AutomationPanel.Tests
                 Assert.Equal("$NOTIFY;LEVEL=3;TEXT=" + string.Format(Resources.ResourceManager.GetString("SecurityAlert_Not_Authorized"), "Edit Layout"),
                     Mailbox.Receive("softpanel").Single().Value);
                 File.WriteAllText(file, "[Menus]\nEdit Layout=deny\n");
-                Assert.True(SecurityHelper.CheckMenu("Edit Layout", false));   // "AP: All Tasks" still allowed
+                Assert.False(SecurityHelper.CheckMenu("Edit Layout", false));  // an unlisted "AP: All Tasks" is not granted
             }
             finally
             {

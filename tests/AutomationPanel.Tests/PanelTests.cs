@@ -80,6 +80,7 @@ namespace AutomationPanel.Tests
                     Assert.True(File.Exists(Path.Combine(TestSupport.Dir, "Layouts", "Saved.layout.png")));
 
                     LayoutForm copy = main.OpenLayout("Saved");
+                    File.Delete(Path.Combine(TestSupport.Dir, "Layouts", "Saved.layout")); // it loads on startup, as Engine does
                     TestSupport.Pump();
                     System.Func<LayoutForm, string> describe = l => string.Join("|", l.Panels.Select(cf =>
                     {

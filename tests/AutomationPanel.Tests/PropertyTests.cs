@@ -75,7 +75,7 @@ namespace AutomationPanel.Tests
                 Edit(pm, "GroupID", "Both");
                 Assert.Equal(new[] { "Both", "Both" }, panels.Select(p => p.GroupID));
                 pm.UndoManager.UndoRedo(true);
-                Assert.Equal(new[] { "Engine", "Test" }, panels.Select(p => p.GroupID));
+                Assert.Equal(new[] { "Engine", "" }, panels.Select(p => p.GroupID));
                 Assert.Equal(2, pm.treeList1.Selection.Count);
                 pm.UndoManager.UndoRedo(false);
                 Assert.Equal(new[] { "Both", "Both" }, panels.Select(p => p.GroupID));

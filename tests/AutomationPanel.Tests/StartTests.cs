@@ -34,6 +34,57 @@ namespace AutomationPanel.Tests
         }
 
         [Fact]
+        public void WithNoLayoutNamedTheLayoutsThatLoadOnStartupOpenWithTheDefaultOne()
+        {
+            string dir = Path.Combine(TestSupport.Dir, "Layouts");
+            File.WriteAllText(Path.Combine(dir, "AtStart.layout"), "<Layout><LoadOnStartup>True</LoadOnStartup><Panels /></Layout>");
+            File.WriteAllText(Path.Combine(dir, "NotAtStart.layout"), "<Layout><LoadOnStartup>False</LoadOnStartup><Panels /></Layout>");
+            try
+            {
+                TestSupport.Ui(() =>
+                {
+                    using (frmMain main = new frmMain(null))
+                    {
+                        main.Show();
+                        TestSupport.Pump();
+                        Assert.Equal(new[] { "AtStart", "Engine" }, main.Layouts.Select(lf => lf.FileName));
+                    }
+                });
+            }
+            finally
+            {
+                File.Delete(Path.Combine(dir, "AtStart.layout"));
+                File.Delete(Path.Combine(dir, "NotAtStart.layout"));
+            }
+        }
+
+        [Fact]
+        public void ThePerformanceLogIsWrittenToTheSolutionsLogsFolderWithTheTotal()
+        {
+            AppInfo.PerfLogEnabled = true;
+            try
+            {
+                TestSupport.Ui(() =>
+                {
+                    using (frmMain main = new frmMain(null))
+                    {
+                        main.Show();
+                        TestSupport.Pump();
+                        main.UpdateLayouts();
+                    }
+                });
+                PerfLog.Write("test.perf.log");
+                string[] lines = File.ReadAllLines(Path.Combine(TestSupport.Dir, "Logs", "test.perf.log"));
+                Assert.StartsWith("Total\t", lines[1]);
+                Assert.Contains(lines, l => l.StartsWith("panel.console.panels.tilepanel\t"));
+            }
+            finally
+            {
+                AppInfo.PerfLogEnabled = false;
+            }
+        }
+
+        [Fact]
         public void TheMailslotHandsGroupsToTheLayoutsAndAnswersGetItemProperty()
         {
             TestSupport.Ui(() =>

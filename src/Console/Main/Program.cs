@@ -33,6 +33,7 @@ namespace Console
 
             Application.Run(new frmMain(layout));
             AutomatedProperties.LeakCheck(new MsgLog());
+            PerfLog.Write();
         }
     }
 }

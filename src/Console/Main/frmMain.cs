@@ -30,7 +30,6 @@ namespace Console
             IsMdiContainer = true;
             Size = new Size(1100, 760);
             ReadOnly = INI.ReadBOOL("ReadOnly", false);
-            UndoManager = AppInfo.DesignMode ? new UndoManager() : null;
             if (AppInfo.DesignMode)
             {
                 _PropertyManager = new PropertyManager(this) { Dock = DockStyle.Right, Width = 340, _ap = this };
@@ -47,10 +46,33 @@ namespace Console
 
         private void frmMain_Load(object sender, EventArgs e)
         {
-            foreach (string name in (_LayoutArg ?? "").Split('|')) // several layouts: the panel menu duplicates to the others
+            foreach (string name in string.IsNullOrEmpty(_LayoutArg) ? StartupLayouts() : _LayoutArg.Split('|')) // several layouts: the panel menu duplicates to the others
                 OpenLayout(name);
             _PropertyManager?.ShowProperties(null);
             _Timer.Start();
+        }
+
+        /// <summary>With no layout named: the solution's layouts that load on startup and the default layout, else "" (a new empty one).</summary>
+        private static string[] StartupLayouts()
+        {
+            string dir = Path.Combine(INI.SupportDir, "Layouts");
+            string def = LayoutForm.ReadWriteDefaultLayout(true, INI.SupportDir);
+            string[] files = Directory.Exists(dir) ? Directory.GetFiles(dir, "*.layout").OrderBy(f => f, StringComparer.OrdinalIgnoreCase).Where(f => f == def || LoadsOnStartup(f)).ToArray() : new string[0];
+            return files.Length > 0 ? files : new[] { "" };
+        }
+
+        private static bool LoadsOnStartup(string FilePath)
+        {
+            try
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.Load(FilePath);
+                return string.Equals(doc.SelectSingleNode("Layout/LoadOnStartup")?.InnerText, "true", StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         /// <summary>Opens the layout named (or the file given), else the default layout, else a new empty one.</summary>
@@ -124,7 +146,8 @@ namespace Console
 
         public bool ReadOnly { get; }
 
-        public UndoManager UndoManager { get; }
+        /// <summary>In design mode the docked PropertyManager's: layout and grid edits are undone in order and mark the layout changed.</summary>
+        public UndoManager UndoManager => _PropertyManager?.UndoManager;
 
         public bool CanAddPanel(string PanelType, bool ShowAlert)
         {

@@ -165,7 +165,7 @@ namespace Console
                 sFileName = string.Format("{0}_{1}.perf.log", Assembly.GetEntryAssembly().GetName().Name, td.ToString("_yyyy_MM_dd_HHmmss"));
             }
 
-            StreamWriter w = new StreamWriter(INI.Read("Dummy", @"$SUPPORTDIR\logs\" + sFileName, ""));
+            StreamWriter w = new StreamWriter(INI.Read("Dummy", @"$SUPPORTDIR\Logs\" + sFileName, ""));
 
 
 			w.WriteLine("Name\tElapsed (ms)\tElapsed (%)\tScan_avg (us)\tScan_min (us)\tScan_max (us)");

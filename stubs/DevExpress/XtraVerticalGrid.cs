@@ -210,6 +210,7 @@ namespace DevExpress.XtraVerticalGrid
                 BuildRows();
                 AddHiders();
                 grid.SelectedObjects = selectedObjects;
+                SetFocusedRow(RowOf(grid.SelectedGridItem)); // the row the grid shows selected is focused for the new objects
             }
         }
 

@@ -237,7 +237,9 @@ namespace AutomationPanel.Tests
                 Click(lf, "menuRemove"); // the deleted panel had the focus
                 Assert.Equal(2, lf.Panels.Count);
 
-                // the keys as the user types them, through the program's message loop
+                // the keys as the user types them, through the program's message loop (without the update timer: the
+                // automated properties of earlier tests' run-time layouts are still registered)
+                ((Timer)typeof(frmMain).GetField("_Timer", Hidden).GetValue(main)).Stop();
                 ApplicationContext loop = new ApplicationContext();
                 Timer timer = new Timer { Interval = 100 };
                 int ticks = 0;

@@ -243,7 +243,8 @@ namespace AutomationPanel.Tests
                 ApplicationContext loop = new ApplicationContext();
                 Timer timer = new Timer { Interval = 100 };
                 int ticks = 0;
-                timer.Tick += (s, e) => { if (++ticks > 50 || lf.Panels.Count == 3) loop.ExitThread(); };
+                timer.Tick += (s, e) => { if (++ticks > 50 || lf.Panels.Count == 3) { loop.MainForm = main; loop.ExitThread(); } };
+                // (the form: Mono posts the loop's end to its thread, else to the thread that first used WinForms)
                 timer.Start();
                 System.Diagnostics.Process.Start("xdotool", "key ctrl+z");
                 Application.Run(loop);

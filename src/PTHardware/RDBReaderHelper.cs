@@ -196,17 +196,17 @@ namespace Console.Shared
 
         public int AddHandle(int Handle, bool ReuseDuplicates = true)
         {
-            if (ReuseDuplicates)
-            {
-                int iindex = aHandles.IndexOf(Handle);
-
-                if (iindex >= 0)
-                    return iindex;
-            }
-
             int i = -1;
             lock (aHandles)  //lock this function
             {
+                if (ReuseDuplicates)
+                {
+                    int iindex = aHandles.IndexOf(Handle);
+
+                    if (iindex >= 0)
+                        return iindex;
+                }
+
                 aHandles.Add(Handle);
                 i = aHandles.Count - 1;
 
@@ -222,6 +222,7 @@ namespace Console.Shared
             lock (aHandles)
             {
                 aHandles.Clear();
+                Free();
             }
         }
 
@@ -403,7 +404,10 @@ namespace Console.Shared
 
         public unsafe float GetValue(int Index)
         {
-            return (IntPtr.Zero == pValues) ? 0 : *((float*)pValues + Index);
+            lock (aHandles)
+            {
+                return (IntPtr.Zero == pValues) ? 0 : *((float*)pValues + Index);
+            }
         }
 
         public override object Value(int Index)
@@ -424,7 +428,10 @@ namespace Console.Shared
 
         public unsafe int GetValue(int Index)
         {
-            return (IntPtr.Zero == pValues) ? 0 : *((Int32*)pValues + Index);
+            lock (aHandles)
+            {
+                return (IntPtr.Zero == pValues) ? 0 : *((Int32*)pValues + Index);
+            }
         }
 
         public override object Value(int Index)
@@ -446,7 +453,10 @@ namespace Console.Shared
 
         public unsafe Int16 GetValue(int Index)
         {
-            return (Int16)((IntPtr.Zero != pValues) ? *((Int32*)pValues + Index) : 0);
+            lock (aHandles)
+            {
+                return (Int16)((IntPtr.Zero != pValues) ? *((Int32*)pValues + Index) : 0);
+            }
         }
 
         public override object Value(int Index)
@@ -544,7 +554,8 @@ namespace Console.Shared
         public override void Free()
         {
             base.Free();
-            _FixedValues.Clear();
+            if (0 == aHandles.Count)
+                _FixedValues.Clear();
             _InitFixed = true;
         }
 
@@ -558,6 +569,7 @@ namespace Console.Shared
 
         protected override int ReadManyInternal()
         {
+            int rc = 0;
             for (int iIndex = 0; iIndex < Handles.Length; iIndex++)
             {
                 int iHandle = Handles[iIndex];
@@ -568,8 +580,11 @@ namespace Console.Shared
                     if (-1 != iHandle)
                     {
                         short nRead = 0;
-                        RDB.RDBRead(iHandle, ref dValue, ref nRead, (short)sizeof(double));
-                        *pdValue = dValue;
+                        short nReadRc = RDB.RDBRead(iHandle, ref dValue, ref nRead, (short)sizeof(double));
+                        if (0 == nReadRc)
+                            *pdValue = dValue;
+                        else
+                            rc = nReadRc;
                     }
                     else if (_InitFixed)
                     {
@@ -583,7 +598,7 @@ namespace Console.Shared
 
             _InitFixed = false;
 
-            return Handles.Length;
+            return rc;
         }
     }
 

@@ -77,6 +77,18 @@ namespace AutomationPanel.Tests
         }
 
         [Theory]
+        [InlineData("vsCctStatus[2]", true, 2, "vsCctStatus")]
+        [InlineData("vsCctStatus", false, -1, "vsCctStatus")]
+        public void IndexedChannelNameGivesItsIndexAndItsBareName(string name, bool indexed, int index, string bare)
+        {
+            int i = -1;
+            Assert.Equal(indexed, RDB.RDBParseIndexedName(name, ref i, true));
+            Assert.Equal(index, i);
+            Assert.Equal(indexed, RDB.RDBParseIndexedName(ref name, true));
+            Assert.Equal(bare, name);
+        }
+
+        [Theory]
         [InlineData("vsSysSchName", "Cooldown.sc2")]
         [InlineData("vsCctStatus[2]", "Running")]
         [InlineData("vsOperatorNote", null)]
@@ -156,6 +168,13 @@ namespace AutomationPanel.Tests
                 speed.Write(850.0);
             }
             Assert.Null(RealtimeValue.Create("voNoSuchChannel"));
+
+            RDBLimitChannelReader limits = (RDBLimitChannelReader)RDBReaderHelper.Create(RDB.FieldType.VOA_LIMIT_TYPE);
+            int lo = limits.AddFixedValue(600);
+            limits.ReadMany();
+            int hi = limits.AddFixedValue(6000);
+            limits.ReadMany();
+            Assert.Equal(new object[] { 600.0, 6000.0 }, new[] { limits.Value(lo), limits.Value(hi) });
         }
 
         [Fact]

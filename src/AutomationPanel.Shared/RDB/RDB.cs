@@ -520,26 +520,22 @@ public struct RDB
       else if (FieldType.DOUBLE_TYPE == eType)
       {
         double dValue = 0.0;
-        double.TryParse(Value, out dValue);
-        err = RDBWriteDouble(rdbHandle, ref dValue);
+        err = double.TryParse(Value, out dValue) ? RDBWriteDouble(rdbHandle, ref dValue) : (short)-99;
       }
       else if (FieldType.FLOAT_TYPE == eType)
       {
         float fValue = 0.0f;
-        float.TryParse(Value, out fValue);
-        err = RDBWrite(rdbHandle, ref fValue, (short)(sizeof(float)));
+        err = float.TryParse(Value, out fValue) ? RDBWrite(rdbHandle, ref fValue, (short)(sizeof(float))) : (short)-99;
       }
       else if (FieldType.INT_TYPE == eType)
       {
         int iValue = 0;
-        int.TryParse(Value, out iValue);
-        err = RDBWrite(rdbHandle, ref iValue, (short)(sizeof(Int32)));
+        err = int.TryParse(Value, out iValue) ? RDBWrite(rdbHandle, ref iValue, (short)(sizeof(Int32))) : (short)-99;
       }
       else if (FieldType.INT16_TYPE == eType)
       {
         short sValue = 0;
-        short.TryParse(Value, out sValue);
-        err = RDBWrite(rdbHandle, ref sValue, (short)(sizeof(short)));
+        err = short.TryParse(Value, out sValue) ? RDBWrite(rdbHandle, ref sValue, (short)(sizeof(short))) : (short)-99;
       }
       else
       {
@@ -682,13 +678,14 @@ public struct RDB
     Int32 iBrace = psName.IndexOf("[");
     if (-1 == iBrace)
       return false;
+    string sName = psName;
     if (bModifyName)
       psName = psName.Substring(0, iBrace);
     if (null == piArrayIndex)
       return true;
-    Int32 iEndBrace = psName.IndexOf("]", iBrace);
+    Int32 iEndBrace = sName.IndexOf("]", iBrace);
     Int32 iArrIdx = 0;
-    if (!int.TryParse(psName.Substring(iBrace + 1, iEndBrace - iBrace - 1), out iArrIdx))
+    if (-1 == iEndBrace || !int.TryParse(sName.Substring(iBrace + 1, iEndBrace - iBrace - 1), out iArrIdx))
       return false;
     *piArrayIndex = iArrIdx;
     return true;

@@ -70,7 +70,7 @@ namespace Console.Shared
 		protected double _dEUmax = -1.0E+30;
 		public double DisplayValueMax => UnitsConvert(_dEUmax);
 		protected double _UnitsGain = (double)1.0f;
-		protected double _UnitsOffset = 1.0;
+		protected double _UnitsOffset = 0.0;
 		protected string _UnitsDefault = "";
 		protected string _UnitsDisplay = "";
 		protected string _NameDisplay = "";

@@ -29,6 +29,9 @@ namespace Console.Shared
                 {
                     MessageBox.Show(x.Message);
                 }
+                catch (UriFormatException)
+                {
+                }
             }
             else if (sMessage.StartsWith(@"\\") 
                     && sMessage.IndexOf(@"\mailslot\", StringComparison.OrdinalIgnoreCase) != -1)

@@ -66,6 +66,7 @@ namespace AutomationPanel.Tests
             Assert.True(MessageHelper.Send(@"\\.\mailslot\InfraTest>>$SHOWGROUP;2"));
             Assert.True(MessageHelper.Send(""));
             Assert.False(MessageHelper.Send(@"\\.\mailslot\InfraTest"));
+            Assert.False(MessageHelper.Send("http://cell7:99999/start"));
             Assert.Equal(new KeyValuePair<string, string>(AppInfo.Name, "$SHOWGROUP;2"), Mailbox.Receive(@"\\.\mailslot\infratest").Single());
             Assert.NotEqual(0, Mailbox.Send("me", @"\\cell7\mailslot\InfraTest", "x"));
             Assert.False(MessageHelper.Send(@"\\cell7\mailslot\InfraTest>>x"));

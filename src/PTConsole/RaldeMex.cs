@@ -155,7 +155,7 @@ namespace Console.Shared
             if (iDec != 0)
             {
                 int iDecimal = (int)((dValue - iHour * 3600 - iMin * 60 - iSec) * Math.Pow(10, iDec));
-                strValue = strValue + "." + iDecimal.ToString();
+                strValue = strValue + "." + iDecimal.ToString("D" + iDec);
             }
 
             return strValue;
@@ -274,8 +274,8 @@ namespace Console.Shared
                 if (srcType == "Virtual String")
                 {
                     RDB.RDBGetHandleRead(strChanName, "String Value", sb);
-                    dValue = System.Convert.ToDouble(sb.ToString());
-                    RDB.RDBGetHandleWrite(strDestChan, "Pending EU", (float)dValue);
+                    if (double.TryParse(sb.ToString(), out dValue))
+                        RDB.RDBGetHandleWrite(strDestChan, "Pending EU", (float)dValue);
                 }
                 else
                 {
@@ -490,7 +490,7 @@ namespace Console.Shared
                 string strLine = sr.ReadLine().Trim();
                 if (strLine.Length == 0)
                     continue;
-                string[] strRet = strLine.Split('=');
+                string[] strRet = strLine.Split(new char[] { '=' }, 2);
                 if (strRet.Length >= 2)
                 {
                     SetCircuitChannel(strRet[0], cidx, strRet[1]);

@@ -92,10 +92,14 @@ namespace AutomationPanel.Tests
             RaldeMex.SetCircuitChannel("vsTestName", 1, "12.5");
             RaldeMex.SetCircuitChanChan("voCellTemp", 2, "vsTestName[1]");
             Assert.Equal(12.5, Num("voCellTemp[2]"));
+            RaldeMex.SetCircuitChannel("vsTestName", 1, "Idle");
+            RaldeMex.SetCircuitChanChan("voCellTemp", 2, "vsTestName[1]");
+            Assert.Equal(12.5, Num("voCellTemp[2]"));
             RaldeMex.SetCircuitChannel("voCellTemp", 2, "22");
 
             Assert.Equal("01:02:05.5", RaldeMex.GetTimeFormat(3725.5, 1));
             Assert.Equal("00:00:59", RaldeMex.GetTimeFormat(59.9, 0));
+            Assert.Equal("00:00:01.05", RaldeMex.GetTimeFormat(1.05, 2));
         }
 
         [Fact]

@@ -108,24 +108,34 @@ namespace Console.Shared
 
             int ret = -1;
             Lock();
-
-            OnBeforeAdd();
-            ret = List.Add(value);
-            OnAdd(value);
-            if (listChangedHandler != null) 
-                listChangedHandler(this, new ListChangedEventArgs(ListChangedType.ItemAdded, ret));
-
-            Unlock();
+            try
+            {
+                OnBeforeAdd();
+                ret = List.Add(value);
+                OnAdd(value);
+                if (listChangedHandler != null) 
+                    listChangedHandler(this, new ListChangedEventArgs(ListChangedType.ItemAdded, ret));
+            }
+            finally
+            {
+                Unlock();
+            }
             return ret;
         }
 
         public void Clear()
         {
             Lock();
-            List.Clear();
-            if (listChangedHandler != null) 
-                listChangedHandler(this, new ListChangedEventArgs(ListChangedType.Reset, -1));
-            Unlock();
+            try
+            {
+                List.Clear();
+                if (listChangedHandler != null) 
+                    listChangedHandler(this, new ListChangedEventArgs(ListChangedType.Reset, -1));
+            }
+            finally
+            {
+                Unlock();
+            }
         }
 
         public bool Contains(object value)
@@ -172,10 +182,16 @@ namespace Console.Shared
         public void RemoveAt(int index)
         {
             Lock();
-            OnRemoveAt(index);
-            List.RemoveAt(index);
-            if (listChangedHandler != null) listChangedHandler(this, new ListChangedEventArgs(ListChangedType.ItemDeleted, index));
-            Unlock();
+            try
+            {
+                OnRemoveAt(index);
+                List.RemoveAt(index);
+                if (listChangedHandler != null) listChangedHandler(this, new ListChangedEventArgs(ListChangedType.ItemDeleted, index));
+            }
+            finally
+            {
+                Unlock();
+            }
         }
 
         public void Lock()
@@ -192,9 +208,14 @@ namespace Console.Shared
             get
             {
                 Lock();
-                object ret = index < Count ? List[index] : null;
-                Unlock();
-                return ret;
+                try
+                {
+                    return index < Count ? List[index] : null;
+                }
+                finally
+                {
+                    Unlock();
+                }
             }
             set { List[index] = value; }
         }

@@ -551,6 +551,12 @@ namespace AutomationPanel.Tests
             grid.Clear();
             Assert.Equal(0, grid.Count);
             Assert.Equal(new[] { "ItemAdded 0", "ItemAdded 1", "ItemDeleted 1", "Reset -1" }, changes.Skip(3));
+            Func<bool> free = () => System.Threading.Tasks.Task.Run(() => grid[0]).Wait(5000);
+            Assert.Throws<ArgumentOutOfRangeException>(() => grid.RemoveAt(0));
+            Assert.True(free());
+            grid.ListChanged += (s, e) => throw new InvalidOperationException();
+            Assert.Throws<InvalidOperationException>(() => grid.Add(m0));
+            Assert.True(free());
         }
 
         [Theory]

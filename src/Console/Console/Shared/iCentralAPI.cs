@@ -77,8 +77,15 @@ namespace Console.Shared
             if (type == null)
             {
                 type = Type.GetTypeFromProgID("iCentralAPI.TestData");
-                if (type != null)
-                    instance = Activator.CreateInstance(type);
+                try
+                {
+                    if (type != null)
+                        instance = Activator.CreateInstance(type);
+                }
+                catch (System.Exception)
+                {
+                    type = null;
+                }
             }
 
 
@@ -182,9 +189,12 @@ namespace Console.Shared
                     aArgs[3] = szValue;
                     aArgs[4] = strCmd;
                     aArgs[5] = strStatusChan;
-                    aArgs[6] = true;
+                    aArgs[6] = bCreateDB;
                     aArgs[7] = strStatus;
-                    object result = type.InvokeMember("iCentralWrite", System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance, null, instance, aArgs);
+                    System.Reflection.ParameterModifier pmStatus = new System.Reflection.ParameterModifier(iArgs);
+                    pmStatus[7] = true;
+                    object result = type.InvokeMember("iCentralWrite", System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.Instance, null, instance, aArgs, new[] { pmStatus }, null, null);
+                    strStatus = (string)aArgs[7];
                     if (!result.Equals(1))
                     {
                         szError = string.Format("Error: iCentralWrite failed. PartTracker={0}, Param={1}, Value={2}", strPartID, szParamID, szValue);
@@ -195,6 +205,7 @@ namespace Console.Shared
                 catch (System.Exception)
                 {
                     //silent error handling
+                    bRetVal = false;
                 }
             }
             srFlavor.Close();

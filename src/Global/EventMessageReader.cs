@@ -69,6 +69,10 @@ namespace Console.Shared
                     catch (EndOfStreamException)
                     {
                     }
+                    finally
+                    {
+                        sRead.Dispose();
+                    }
                     // Move the new to the top of the list.
                     Messages.InsertRange(0, tmp);
                 }

@@ -48,7 +48,7 @@ namespace Console.Shared
 
         public override void OnBeforeAdd()
         {
-            if (MaxCount == this.Count)
+            while (0 < this.Count && MaxCount <= this.Count)
             {
                 this.RemoveAt(0);
             }

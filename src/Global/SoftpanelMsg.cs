@@ -130,7 +130,7 @@ namespace Console.Shared
         {
             base.Parse();
 
-            string sMsg = _msg.ToUpper();
+            string sMsg = _msg.ToUpperInvariant();
 
             if (sMsg.Contains("HIGH LIMIT ON") || sMsg.Contains("LOW LIMIT ON") || sMsg.Contains("HIGH WARNING ON") || sMsg.Contains("LOW WARNING ON") ||sMsg.Contains("LIMITS OK ON"))
             {

@@ -49,6 +49,7 @@ namespace Console.Shared
 
         public bool Open(string FilePath)
         {
+            Close();
             hLog = SysLogOpenExisting(FilePath);
             if (IntPtr.Zero == hLog) return false;
 

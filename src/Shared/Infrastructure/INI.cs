@@ -174,7 +174,7 @@ namespace Console.Shared
             if (string.IsNullOrEmpty(path) || Path.IsPathRooted(ToNative(path)))
                 return string.IsNullOrEmpty(path) ? path : ToNative(path); // GDI+ opens it: MONO_IOMAP does not reach there
             string art = Path.Combine(SystemDir, "Art", ToNative(path));
-            return File.Exists(art) ? art : path;
+            return File.Exists(art) ? art : ToNative(path);
         }
 
         public static bool IsSolutionRaldeMex()

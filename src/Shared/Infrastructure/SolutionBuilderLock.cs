@@ -36,6 +36,7 @@ namespace Console.Shared
                     _Editor = null;
                     FilePath = null;
                 }
+                p.Dispose();
             };
             _Editor = p;
             FilePath = path;
@@ -47,6 +48,7 @@ namespace Console.Shared
             {
                 _Editor = null;
                 FilePath = null;
+                p.Dispose();
                 MessageBox.Show(owner, x.Message, AppInfo.Name, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }

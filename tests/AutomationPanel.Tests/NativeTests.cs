@@ -230,6 +230,7 @@ namespace AutomationPanel.Tests
             if (found != null)
                 FindHelper.ReplaceChanInLine(ref line, "voOilTemp", "voOilP", found);
             Assert.Equal(replaced, line);
+            Assert.Null(FindHelper.FindChanInLine(line, "", type));  // an empty name is found nowhere
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace Console.Shared
 
       public static List<int> FindChanInLine(string FullText, string ChanName, PropertyManager.FindTypeEnum FindType, int LineStart = 0, int LineEnd = -1)
       {
-         if (string.IsNullOrEmpty(FullText)) return null;
+         if (string.IsNullOrEmpty(FullText) || string.IsNullOrEmpty(ChanName)) return null;
 
          List<int> Indexes = null;
          if (LineEnd < 0)
@@ -24,10 +24,10 @@ namespace Console.Shared
             if (LineEnd == 0 && 1 == FullText.Length && 0 == StringComparer.InvariantCultureIgnoreCase.Compare(FullText, ChanName))
             {
                //degenerate case when FullText and ChanName lengths are the same and link is a single match
-               Indexes = new List<int>() { 0 };
+               return new List<int>() { 0 };
             }
          }
-         while (LineStart < LineEnd)
+         while (LineStart <= LineEnd)
          {
             int Found = FullText.IndexOf(ChanName, LineStart, LineEnd - LineStart + 1, StringComparison.InvariantCultureIgnoreCase);
             if (Found < 0) break;

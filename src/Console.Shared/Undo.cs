@@ -106,20 +106,25 @@ namespace Console.Shared
 
 			_IsUndoing = true;
 
-			int index = list.Count - 1;
-			var item = list[index];
-
-			if (item.UndoRedo(Undo))
+			try
 			{
-				list.RemoveAt(index);
-				list2.Add(item);
+				int index = list.Count - 1;
+				var item = list[index];
 
-				FireUndoCalled(Undo, item);
+				if (item.UndoRedo(Undo))
+				{
+					list.RemoveAt(index);
+					list2.Add(item);
 
-				OnChanged();
+					FireUndoCalled(Undo, item);
+
+					OnChanged();
+				}
 			}
-
-			_IsUndoing = false;
+			finally
+			{
+				_IsUndoing = false;
+			}
 		}
 
 		public void FireUndoCalled(bool Undo, IUndoItem Item)
@@ -354,8 +359,8 @@ namespace Console.Shared
 	public class UndoComboBoxPropertyChange : UndoPropertyChange
 	{
 		public UndoComboBoxPropertyChange(object Edit, string EditProperty, object Object, string PropertyName, object OldValue, object NewValue, UndoManager managerAssoc = null, IUndoItem itemAssoc = null)
-			: base(Object, PropertyName, OldValue.GetType().GetProperty(PropertyName).GetValue(OldValue),
-				  NewValue.GetType().GetProperty(PropertyName).GetValue(NewValue), managerAssoc, itemAssoc)
+			: base(Object, PropertyName, OldValue?.GetType().GetProperty(PropertyName).GetValue(OldValue),
+				  NewValue?.GetType().GetProperty(PropertyName).GetValue(NewValue), managerAssoc, itemAssoc)
 		{
 			_edit = Edit;
 			_editProperty = EditProperty;
@@ -634,7 +639,7 @@ namespace Console.Shared
 				_List.Remove(_Item);
 
 			//	may not have gone through undomanager
-			_managerAssoc.UndoRedo(Undo);
+			_managerAssoc?.UndoRedo(Undo);
 
 			return true;
 		}
@@ -740,7 +745,12 @@ namespace Console.Shared
 				if (item as IUndoItemObject is IUndoItemObject iuio)
 				{
 					if (o == iuio.Object)
+					{
+						if (bUndo)
+							iuio.UndoRedo(bUndo);
 						listRemove.Add(item);
+						b = true;
+					}
 				}
 			}
 

@@ -48,6 +48,27 @@ namespace AutomationPanel.Tests
             m.Add(new UndoPropertyChange(b, "V", 1, 5));
             Assert.False(m.CanUndoRedo(false));
             Assert.Equal(9, changed);
+
+            Box one = new Box { V = 4 };       // a combo box's item chosen where none was
+            ComboBox combo = new ComboBox();
+            combo.Items.Add(one);
+            combo.SelectedItem = one;
+            m.Add(new UndoComboBoxPropertyChange(combo, "SelectedItem", b, "V", null, one));
+            m.UndoRedo(true);
+            Assert.Equal(0, b.V);
+            Assert.Null(combo.SelectedItem);
+
+            List<string> names = new List<string> { "a" };
+            m.Add(new UndoListAddRemoveAssoc<string>(names, false, "a", null, null));
+            names.Remove("a");
+            m.UndoRedo(true);
+            Assert.Equal(new[] { "a" }, names);
+
+            m.Add(new UndoListAddRemoveMany<string>(new List<string>(), true, new List<KeyValuePair<string, int>> { new KeyValuePair<string, int>("b", 0) }));
+            Assert.ThrowsAny<ArgumentException>(() => m.UndoRedo(true));  // its item is no longer in the list
+            m.Add(new UndoPropertyChange(b, "V", 0, 1));
+            Assert.True(m.CanUndoRedo(true) && !m.IsUndoing);
+            Assert.IsType<UndoPropertyChange>(m._UndoItems.Last());
         }
 
         [Fact]

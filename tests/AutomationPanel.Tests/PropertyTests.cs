@@ -79,6 +79,10 @@ namespace AutomationPanel.Tests
                 Assert.Equal(2, pm.treeList1.Selection.Count);
                 pm.UndoManager.UndoRedo(false);
                 Assert.Equal(new[] { "Both", "Both" }, panels.Select(p => p.GroupID));
+                Edit(pm, "GroupID", null);      // a cleared cell
+                Assert.Equal(@"""Group ID"" changed to """" for 2 object(s)", pm.UndoManager._UndoItems.Last().ToString());
+                pm.UndoManager.UndoRedo(true);
+                Assert.Equal(new[] { "Both", "Both" }, panels.Select(p => p.GroupID));
 
                 pm.UndoManager.UndoRedo(true);
                 pm.UndoManager.UndoRedo(true);

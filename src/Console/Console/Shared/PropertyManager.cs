@@ -136,7 +136,7 @@ namespace Console.Shared
 
         public override string ToString()
         {
-            return string.Format( @"""{0}"" changed to ""{1}"" for {2} object(s)", _DisplayName, _NewValue.ToString(), _Values.Count);
+            return string.Format( @"""{0}"" changed to ""{1}"" for {2} object(s)", _DisplayName, _NewValue, _Values.Count);
         }
     }
 
@@ -162,6 +162,8 @@ namespace Console.Shared
             foreach (PropertyInfo p in pi)
             {
                 object po = p.GetValue(o, null);
+                if (po == null)
+                    continue;
                 IEnumerable<object> poe = po as IEnumerable<object>;
                 if (poe == null)
                     SubObjects.Add(p.GetValue(o, null));
@@ -297,7 +299,11 @@ namespace Console.Shared
                             }
                         }
                     }
-                    catch (Exception) { }
+                    catch (Exception)
+                    {
+                        if (sendResponse)
+                            SendMailslotResponse(value, -1, name);
+                    }
                 }
             }           
         }
@@ -341,29 +347,32 @@ namespace Console.Shared
         {
             List<int> Nums = new List<int>();
             List<string> IDs = new List<string>();
-            foreach (var v in _mapAutoProps.Keys)
+            lock (_mapAutoProps)
             {
-                List<AutomatedProperty> l = _mapAutoProps[v];
-                if (l == null || l.Count == 0)
-                    continue;
-
-                Nums.Clear();
-                IDs.Clear();
-
-                ParseIDNum(v, IDs, Nums);
-                for(int i = 0; i < IDs.Count; ++i)
+                foreach (var v in _mapAutoProps.Keys)
                 {
-                    string baseid = IDs[i];
-                    int iNum = Nums[i];
-                    if (!mapIDToNum.ContainsKey(baseid))
+                    List<AutomatedProperty> l = _mapAutoProps[v];
+                    if (l == null || l.Count == 0)
+                        continue;
+
+                    Nums.Clear();
+                    IDs.Clear();
+
+                    ParseIDNum(v, IDs, Nums);
+                    for(int i = 0; i < IDs.Count; ++i)
                     {
-                        mapIDToNum.Add(baseid, iNum);
-                    }
-                    else
-                    {
-                        int iNum2 = mapIDToNum[baseid];
-                        if (iNum > iNum2)
-                            mapIDToNum[baseid] = iNum;
+                        string baseid = IDs[i];
+                        int iNum = Nums[i];
+                        if (!mapIDToNum.ContainsKey(baseid))
+                        {
+                            mapIDToNum.Add(baseid, iNum);
+                        }
+                        else
+                        {
+                            int iNum2 = mapIDToNum[baseid];
+                            if (iNum > iNum2)
+                                mapIDToNum[baseid] = iNum;
+                        }
                     }
                 }
             }
@@ -714,7 +723,7 @@ namespace Console.Shared
                 try
                 {
                     ParameterInfo[] paa = pi.GetIndexParameters();
-                    if (paa == null || paa.Length == 0)
+                    if (paa != null && paa.Length != 0)
                         continue;
                     IEnumerable<object> o2 = pi.GetValue(o, null) as IEnumerable<object>;
                     if (o2 == null)

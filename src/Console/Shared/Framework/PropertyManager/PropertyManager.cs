@@ -296,7 +296,7 @@ namespace Console.Shared
             if (-1 == _iDisplayLabelTypeHandle)
             {
                 short error = 0;
-                _iDisplayLabelTypeHandle = RDB.RDBGetHandle("voSysDisplayLabelType", "EU", ref error, ref _iDisplayLabelTypeHandle);
+                RDB.RDBGetHandle("voSysDisplayLabelType", "EU", ref error, ref _iDisplayLabelTypeHandle);
             }
             if (-1 != _iDisplayLabelTypeHandle)
             {
@@ -314,7 +314,7 @@ namespace Console.Shared
         {
             if (INI.IsSolutionCAS() && IsChannelProperty(e.Row))
             {
-                e.CellText = GetChannelLabel(e.Row.Properties.Value.ToString());
+                e.CellText = GetChannelLabel(Convert.ToString(e.Row.Properties.Value));
             }
         }
 
@@ -324,7 +324,7 @@ namespace Console.Shared
         {
             if (INI.IsSolutionCAS() && IsChannelProperty(propertyGridControl1.FocusedRow))
             {
-                string c = propertyGridControl1.FocusedRow.Properties.Value.ToString();
+                string c = Convert.ToString(propertyGridControl1.FocusedRow.Properties.Value);
                 propertyGridControl1.ActiveEditor.FormatEditValue += FormatEditValue_CASChannel;
                 propertyGridControl1.ActiveEditor.ParseEditValue += ParseEditValue_CASChannel;
                 _editorLast = propertyGridControl1.ActiveEditor;
@@ -352,6 +352,7 @@ namespace Console.Shared
             {
                 _editorLast.FormatEditValue -= FormatEditValue_CASChannel;
                 _editorLast.ParseEditValue -= ParseEditValue_CASChannel;
+                _editorLast.KeyDown -= ActiveEditor_KeyDown;
                 _editorLast = null;
             }
             else if (null != _editorLast)
@@ -628,7 +629,7 @@ namespace Console.Shared
         {
             object newval = null;
             var pd = propertyGridControl1.GetPropertyDescriptor(e.Row);
-            if (pd != null && e.Value.GetType() != pd.PropertyType)
+            if (pd != null && e.Value != null && e.Value.GetType() != pd.PropertyType)
             {
                 newval = TypeDescriptor.GetConverter(pd.PropertyType).ConvertFrom(e.Value);
             }
@@ -657,7 +658,7 @@ namespace Console.Shared
                 {
                     object temp = Clonable.Clone(val.OldValue);
                     usp.Add(val.Node, temp);
-                    val.OldValue = Clonable.Clone(newval);
+                    val.OldValue = newval == null ? null : Clonable.Clone(newval);
                 }
             }
             UndoMgr.Add(usp);
@@ -1588,7 +1589,7 @@ namespace Console.Shared
                             var tag = node.Tag as ObjectData;
                             if (tag != null)
                             {
-                                SelectObject(tag, bClear);
+                                SelectObject(tag.Object, bClear);
                                 node.Selected = bClear;
                                 if (node.Selected)
                                     treeList1.MakeNodeVisible(node);

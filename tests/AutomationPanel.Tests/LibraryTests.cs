@@ -592,6 +592,13 @@ namespace AutomationPanel.Tests
                     Rename(tabRename, page, host, "First", Keys.Return);
                     Assert.Equal("First", page.Text);
                     Assert.Equal(new object[] { page }, renamed);
+                    // Windows moves the focus off the editor that a key hides (Leave); Mono does not, so Leave is raised here
+                    TextEdit editor = host.Controls.OfType<TextEdit>().Single();
+                    editor.VisibleChanged += (s, e) => { if (!editor.Visible) Raise(editor, "OnLeave", EventArgs.Empty); };
+                    Rename(tabRename, page, host, "Cancelled", Keys.Escape);
+                    Rename(tabRename, page, host, "Again", Keys.Return);
+                    Assert.Equal(new object[] { page, page }, renamed);
+                    Assert.Equal("Again", page.Text);
 
                     Rename(new MdiTabPageRename(), mdi.Pages[child], form, "Second", Keys.Return);
                     Assert.Equal(new Rectangle(24, 34, 100, 24), Rename(new DockPanelRename(), dock, host, "Third", Keys.Return));

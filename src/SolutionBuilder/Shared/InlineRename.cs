@@ -50,13 +50,13 @@ namespace Console.Shared
          if (e.KeyData == Keys.Return)
          {
             Rename();
-            renameEditor.Visible = false;
             renameEditor.Text = string.Empty;
+            renameEditor.Visible = false;
          }
          else if (e.KeyData == Keys.Escape)
          {
-            renameEditor.Visible = false;
             renameEditor.Text = string.Empty;
+            renameEditor.Visible = false;
          }
       }
 

@@ -19,18 +19,19 @@ namespace Console.Shared
          if (sVal == null) { sVal = ""; }
          string sInitialPath = INI.Read("", sVal, "");
 
-         FolderBrowserDialog folderDlg = new FolderBrowserDialog();
-
-         foreach (Attribute a in context.PropertyDescriptor.Attributes)
+         using (FolderBrowserDialog folderDlg = new FolderBrowserDialog())
          {
-            FilterStringLocalizedAttribute fa = a as FilterStringLocalizedAttribute;
-            if (fa == null) { continue; }
-            break; // We don't currently use the filter.
+            foreach (Attribute a in context.PropertyDescriptor.Attributes)
+            {
+               FilterStringLocalizedAttribute fa = a as FilterStringLocalizedAttribute;
+               if (fa == null) { continue; }
+               break; // We don't currently use the filter.
+            }
+
+            if (DialogResult.OK != folderDlg.ShowDialog()) { return value; }
+
+            return (INI.ReplacePathWithMacros(folderDlg.SelectedPath));
          }
-
-         if (DialogResult.OK != folderDlg.ShowDialog()) { return value; }
-
-         return (INI.ReplacePathWithMacros(folderDlg.SelectedPath));
       }
    }
 }

@@ -57,6 +57,7 @@ namespace AutomationPanel.Tests
             public IAutomationSupport AutomationParent { get; set; }
             [AutomationEnabled] public ContentAlignment Align { get; set; }
             [AutomationEnabled] public bool On { get; set; }
+            [ConsoleBrowsableObjects] public List<Item> Items { get; set; }
         }
 
         [Theory]
@@ -74,8 +75,14 @@ namespace AutomationPanel.Tests
             }
             finally
             {
-                AutomatedProperties.Remove(item);
+                AutomatedProperties.Remove(item);       // its sub-objects hold null
             }
+
+            item.Items = new List<Item> { new Item { APID = "AutomationTestsSub" } };
+            AutomatedProperties.Add(item);
+            AutomatedProperties.GetSet("AutomationTestsSub." + Prop, Value, true);
+            AutomatedProperties.Remove(item);
+            Assert.Equal(Result, typeof(Item).GetProperty(Prop).GetValue(item.Items[0]).ToString());
         }
 
         [Fact]

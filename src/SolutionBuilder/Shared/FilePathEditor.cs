@@ -20,27 +20,25 @@ namespace Console.Shared
          if (sVal == null) { sVal = ""; }
          string sInitialPath = INI.Read("", sVal, "");
 
-         using (OpenFileDialog saveFileDlg = new OpenFileDialog())
+         using OpenFileDialog saveFileDlg = new OpenFileDialog();
+         foreach (Attribute a in context.PropertyDescriptor.Attributes)
          {
-            foreach (Attribute a in context.PropertyDescriptor.Attributes)
-            {
-               FilterStringLocalizedAttribute fa = a as FilterStringLocalizedAttribute;
-               if (fa == null) { continue; }
-               saveFileDlg.Filter = fa.FilterString;
-               break;
-            }
-
-            try
-            {
-               saveFileDlg.InitialDirectory = Path.GetDirectoryName(sInitialPath);
-               saveFileDlg.FileName = Path.GetFileName(sInitialPath);
-            }
-            catch { }
-
-            if (DialogResult.OK != saveFileDlg.ShowDialog()) { return value; }
-
-            return (INI.ReplacePathWithMacros(saveFileDlg.FileName));
+            FilterStringLocalizedAttribute fa = a as FilterStringLocalizedAttribute;
+            if (fa == null) { continue; }
+            saveFileDlg.Filter = fa.FilterString;
+            break;
          }
+
+         try
+         {
+            saveFileDlg.InitialDirectory = Path.GetDirectoryName(sInitialPath);
+            saveFileDlg.FileName = Path.GetFileName(sInitialPath);
+         }
+         catch { }
+
+         if (DialogResult.OK != saveFileDlg.ShowDialog()) { return value; }
+
+         return (INI.ReplacePathWithMacros(saveFileDlg.FileName));
       }
 
    }

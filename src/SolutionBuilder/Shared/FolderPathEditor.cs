@@ -19,19 +19,18 @@ namespace Console.Shared
          if (sVal == null) { sVal = ""; }
          string sInitialPath = INI.Read("", sVal, "");
 
-         using (FolderBrowserDialog folderDlg = new FolderBrowserDialog())
+         using FolderBrowserDialog folderDlg = new FolderBrowserDialog();
+
+         foreach (Attribute a in context.PropertyDescriptor.Attributes)
          {
-            foreach (Attribute a in context.PropertyDescriptor.Attributes)
-            {
-               FilterStringLocalizedAttribute fa = a as FilterStringLocalizedAttribute;
-               if (fa == null) { continue; }
-               break; // We don't currently use the filter.
-            }
-
-            if (DialogResult.OK != folderDlg.ShowDialog()) { return value; }
-
-            return (INI.ReplacePathWithMacros(folderDlg.SelectedPath));
+            FilterStringLocalizedAttribute fa = a as FilterStringLocalizedAttribute;
+            if (fa == null) { continue; }
+            break; // We don't currently use the filter.
          }
+
+         if (DialogResult.OK != folderDlg.ShowDialog()) { return value; }
+
+         return (INI.ReplacePathWithMacros(folderDlg.SelectedPath));
       }
    }
 }

@@ -20,7 +20,7 @@ namespace Console.Shared
          if (sVal == null) { sVal = ""; }
          string sInitialPath = INI.Read("", sVal, "");
 
-         OpenFileDialog saveFileDlg = new OpenFileDialog();
+         using OpenFileDialog saveFileDlg = new OpenFileDialog();
          foreach (Attribute a in context.PropertyDescriptor.Attributes)
          {
             FilterStringLocalizedAttribute fa = a as FilterStringLocalizedAttribute;

@@ -19,7 +19,7 @@ namespace Console.Shared
          if (sVal == null) { sVal = ""; }
          string sInitialPath = INI.Read("", sVal, "");
 
-         FolderBrowserDialog folderDlg = new FolderBrowserDialog();
+         using FolderBrowserDialog folderDlg = new FolderBrowserDialog();
 
          foreach (Attribute a in context.PropertyDescriptor.Attributes)
          {

@@ -401,7 +401,13 @@ namespace Console
                 IEnumerable<string> dllFiles = Directory.EnumerateFiles(panelsDir, "Panel*.dll");
                 foreach (string dllFile in dllFiles)
                 {
-                    LoadAssemblyPanels(Path.Combine(panelsDir, dllFile), setHidden, ref ret);
+                    try
+                    {
+                        LoadAssemblyPanels(Path.Combine(panelsDir, dllFile), setHidden, ref ret);
+                    }
+                    catch (Exception) // not a loadable panel assembly: its panels are not listed
+                    {
+                    }
                 }
             }
             return ret;

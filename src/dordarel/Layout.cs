@@ -1812,8 +1812,9 @@ namespace Console
 
                 bResult = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox(ex.Message);
             }
             finally
             {
@@ -1965,16 +1966,17 @@ namespace Console
             // Draw a max-area
             if (bHasMaxSize && AppInfo.DesignMode)
             {
-                Point p = new Point(Bounds.X - this.HorizontalScroll.Value,
-                                    Bounds.Y - this.VerticalScroll.Value);
+                Point p = new Point(-this.HorizontalScroll.Value,
+                                    -this.VerticalScroll.Value);
 
                 Rectangle r=new Rectangle(p,MaxSize);
                 r.Intersect(e.ClipRectangle);
-                Region blocked = new Region(r);
-                blocked.Complement(e.ClipRectangle);
-
-                HatchBrush hatch = new HatchBrush(HatchStyle.HorizontalBrick, Color.Black, Color.Gray);
-                graphics.FillRegion(hatch, blocked);
+                using (Region blocked = new Region(r))
+                using (HatchBrush hatch = new HatchBrush(HatchStyle.HorizontalBrick, Color.Black, Color.Gray))
+                {
+                    blocked.Complement(e.ClipRectangle);
+                    graphics.FillRegion(hatch, blocked);
+                }
             }
 
             if(ShowSnapGrid && _iSnapGridSpacing>1)
@@ -2146,9 +2148,9 @@ namespace Console
             if (IsDirty)
             {
                 dr = XtraMessageBox.Show(Resources.LayoutSaveBeforeEdit, AppInfo.Name, MessageBoxButtons.YesNoCancel);
-                if (DialogResult.Yes == dr)
+                if (DialogResult.Yes == dr && !Save(false))
                 {
-                    Save(false);
+                    return;
                 }
             }
 
@@ -2454,7 +2456,10 @@ namespace Console
                 var arr = Panels.Select((x) => { return Xml.ReadChildElement<string>(x, "Type", ""); });
                 PanelSelect s = new PanelSelect(MainFrame, arr.ToList());
                 if (DialogResult.OK != s.ShowDialog())
+                {
+                    MainFrame.UndoManager?.BatchEnd();
                     return;
+                }
                 XmlNode selection = Panels[s.GetSelectedIndex()];
                 Panels.Clear();
                 Panels.Add(selection);
@@ -3017,10 +3022,13 @@ namespace Console
                     }
 
                     Image imageToSave = new Bitmap(bitmap, iNewWidth, iNewHeight);
+                    bitmap.Dispose();
                     imageToSave.Save(file, System.Drawing.Imaging.ImageFormat.Png);
 
                     if (bNormalPreview)
                         _Preview = imageToSave;
+                    else
+                        imageToSave.Dispose();
 
                     bResult = true;
                 }
@@ -3074,7 +3082,7 @@ namespace Console
             foreach (ChildForm panel in Panels)
             {
                 Console.Shared.ConsolePanelBase cpb = panel.Panel as Console.Shared.ConsolePanelBase;
-                if (strGrpID.Equals(cpb.GroupID, StringComparison.OrdinalIgnoreCase) && panel.IsHandleCreated)
+                if (cpb != null && strGrpID.Equals(cpb.GroupID, StringComparison.OrdinalIgnoreCase) && panel.IsHandleCreated)
                 {
                     panel.Visible = bShow;
                 }
@@ -3424,6 +3432,7 @@ namespace Console
             }
             catch (Exception)
             {
+                return null;
             }
 
             // Create the panel
@@ -3923,8 +3932,9 @@ namespace Console
                 doc.Save(sfd.FileName);
                 OnSaveAsTemplate(sfd.FileName);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox(ex.Message);
             }
         }
 
@@ -4056,7 +4066,8 @@ namespace Console
                             FileName = Path.GetFileNameWithoutExtension(sfd.FileName);
                             CheckExisting = false;
                         }
-                        Save(CheckExisting);
+                        if (!Save(CheckExisting))
+                            e.Cancel = true;
                     }
 				}
             }

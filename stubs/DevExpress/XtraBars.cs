@@ -127,6 +127,7 @@ namespace DevExpress.XtraBars
 
         public LinksInfo LinksPersistInfo { get; }
         internal BarItemLinkCollection Links { get; } = new BarItemLinkCollection();
+        public BarItemLinkCollection ItemLinks => Links;
 
         public BarItemLink AddItem(BarItem item) => Links.Add(item);
     }
@@ -150,6 +151,8 @@ namespace DevExpress.XtraBars
             List.Add(link);
             return link;
         }
+
+        public void Clear() => List.Clear();
 
         public IEnumerator GetEnumerator() => List.ToArray().GetEnumerator();
     }
@@ -200,11 +203,10 @@ namespace DevExpress.XtraBars
             }
         }
 
-        /// <summary>Removes every link of the menu (frmMain refills its Duplicate menu).</summary>
+        /// <summary>Forgets the designer's list; the links made from it stay in the owner, as in DevExpress.</summary>
         public void Clear()
         {
             list.Clear();
-            links.List.Clear();
         }
 
         public IEnumerator GetEnumerator() => list.ToArray().GetEnumerator();

@@ -182,6 +182,21 @@ namespace AutomationPanel.Tests
                 main.UndoManager.UndoRedo(true);
                 Assert.Equal(3, lf.Panels.Count);
 
+                // a drop of several panels asks which one; cancelled, it adds nothing and leaves no undo batch open
+                // (without the update timer: the automated properties of earlier tests' run-time layouts are still registered)
+                ((Timer)typeof(frmMain).GetField("_Timer", Hidden).GetValue(main)).Stop();
+                Band(lf, 5, 5, 520, 170);
+                Click(lf, "menuCopy");
+                int undos = main.UndoManager._UndoItems.Count;
+                using (Timer answer = new Timer { Interval = 100 })
+                {
+                    answer.Tick += (s, e) => Application.OpenForms.OfType<PanelSelect>().FirstOrDefault(f => f.Visible)?.Close();
+                    answer.Start();
+                    typeof(Control).GetMethod("OnDragDrop", Hidden).Invoke(lf, new object[] { new DragEventArgs(
+                        new DataObject("CF_ADDPANEL", Clipboard.GetData("CF_PANELS")), 0, 400, 300, DragDropEffects.Copy, DragDropEffects.Copy) });
+                }
+                Assert.Equal(new[] { 3, undos }, new[] { lf.Panels.Count, main.UndoManager._UndoItems.Count });
+
                 Band(lf, 5, 5, 220, 140);
                 Click(lf, "menuCut");
                 Assert.DoesNotContain(p1, lf.Panels);
@@ -268,6 +283,7 @@ namespace AutomationPanel.Tests
                 typeof(Control).GetMethod("OnKeyDown", Hidden).Invoke(editor, new object[] { new KeyEventArgs(Keys.Return) });
                 Assert.Equal(new[] { "Tank", "Tank" }, new[] { p3.Text, p3.DisplayName });
                 Assert.True(lf.IsDirty);
+                lf.Panel_ContextMenu(p3, EventArgs.Empty); // the menu opened again lists each other layout once
 
                 BarSubItem duplicate = (BarSubItem)typeof(LayoutForm).GetField("menuDuplicate", Hidden).GetValue(lf);
                 var targets = ((System.Collections.IEnumerable)typeof(BarSubItem).GetProperty("Links", Hidden).GetValue(duplicate)).Cast<BarItemLink>();
@@ -322,6 +338,7 @@ namespace AutomationPanel.Tests
                 Click(lf, "menuShowInvisiblePanels");
                 Assert.False(hidden.Visible);
 
+                lf.AddPanel(typeof(UserControl).AssemblyQualifiedName, null); // a panel that is no ConsolePanelBase has no group
                 Mailbox.Send("test", Mailbox.MAILSLOT_NAME, "$HIDEGROUP;G1");
                 Mailbox.Send("test", Mailbox.MAILSLOT_NAME, "$SHOWGROUP;g2");
                 main.UpdateLayouts();
@@ -409,6 +426,27 @@ namespace AutomationPanel.Tests
                     editor.Kill();
                     editor.WaitForExit();
                 }
+                // a change that cannot be saved (the disk is full): closing shows the error and keeps the layout open, changed
+                string file = Path.Combine(TestSupport.Dir, "Layouts", "Edit.layout");
+                File.Delete(file);
+                System.Diagnostics.Process.Start("ln", "-s /dev/full \"" + file + "\"").WaitForExit();
+                edit.IsDirty = true;
+                int boxes = 0;
+                Form last = null;
+                using (Timer answer = new Timer { Interval = 100 })
+                {
+                    answer.Tick += (s, e) =>
+                    {
+                        Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
+                        if (box != null && box != last)
+                            (last = box).DialogResult = ++boxes == 1 ? DialogResult.Yes : DialogResult.OK; // save the changes; the error read
+                    };
+                    answer.Start();
+                    edit.Close();
+                }
+                File.Delete(file);
+                Assert.Equal(new object[] { 2, 2, true }, new object[] { boxes, main.Layouts.Count, edit.IsDirty });
+                edit.IsDirty = false;
                 edit.Close(); // unchanged: no question
                 Assert.Equal(1, main.Layouts.Count);
 

@@ -410,6 +410,10 @@ namespace AutomationPanel.Tests
         public void ApplicationSettingsSetTheUiLanguageAndTheBrowserEmulation()
         {
             const string Key = @"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION";
+            Registry.CurrentUser.DeleteSubKeyTree(Key, false); // the key is made for a user who has none yet
+            ConsoleAppHelper.SetBrowserControlEmulationVersion(11000);
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Key))
+                Assert.Equal(11000, (int)key.GetValue(AppDomain.CurrentDomain.FriendlyName));
             Registry.CurrentUser.CreateSubKey(Key).Close();
             ConsoleAppHelper.SetBrowserControlEmulationVersion(11001);
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Key, true))

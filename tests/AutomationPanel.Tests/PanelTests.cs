@@ -44,6 +44,12 @@ namespace AutomationPanel.Tests
             });
         }
 
+        /// <summary>A panel that cannot be made here: its constructor fails, as when its device is missing.</summary>
+        public class DevicePanel : ConsolePanelBase
+        {
+            public DevicePanel() => throw new System.InvalidOperationException("No device.");
+        }
+
         [Theory]
         [InlineData("Console.Panels.ButtonPanel, AutomationPanel.Panels, Version=2.1.0.0, Culture=neutral, PublicKeyToken=null", true)]
         [InlineData("Console.Panels.GaugePanel, AutomationPanel.Panels, Version=2.1.0.0, Culture=neutral, PublicKeyToken=null", false)]
@@ -56,6 +62,8 @@ namespace AutomationPanel.Tests
                 {
                     main.Show();
                     Assert.Equal(loads, main.Layouts.Single().CheckInstanceLimit(type));
+                    Assert.Null(main.Layouts.Single().AddPanel(typeof(DevicePanel).AssemblyQualifiedName, null)); // a panel that cannot be made is not added
+                    Assert.Equal(2, main.Layouts.Single().Panels.Count);
                 }
             });
         }

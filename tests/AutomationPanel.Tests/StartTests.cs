@@ -29,6 +29,13 @@ namespace AutomationPanel.Tests
                     Label tile = lf.Panels[0].Panel.Controls[0].Controls.OfType<Label>().First();
                     Assert.Contains("1234 rpm", tile.Text);
                     Assert.Contains("123456789", lf.Panels[1].Panel.Controls[0].Controls.OfType<Label>().Last().Text);
+
+                    // a layout file that is not well-formed opens no layout
+                    string bad = Path.Combine(TestSupport.Dir, "Layouts", "Bad.layout");
+                    File.WriteAllText(bad, "<Layout><Panels>");
+                    Assert.Throws<System.Xml.XmlException>(() => main.OpenLayout("Bad"));
+                    File.Delete(bad);
+                    Assert.Same(lf, main.Layouts.Single());
                 }
             });
         }

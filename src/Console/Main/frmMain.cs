@@ -84,12 +84,13 @@ namespace Console
             else
                 path = LayoutForm.ReadWriteDefaultLayout(true, INI.SupportDir);
 
+            XmlDocument doc = new XmlDocument(); // read first: a file that does not load adds no layout
+            if (!string.IsNullOrEmpty(path) && File.Exists(path))
+                doc.Load(path);
             LayoutForm lf = new LayoutForm(this);
             _Layouts.Add(lf);
-            if (!string.IsNullOrEmpty(path) && File.Exists(path))
+            if (doc.DocumentElement != null)
             {
-                XmlDocument doc = new XmlDocument();
-                doc.Load(path);
                 lf.LoadFromXml(doc.SelectSingleNode("Layout"));
                 lf.FileName = Path.GetFileNameWithoutExtension(path);
                 foreach (ChildForm cf in lf.Panels)
@@ -204,7 +205,7 @@ namespace Console
 
         public void FillDuplicateMenu(BarSubItem Menu, ItemClickEventHandler Handler, Form Layout)
         {
-            Menu.LinksPersistInfo.Clear();
+            Menu.ItemLinks.Clear();
             foreach (LayoutForm lf in _Layouts.Where(l => l != Layout))
             {
                 BarButtonItem item = new BarButtonItem { Caption = lf.Text, Tag = lf };

@@ -40,7 +40,7 @@ namespace Console
             }   
                             
             this.ImageLocation = Path.Combine(Path.GetDirectoryName(FilePath), Path.GetFileNameWithoutExtension(FilePath) + ".png");
-            if (!File.Exists(this.ImageLocation) && 0 == string.Compare(Ext, ".panel"))
+            if (!File.Exists(this.ImageLocation) && 0 == string.Compare(Ext, ".panel", true))
                 this.ImageLocation = INI.Read(null, @"$SYSTEMDIR\Art\TemplatePanel.png", "");
             this.DisplayPath = "";
 		}

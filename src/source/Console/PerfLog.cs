@@ -109,17 +109,17 @@ namespace Console
 			if (!Enabled)
 				return;
 
-			if (null == _ctrTotal)
-			{
-				_ctrTotal = new Counter("Total");
-				_mapCounters.Add(_ctrTotal.name.ToLower(), _ctrTotal);
-				_ctrTotal.stopwatch.Start();
-			}
-
 			Counter ctr = null;
 			string name = tag.ToLower();
 			lock(_mapCounters)
 			{
+				if (null == _ctrTotal)
+				{
+					_ctrTotal = new Counter("Total");
+					_mapCounters.Add(_ctrTotal.name.ToLower(), _ctrTotal);
+					_ctrTotal.stopwatch.Start();
+				}
+
 				if(!_mapCounters.ContainsKey(name))
 				{
 					ctr = new Counter(name);
@@ -165,32 +165,30 @@ namespace Console
                 sFileName = string.Format("{0}_{1}.perf.log", Assembly.GetEntryAssembly().GetName().Name, td.ToString("_yyyy_MM_dd_HHmmss"));
             }
 
-            StreamWriter w = new StreamWriter(INI.Read("Dummy", @"$SUPPORTDIR\Logs\" + sFileName, ""));
-
-
-			w.WriteLine("Name\tElapsed (ms)\tElapsed (%)\tScan_avg (us)\tScan_min (us)\tScan_max (us)");
+            using (StreamWriter w = new StreamWriter(INI.Read("Dummy", @"$SUPPORTDIR\Logs\" + sFileName, "")))
+            {
+				w.WriteLine("Name\tElapsed (ms)\tElapsed (%)\tScan_avg (us)\tScan_min (us)\tScan_max (us)");
 			
-			lock(_mapCounters)
-			{
-				_ctrTotal.Stop();
-
-				foreach(Counter ctr in _mapCounters.Values)
+				lock(_mapCounters)
 				{
-					if(ctr.nIntervals > 0)
-						w.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}\t{5}",
-							ctr.name,
-							ctr.stopwatch.Elapsed.TotalMilliseconds,
-							ctr.stopwatch.Elapsed.TotalMilliseconds * 100.0 / _ctrTotal.stopwatch.Elapsed.TotalMilliseconds,
-							ctr.stopwatch.Elapsed.Ticks / 10 / ctr.nIntervals,
-							ctr.tIntervalMin_us,
-							ctr.tIntervalMax_us
-							);
+					_ctrTotal?.Stop();
+
+					foreach(Counter ctr in _mapCounters.Values)
+					{
+						if(ctr.nIntervals > 0)
+							w.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}\t{5}",
+								ctr.name,
+								ctr.stopwatch.Elapsed.TotalMilliseconds,
+								ctr.stopwatch.Elapsed.TotalMilliseconds * 100.0 / _ctrTotal.stopwatch.Elapsed.TotalMilliseconds,
+								ctr.stopwatch.Elapsed.Ticks / 10 / ctr.nIntervals,
+								ctr.tIntervalMin_us,
+								ctr.tIntervalMax_us
+								);
+					}
+
+					_ctrTotal?.Start();
 				}
-
-				_ctrTotal.Start();
-			}
-
-			w.Close();
+            }
 		}
 	}
 }

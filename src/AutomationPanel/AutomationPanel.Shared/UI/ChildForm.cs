@@ -617,11 +617,13 @@ namespace Console
                     rc.Height -= 1;
                 }
 
-                Pen pen = new Pen(cb.Selected == true ? Color.FromArgb(254, 205, 60) : Color.Gainsboro, cb.Selected ? 2 : 1);
-                if (!cb.Selected)
-                    pen.DashStyle = DashStyle.Dot;
+                using (Pen pen = new Pen(cb.Selected == true ? Color.FromArgb(254, 205, 60) : Color.Gainsboro, cb.Selected ? 2 : 1))
+                {
+                    if (!cb.Selected)
+                        pen.DashStyle = DashStyle.Dot;
 
-                e.Graphics.DrawRectangle(pen, rc);
+                    e.Graphics.DrawRectangle(pen, rc);
+                }
 
                 if (cb.Selected)
                     DrawGrabPoints(e.Graphics, rc);

@@ -40,7 +40,7 @@ namespace Console.Shared
             string sAppFullName = AppDomain.CurrentDomain.FriendlyName;
             //HKEY_CURRENT_USER/Software/Microsoft/Internet Explorer/Main/FeatureControl/FEATURE_BROWSER_EMULATION
             using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.
-                OpenSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION", true))
+                CreateSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION"))
             {
                key.SetValue(sAppFullName, (UInt32)Version, Microsoft.Win32.RegistryValueKind.DWord);
             }

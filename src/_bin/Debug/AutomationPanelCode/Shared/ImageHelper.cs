@@ -15,8 +15,8 @@ namespace Console.Shared
          {
             if (0 == string.Compare(".ico", Path.GetExtension(FullFilePath), true))
             {
-               Icon ico = new Icon(FullFilePath);
-               i = ico.ToBitmap();
+               using (Icon ico = new Icon(FullFilePath))
+                  i = ico.ToBitmap();
             }
             else
             {

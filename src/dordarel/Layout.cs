@@ -3230,8 +3230,9 @@ namespace Console
 
                 xDoc.Save(sPanelTemplatePath);
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox(ex.Message);
                 bRet = false;
             }
             return bRet;

@@ -165,30 +165,32 @@ namespace Console
                 sFileName = string.Format("{0}_{1}.perf.log", Assembly.GetEntryAssembly().GetName().Name, td.ToString("_yyyy_MM_dd_HHmmss"));
             }
 
-            using (StreamWriter w = new StreamWriter(INI.Read("Dummy", @"$SUPPORTDIR\Logs\" + sFileName, "")))
-            {
-				w.WriteLine("Name\tElapsed (ms)\tElapsed (%)\tScan_avg (us)\tScan_min (us)\tScan_max (us)");
+            using StreamWriter w = new StreamWriter(INI.Read("Dummy", @"$SUPPORTDIR\Logs\" + sFileName, ""));
+
+
+			w.WriteLine("Name\tElapsed (ms)\tElapsed (%)\tScan_avg (us)\tScan_min (us)\tScan_max (us)");
 			
-				lock(_mapCounters)
+			lock(_mapCounters)
+			{
+				_ctrTotal?.Stop();
+
+				foreach(Counter ctr in _mapCounters.Values)
 				{
-					_ctrTotal?.Stop();
-
-					foreach(Counter ctr in _mapCounters.Values)
-					{
-						if(ctr.nIntervals > 0)
-							w.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}\t{5}",
-								ctr.name,
-								ctr.stopwatch.Elapsed.TotalMilliseconds,
-								ctr.stopwatch.Elapsed.TotalMilliseconds * 100.0 / _ctrTotal.stopwatch.Elapsed.TotalMilliseconds,
-								ctr.stopwatch.Elapsed.Ticks / 10 / ctr.nIntervals,
-								ctr.tIntervalMin_us,
-								ctr.tIntervalMax_us
-								);
-					}
-
-					_ctrTotal?.Start();
+					if(ctr.nIntervals > 0)
+						w.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}\t{5}",
+							ctr.name,
+							ctr.stopwatch.Elapsed.TotalMilliseconds,
+							ctr.stopwatch.Elapsed.TotalMilliseconds * 100.0 / _ctrTotal.stopwatch.Elapsed.TotalMilliseconds,
+							ctr.stopwatch.Elapsed.Ticks / 10 / ctr.nIntervals,
+							ctr.tIntervalMin_us,
+							ctr.tIntervalMax_us
+							);
 				}
-            }
+
+				_ctrTotal?.Start();
+			}
+
+			w.Close();
 		}
 	}
 }

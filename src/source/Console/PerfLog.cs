@@ -109,17 +109,17 @@ namespace Console
 			if (!Enabled)
 				return;
 
-			if (null == _ctrTotal)
-			{
-				_ctrTotal = new Counter("Total");
-				_mapCounters.Add(_ctrTotal.name.ToLower(), _ctrTotal);
-				_ctrTotal.stopwatch.Start();
-			}
-
 			Counter ctr = null;
 			string name = tag.ToLower();
 			lock(_mapCounters)
 			{
+				if (null == _ctrTotal)
+				{
+					_ctrTotal = new Counter("Total");
+					_mapCounters.Add(_ctrTotal.name.ToLower(), _ctrTotal);
+					_ctrTotal.stopwatch.Start();
+				}
+
 				if(!_mapCounters.ContainsKey(name))
 				{
 					ctr = new Counter(name);
@@ -165,14 +165,14 @@ namespace Console
                 sFileName = string.Format("{0}_{1}.perf.log", Assembly.GetEntryAssembly().GetName().Name, td.ToString("_yyyy_MM_dd_HHmmss"));
             }
 
-            StreamWriter w = new StreamWriter(INI.Read("Dummy", @"$SUPPORTDIR\Logs\" + sFileName, ""));
+            using StreamWriter w = new StreamWriter(INI.Read("Dummy", @"$SUPPORTDIR\Logs\" + sFileName, ""));
 
 
 			w.WriteLine("Name\tElapsed (ms)\tElapsed (%)\tScan_avg (us)\tScan_min (us)\tScan_max (us)");
 			
 			lock(_mapCounters)
 			{
-				_ctrTotal.Stop();
+				_ctrTotal?.Stop();
 
 				foreach(Counter ctr in _mapCounters.Values)
 				{
@@ -187,7 +187,7 @@ namespace Console
 							);
 				}
 
-				_ctrTotal.Start();
+				_ctrTotal?.Start();
 			}
 
 			w.Close();

@@ -170,12 +170,11 @@ namespace Console
                 this.labelControl1.Text = Caption;
             }
             bool IsWinBC = INI.IsSolutionRaldeMex();
-            INI.ReadBOOL("Modularity", false);
             bool IsWinMD = INI.IsSolutionPackOrModule();
             TreeListNode rootForTilePanel = null;
             List<PanelItem> lst = GetPanels();
-            List<PanelItem> lstNoTargetStudies = new List<PanelItem>();
-            List<PanelItem> lstNoSubFolderTemplates = new List<PanelItem>();
+            List<PanelItem> lstLocalTemplates = new List<PanelItem>();
+            List<PanelItem> lstSystemTemplates = new List<PanelItem>();
             if (TypeFilter == null)
             {
                 if (ToolbarFiles == true)
@@ -184,34 +183,34 @@ namespace Console
                 }
                 else
                 {
-                    LoadFiles(PanelHelper.GetPanelsPath(), "*.panel", ref lstNoSubFolderTemplates);
-                    LoadFiles(@"$SUPPORTDIR\Panels", "*.panel", ref lstNoTargetStudies);
+                    LoadFiles(PanelHelper.GetPanelsPath(), "*.panel", ref lstSystemTemplates);
+                    LoadFiles(@"$SUPPORTDIR\Panels", "*.panel", ref lstLocalTemplates);
                 }
             }
             lst.Sort(delegate (PanelItem x, PanelItem y)
             {
                 return x.DisplayName.CompareTo(y.DisplayName);
             });
-            lstNoSubFolderTemplates.Sort(delegate (PanelItem x, PanelItem y)
+            lstSystemTemplates.Sort(delegate (PanelItem x, PanelItem y)
             {
                 return x.Type.CompareTo(y.Type);
             });
-            lstNoTargetStudies.Sort(delegate (PanelItem x, PanelItem y)
+            lstLocalTemplates.Sort(delegate (PanelItem x, PanelItem y)
             {
                 return x.Type.CompareTo(y.Type);
             });
-            if (lstNoTargetStudies.Count > 0 || lstNoSubFolderTemplates.Count > 0)
+            if (lstLocalTemplates.Count > 0 || lstSystemTemplates.Count > 0)
             {
                 TreeListNode root = GetDirNode("");
                 TreeListNode tlnTemplates = treeList1.AppendNode(null, root);
                 tlnTemplates.SetValue("Name", Resources.SELECTPANEL_TEMPLATES);
-                if (lstNoSubFolderTemplates.Count > 0)
+                if (lstSystemTemplates.Count > 0)
                 {
-                    BuildTemplateTreeItems(tlnTemplates, Resources.SELECTPANEL_SYSTEM, ref lstNoSubFolderTemplates);
+                    BuildTemplateTreeItems(tlnTemplates, Resources.SELECTPANEL_SYSTEM, ref lstSystemTemplates);
                 }
-                if (lstNoTargetStudies.Count > 0)
+                if (lstLocalTemplates.Count > 0)
                 {
-                    BuildTemplateTreeItems(tlnTemplates, Resources.SELECTPANEL_LOCAL, ref lstNoTargetStudies);
+                    BuildTemplateTreeItems(tlnTemplates, Resources.SELECTPANEL_LOCAL, ref lstLocalTemplates);
                 }
             }
             foreach (PanelItem panel in lst)

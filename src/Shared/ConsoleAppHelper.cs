@@ -42,7 +42,7 @@ namespace Console.Shared
             using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.
                 CreateSubKey(@"Software\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION"))
             {
-               key.SetValue(sAppFullName, (UInt32)Version, Microsoft.Win32.RegistryValueKind.DWord);
+               key.SetValue(sAppFullName, Version, Microsoft.Win32.RegistryValueKind.DWord);
             }
          }
          catch (Exception)

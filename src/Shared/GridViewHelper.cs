@@ -25,7 +25,7 @@ namespace Console.Shared
                GridColumn gcol = gview.FocusedColumn;
                if (nRowHandle >= 0 && gcol != null)
                {
-                  int nColStart = (int)gcol.AbsoluteIndex;
+                  int nColStart = gcol.AbsoluteIndex;
                   //..for each line in the clipboard,       ..split the line to cells, using TAB as a separator
                   //                                          for each cell, try to advance the grid
                   foreach (string line in lines)

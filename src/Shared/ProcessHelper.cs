@@ -24,7 +24,7 @@ namespace Console.Shared
          foreach (ManagementObject mo in mc.GetInstances())
          {
             UInt32 ProcId = (UInt32)mo["ProcessId"];
-            if (proc.Id == (long)ProcId)
+            if (proc.Id == ProcId)
             {
                if (mo["CommandLine"] != null)
                {

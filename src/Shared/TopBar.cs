@@ -30,7 +30,7 @@ namespace Console.Shared
             {
                 if (Read)
                 {
-                    XmlNode Module = (XmlNode)node.Attributes.GetNamedItem("module");
+                    XmlNode Module = node.Attributes.GetNamedItem("module");
                     if (Module != null)
                         _Module = Module.Value;
                     else
@@ -180,7 +180,7 @@ namespace Console.Shared
                 if (rtv != null)
                     base.OnUpdateData();
                 else
-                    expandedName = expandedName = RDB.ReplaceChannelValues(Name);
+                    expandedName = RDB.ReplaceChannelValues(Name);
             }
 
 

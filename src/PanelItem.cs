@@ -138,13 +138,13 @@ namespace Console
 
             PanelName = TypeHelper.GetDisplayName(t);
 
-            SingleInstanceAttribute a = t.GetCustomAttribute<SingleInstanceAttribute>();
-            if (null != a)
-                SingleInstance = a.SingleInstance;
+            SingleInstanceAttribute singleAttr = t.GetCustomAttribute<SingleInstanceAttribute>();
+            if (null != singleAttr)
+                SingleInstance = singleAttr.SingleInstance;
 
-            LayoutInstanceLimitAttribute a2 = t.GetCustomAttribute<LayoutInstanceLimitAttribute>();
-            if (null != a2)
-                LayoutInstanceLimit = a2.MaxCount;
+            LayoutInstanceLimitAttribute limitAttr = t.GetCustomAttribute<LayoutInstanceLimitAttribute>();
+            if (null != limitAttr)
+                LayoutInstanceLimit = limitAttr.MaxCount;
 
             return true;
         }

@@ -15,12 +15,12 @@ namespace Console.Shared
             if (!ControlKey && !ShiftKey)
             {
 
-               TreeList treeList1 = sender as TreeList;
-               if (treeList1.Selection.Count > 1)
+               TreeList treeList = sender as TreeList;
+               if (treeList.Selection.Count > 1)
                {
 
                   // find the node you clicked on
-                  TreeListHitInfo hi = treeList1.CalcHitInfo(e.Location);
+                  TreeListHitInfo hi = treeList.CalcHitInfo(e.Location);
                   TreeListNode nodeClickedOn = hi.Node;
                   if (nodeClickedOn != null)
                   {
@@ -28,7 +28,7 @@ namespace Console.Shared
                      List<TreeListNode> UnSel = new List<TreeListNode>();
 
                      // add all selected nodes to a list
-                     foreach (TreeListNode node in treeList1.Selection)
+                     foreach (TreeListNode node in treeList.Selection)
                      {
                         if (node != nodeClickedOn)
                         {

@@ -329,27 +329,27 @@ namespace Console
                 return _DirNodes[Dir];
             }
             TreeListNode parent = null;
-            TreeListNode r;
-            string p = "";
-            string[] ss = Dir.Split(new char[] { '\\' });
-            for (int i = 0; i < ss.Length; i++)
+            TreeListNode node;
+            string path = "";
+            string[] parts = Dir.Split(new char[] { '\\' });
+            for (int i = 0; i < parts.Length; i++)
             {
-                if (!string.IsNullOrEmpty(p))
+                if (!string.IsNullOrEmpty(path))
                 {
-                    p += "\\";
+                    path += "\\";
                 }
-                p += ss[i];
-                if (!_DirNodes.Keys.Contains(p))
+                path += parts[i];
+                if (!_DirNodes.Keys.Contains(path))
                 {
-                    r = treeList1.AppendNode(null, parent);
-                    r.SetValue("Name", ss[i]);
-                    _DirNodes.Add(p, r);
+                    node = treeList1.AppendNode(null, parent);
+                    node.SetValue("Name", parts[i]);
+                    _DirNodes.Add(path, node);
                 }
                 else
                 {
-                    r = _DirNodes[p];
+                    node = _DirNodes[path];
                 }
-                parent = r;
+                parent = node;
             }
             return parent;
         }
@@ -384,8 +384,8 @@ namespace Console
             if (!string.IsNullOrEmpty(hids))
             {
                 setHidden = new HashSet<string>();
-                string[] ss = hids.Split(new char[] { ',' });
-                foreach (string s in ss)
+                string[] names = hids.Split(new char[] { ',' });
+                foreach (string s in names)
                 {
                     setHidden.Add(s.Trim());
                 }
@@ -442,13 +442,13 @@ namespace Console
             Path = System.IO.Path.GetFullPath(Path);
             if (!Directory.Exists(Path)) return;
             IEnumerable<string> Files = Directory.EnumerateFiles(Path, Wildcard, SearchOption.AllDirectories);
-            foreach (string x in Files)
+            foreach (string file in Files)
             {
-                PanelItem pi = new PanelItem(x);
-                string d = System.IO.Path.GetDirectoryName(x.Substring(Path.Length)).Trim();
-                if (!string.IsNullOrEmpty(d))
+                PanelItem pi = new PanelItem(file);
+                string subDir = System.IO.Path.GetDirectoryName(file.Substring(Path.Length)).Trim();
+                if (!string.IsNullOrEmpty(subDir))
                 {
-                    pi.DisplayPath = d;
+                    pi.DisplayPath = subDir;
                 }
                 ret.Add(pi);
             }

@@ -10,22 +10,22 @@ namespace Console.Shared
       {
          FullFilePath = INI.ResolveArtPath(FilePath);
 
-         Image i = null;
+         Image image = null;
          try
          {
             if (0 == string.Compare(".ico", Path.GetExtension(FullFilePath), true))
             {
                using (Icon ico = new Icon(FullFilePath))
-                  i = ico.ToBitmap();
+                  image = ico.ToBitmap();
             }
             else
             {
-               i = Image.FromFile(FullFilePath);
+               image = Image.FromFile(FullFilePath);
             }
          }
          catch (System.Exception)
          { }
-         return i;
+         return image;
       }
    }
 }

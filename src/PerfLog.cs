@@ -70,7 +70,7 @@ namespace Console
                 }
                 if (-1 != iRDBWriteHandleDeltaTime)
                 {
-                    double v = (double)tInterval_us / 1000000.0;
+                    double v = tInterval_us / 1000000.0;
                     RDB.RDBWriteDouble(iRDBWriteHandleDeltaTime, ref v);
                 }
                 if (-1 != iRDBWriteHandleFreq)
@@ -85,12 +85,12 @@ namespace Console
                 }
                 if (-1 != iRDBWriteHandleMinTime)
                 {
-                    double v = (double)tIntervalMin_us / 1000000.0;
+                    double v = tIntervalMin_us / 1000000.0;
                     RDB.RDBWriteDouble(iRDBWriteHandleMinTime, ref v);
                 }
                 if (-1 != iRDBWriteHandleMaxTime)
                 {
-                    double v = (double)tIntervalMax_us / 1000000.0;
+                    double v = tIntervalMax_us / 1000000.0;
                     RDB.RDBWriteDouble(iRDBWriteHandleMaxTime, ref v);
                 }
                 return tInterval_us;

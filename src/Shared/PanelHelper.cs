@@ -13,8 +13,7 @@ namespace Console.Shared
    {
       public static string GetPanelsPath()
       {
-         string MyPanelsPath =  System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Panels";
-         return MyPanelsPath;
+         return System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Panels";
       }
 
       // helper functions  to get child control of DockPanel or of Panel Form
@@ -24,7 +23,6 @@ namespace Console.Shared
 
          if (Panel != null)
          {
-            if (Panel == null) return null;
             if (Panel.Controls.Count < 1) return null;
             return Panel.Controls[0];
          }

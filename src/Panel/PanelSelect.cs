@@ -258,10 +258,10 @@ namespace Console
             foreach (PanelItem pi in lstTemplates)
             {
                 string strType = pi.Type.Replace('/', '\\');
-                int nPanelDllPos = strType.ToLower().IndexOf(@"\panels\");
-                if (nPanelDllPos != -1)
+                int nPanelsDirPos = strType.ToLower().IndexOf(@"\panels\");
+                if (nPanelsDirPos != -1)
                 {                    
-                    AddSubFolderItem(newRootNode, strType.Substring(nPanelDllPos + 8), pi);
+                    AddSubFolderItem(newRootNode, strType.Substring(nPanelsDirPos + 8), pi);
                 }
             }
         }

@@ -169,7 +169,7 @@ namespace Console
             {
                 this.labelControl1.Text = Caption;
             }
-            bool IsWinBC = INI.IsSolutionRaldeMex();
+            bool IsWinBC = INI.IsSolutionWinBC();
             INI.ReadBOOL("Modularity", false);
             bool IsWinMD = INI.IsSolutionPackOrModule();
             TreeListNode rootForTilePanel = null;

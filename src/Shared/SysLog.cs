@@ -268,7 +268,7 @@ namespace Console.Shared
         {
             string szFliteChannelName = "";
 
-            if ((!INI.IsSolutionRaldeMex() || (iCircuitIdx == -1)))
+            if ((!INI.IsSolutionWinBC() || (iCircuitIdx == -1)))
             {
                 szFliteChannelName = INI.Read("ScheduleChannelName", "vsSysSchName", "");
 

@@ -153,16 +153,16 @@ namespace Console.Shared
                 //Setup an array
                 //1. Get the ID
                 //2. Index the current record
-                //3. Append the current record to the ID prior to reading/writing from RALDEMEX
+                //3. Append the current record to the ID prior to reading/writing from WinBC
                 //  example: MyIDKey[0], MyIDKey[1], MyIDKey[2], etc. where 0, 1, and 2 are the index values
-                if (aryIdx != -1 && RaldeMex.IsArrayChannel(szParamID))
+                if (aryIdx != -1 && WinBC.IsArrayChannel(szParamID))
                 {
                     szParamID = szParamID + "[" + aryIdx.ToString() + "]"; //recreate ID key for this array record, index appended
                 }
                 if (aryIdx != -1 & szValue != "") //Only convert the special fields, not those fields with an existing value
                 {
                     string szValue2 = szValue;
-                    if (RaldeMex.IsArrayChannel(szValue2)) //append the index i.e. MyID[aryIdx]
+                    if (WinBC.IsArrayChannel(szValue2)) //append the index i.e. MyID[aryIdx]
                     {
                         szValue2 = szValue2 + "[" + aryIdx.ToString() + "]";
                     }

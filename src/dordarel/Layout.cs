@@ -1462,7 +1462,7 @@ namespace Console
             Xml.ReadWritePropertyElement<int>(true, Layout, this, "SnapGridSpacing", _SnapGridSpacing);
             Xml.ReadWritePropertyElement<Size>(true, Layout, this, "MaxSize", _MaxSize);
             if (CircuitID.Length == 0)
-                CircuitID = RaldeMex.GetCircuitIDFromIndex(0);
+                CircuitID = WinBC.GetCircuitIDFromIndex(0);
 
             if (string.IsNullOrEmpty(strDisplayName) == false)
                 DisplayName = strDisplayName;
@@ -1607,7 +1607,7 @@ namespace Console
         public void SetCircuit(string CirID)
         {
             CircuitID = CirID;
-            int iIndex = RaldeMex.GetCircuitIndex(CircuitID);
+            int iIndex = WinBC.GetCircuitIndex(CircuitID);
 
             foreach (IConsolePanel cp in ConsolePanels)
             {

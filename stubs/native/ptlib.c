@@ -30,7 +30,7 @@
 #include <strings.h>
 #include <time.h>
 
-/* ---- circuits (RaldeMex) ------------------------------------------------- */
+/* ---- circuits (WinBC) ------------------------------------------------- */
 EXPORT int GetCircuitIDs(char *out)              /* "Cct1,Cct2," (StringBuilder(1024)) */
 {
     char ids[AP_MAXCCT][64];

@@ -326,7 +326,7 @@ namespace AutomationPanel.Tests
                 Assert.Equal("Special (Cct2)", lf.Text);
                 lf.SetCircuit("Cct1");
                 Assert.Equal("Special (Cct1)", lf.Text);
-                Assert.Equal(RaldeMex.GetCircuitIndex("Cct1"), ((ConsolePanelBase)a.Panel).CircuitIndex);
+                Assert.Equal(WinBC.GetCircuitIndex("Cct1"), ((ConsolePanelBase)a.Panel).CircuitIndex);
                 Assert.Equal(Color.Red.ToArgb(), ((Bitmap)lf.BackgroundImage).GetPixel(4, 4).ToArgb());
                 Assert.Equal(ImageLayout.Stretch, lf.WallpaperSizeMode);
                 Assert.All(lf.Panels, cf => Assert.Equal(FormBorderStyle.None, cf.FormBorderStyle));

@@ -74,32 +74,32 @@ namespace AutomationPanel.Tests
         public void CircuitChannelNameIsPersonModeOrTheCircuitsArrayElement(string name, int circuit, string expected)
         {
             _ = Dir;
-            Assert.Equal(expected, RaldeMex.GetRaldeMexChannelName(name, circuit));
+            Assert.Equal(expected, WinBC.GetWinBCChannelName(name, circuit));
         }
 
         [Fact]
         public void CircuitChannelsAreWrittenAsStringElseNumberAndCopiedBetweenKinds()
         {
             _ = Dir;
-            Assert.Equal(new[] { "Cct1", "Cct2" }, RaldeMex.GetCircuitNames());
-            RaldeMex.SetCircuitChannel("vsTestName", 2, "Endurance");
-            Assert.Equal("Endurance", RaldeMex.GetCircuitChanStrValue("vsTestName", 2));
-            RaldeMex.SetCircuitChannel("voCellTemp", 2, "7.5");
+            Assert.Equal(new[] { "Cct1", "Cct2" }, WinBC.GetCircuitNames());
+            WinBC.SetCircuitChannel("vsTestName", 2, "Endurance");
+            Assert.Equal("Endurance", WinBC.GetCircuitChanStrValue("vsTestName", 2));
+            WinBC.SetCircuitChannel("voCellTemp", 2, "7.5");
             Assert.Equal(7.5, Num("voCellTemp[2]"));
 
-            RaldeMex.SetCircuitChanChan("vsTestName", 2, "voOilPressure");
-            Assert.Equal("3.5", RaldeMex.GetCircuitChanStrValue("vsTestName", 2));
-            RaldeMex.SetCircuitChannel("vsTestName", 1, "12.5");
-            RaldeMex.SetCircuitChanChan("voCellTemp", 2, "vsTestName[1]");
+            WinBC.SetCircuitChanChan("vsTestName", 2, "voOilPressure");
+            Assert.Equal("3.5", WinBC.GetCircuitChanStrValue("vsTestName", 2));
+            WinBC.SetCircuitChannel("vsTestName", 1, "12.5");
+            WinBC.SetCircuitChanChan("voCellTemp", 2, "vsTestName[1]");
             Assert.Equal(12.5, Num("voCellTemp[2]"));
-            RaldeMex.SetCircuitChannel("vsTestName", 1, "Idle");
-            RaldeMex.SetCircuitChanChan("voCellTemp", 2, "vsTestName[1]");
+            WinBC.SetCircuitChannel("vsTestName", 1, "Idle");
+            WinBC.SetCircuitChanChan("voCellTemp", 2, "vsTestName[1]");
             Assert.Equal(12.5, Num("voCellTemp[2]"));
-            RaldeMex.SetCircuitChannel("voCellTemp", 2, "22");
+            WinBC.SetCircuitChannel("voCellTemp", 2, "22");
 
-            Assert.Equal("01:02:05.5", RaldeMex.GetTimeFormat(3725.5, 1));
-            Assert.Equal("00:00:59", RaldeMex.GetTimeFormat(59.9, 0));
-            Assert.Equal("00:00:01.05", RaldeMex.GetTimeFormat(1.05, 2));
+            Assert.Equal("01:02:05.5", WinBC.GetTimeFormat(3725.5, 1));
+            Assert.Equal("00:00:59", WinBC.GetTimeFormat(59.9, 0));
+            Assert.Equal("00:00:01.05", WinBC.GetTimeFormat(1.05, 2));
         }
 
         [Fact]
@@ -107,8 +107,8 @@ namespace AutomationPanel.Tests
         {
             Write(@"Specimen/B100.sc2", "[STARTCONTENTS]\nvsTestName=Cycle life\nvoCellTemp=31.5\nvoTorqueSetpoint=42\nTable=a\tb\n[ENDCONTENTS]\nvoCellTemp=1\n");
             Write(@"varlists/Cct.uvl", "vsTestName\tString\n");
-            RaldeMex.LoadBatteryData("B100", "Cct2");
-            Assert.Equal("Cycle life", RaldeMex.GetCircuitChanStrValue("vsTestName", 2));
+            WinBC.LoadBatteryData("B100", "Cct2");
+            Assert.Equal("Cycle life", WinBC.GetCircuitChanStrValue("vsTestName", 2));
             Assert.Equal(31.5, Num("voCellTemp[2]"));
             Assert.Equal(42, Num("voTorqueSetpoint"));
             string ini = Path.Combine(Dir, "Cct2.ini");
@@ -116,21 +116,21 @@ namespace AutomationPanel.Tests
             Assert.Equal("31.5", INI.Read("voCellTemp", "", ini));
             Assert.Equal("", INI.Read("Table", "", ini));
 
-            RaldeMex.SetCircuitBatteryID("Cct2", "B200", "", 2, false);
-            RaldeMex.SetCircuitBatteryID("Cct2", "B300", "", 2, false);
-            Assert.Equal("B300", RaldeMex.GetCircuitChanStrValue("vsBattID", 2));
-            Assert.Equal("B200", RaldeMex.GetCircuitChanStrValue("vsBattIDPrev", 2));
+            WinBC.SetCircuitBatteryID("Cct2", "B200", "", 2, false);
+            WinBC.SetCircuitBatteryID("Cct2", "B300", "", 2, false);
+            Assert.Equal("B300", WinBC.GetCircuitChanStrValue("vsBattID", 2));
+            Assert.Equal("B200", WinBC.GetCircuitChanStrValue("vsBattIDPrev", 2));
             Assert.Equal("B200", INI.Read("vsBattIDPrev", "", ini));
 
-            RaldeMex.SetCircuitChannel("vsTestName", 2, "");
-            RaldeMex.SetCircuitChannel("vsBattID", 2, "x");
-            RaldeMex.SetCircuitChannel("voCellTemp", 2, "22");
-            Assert.True(RaldeMex.ReloadChannelsFromINI("Cct2"));
-            Assert.Equal("Cycle life", RaldeMex.GetCircuitChanStrValue("vsTestName", 2));
-            Assert.Equal("B300", RaldeMex.GetCircuitChanStrValue("vsBattID", 2));
+            WinBC.SetCircuitChannel("vsTestName", 2, "");
+            WinBC.SetCircuitChannel("vsBattID", 2, "x");
+            WinBC.SetCircuitChannel("voCellTemp", 2, "22");
+            Assert.True(WinBC.ReloadChannelsFromINI("Cct2"));
+            Assert.Equal("Cycle life", WinBC.GetCircuitChanStrValue("vsTestName", 2));
+            Assert.Equal("B300", WinBC.GetCircuitChanStrValue("vsBattID", 2));
             Assert.Equal(31.5, Num("voCellTemp[2]"));
-            Assert.False(RaldeMex.ReloadChannelsFromINI("Cct9"));
-            RaldeMex.SetCircuitChannel("voCellTemp", 2, "22");
+            Assert.False(WinBC.ReloadChannelsFromINI("Cct9"));
+            WinBC.SetCircuitChannel("voCellTemp", 2, "22");
             RDB.RDBGetHandleWriteDouble("voTorqueSetpoint", 0);
         }
 
@@ -138,8 +138,8 @@ namespace AutomationPanel.Tests
         public void ScheduleHeaderLoadsOnlyTheListPages()
         {
             Write(@"Schedules/Warmup.sc2", "pagetype=LIST\nname= Settings\npagetype=TABLE\nname= Steps\n[STARTCONTENTS]\n[Settings]\nvsTestName=Warmup run\n[Steps]\nvoCellTemp=99\n[ENDCONTENTS]\n");
-            RaldeMex.LoadSC2Header("Warmup", "Cct2");
-            Assert.Equal("Warmup run", RaldeMex.GetCircuitChanStrValue("vsTestName", 2));
+            WinBC.LoadSC2Header("Warmup", "Cct2");
+            Assert.Equal("Warmup run", WinBC.GetCircuitChanStrValue("vsTestName", 2));
             Assert.NotEqual(99, Num("voCellTemp[2]"));
         }
 
@@ -150,15 +150,15 @@ namespace AutomationPanel.Tests
             INI.Write(null, "BTSPARAMDBFILES", "North.db,South.db,", null);
             try
             {
-                Assert.Equal(new[] { "North", "South" }, RaldeMex.GetBTSParameterDBFiles());
-                Assert.Equal(new[] { "North" }, RaldeMex.GetBTSParameterDBFiles(true));
+                Assert.Equal(new[] { "North", "South" }, WinBC.GetBTSParameterDBFiles());
+                Assert.Equal(new[] { "North" }, WinBC.GetBTSParameterDBFiles(true));
             }
             finally
             {
                 INI.Write(null, "BTSPARAMDBFILES", null, null);
             }
             RepositoryItemComboBox cbo = new RepositoryItemComboBox();
-            RaldeMex.FillComboboxFromFile(ref cbo, Write("steps.csv", "Charge,1\n Rest \n"));
+            WinBC.FillComboboxFromFile(ref cbo, Write("steps.csv", "Charge,1\n Rest \n"));
             Assert.Equal(new object[] { "Charge", "Rest" }, Enumerable.Range(0, cbo.Items.Count).Select(i => cbo.Items[i]));
         }
 
@@ -205,7 +205,7 @@ namespace AutomationPanel.Tests
             }
 
             Assert.Equal("vsSysSchName", DisplayUtil.GetActiveScheduleNameChannel(2));
-            INI.Write(null, "SolutionType", "RaldeMex", null);
+            INI.Write(null, "SolutionType", "WinBC", null);
             try
             {
                 Assert.Equal("vsTestName[2]", DisplayUtil.GetActiveScheduleNameChannel(2));

@@ -202,8 +202,8 @@ namespace AutomationPanel.Tests
         [InlineData("Cct3", -1)]
         public void CircuitsAreFoundByIdAndIndex(string id, int index)
         {
-            Assert.Equal(index, RaldeMex.GetCircuitIndex(id));
-            Assert.Equal(index < 0 ? "" : "Cct" + index, RaldeMex.GetCircuitIDFromIndex(index < 0 ? 3 : index));
+            Assert.Equal(index, WinBC.GetCircuitIndex(id));
+            Assert.Equal(index < 0 ? "" : "Cct" + index, WinBC.GetCircuitIDFromIndex(index < 0 ? 3 : index));
         }
 
         [Fact]

@@ -771,7 +771,7 @@ public struct RDB
 
     public bool Init(string Name)
     {
-      if (RaldeMex.IsArrayChannel(Name))
+      if (WinBC.IsArrayChannel(Name))
       {
         if (Name.IndexOf('[') < 0)
           nChanType |= ChanType.Array;

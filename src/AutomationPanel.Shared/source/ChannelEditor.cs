@@ -64,7 +64,7 @@ namespace Console.Shared
 			
 			while (true)
 			{
-				if (1 == Displays.SelectChannelNameEx(a, sb, sb.Capacity, flags, INI.IsSolutionRaldeMex(), apid))
+				if (1 == Displays.SelectChannelNameEx(a, sb, sb.Capacity, flags, INI.IsSolutionWinBC(), apid))
 				{
 
 					if (this.NumericOnly && RDB.GetChanType(RDB.GetChannelType(sb.ToString())).StartsWith("Virtual String"))

@@ -30,7 +30,7 @@ namespace Console.Shared
                 apid = (null != o) ? o.APID : "";
             }
 			if (1 == Displays.SelectChannelNameEx(text, csChan, csChan.Capacity, 
-                4u, INI.IsSolutionRaldeMex(), apid)
+                4u, INI.IsSolutionWinBC(), apid)
                 )
 				return csChan.ToString();
 			return text;

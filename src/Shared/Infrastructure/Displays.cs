@@ -12,7 +12,7 @@ namespace Console.Shared
         /// Channel selection dialog over RDB.ChannelNames: a filter box (typing narrows the list),
         /// the list, OK/Cancel. Returns 1 with the chosen name in sb, 0 when cancelled.
         /// </summary>
-        public static int SelectChannelNameEx(string initial, StringBuilder sb, int capacity, uint flags, bool isRaldeMex, string apid)
+        public static int SelectChannelNameEx(string initial, StringBuilder sb, int capacity, uint flags, bool isWinBC, string apid)
         {
             string[] names;
             try

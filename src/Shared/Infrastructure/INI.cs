@@ -177,9 +177,9 @@ namespace Console.Shared
             return File.Exists(art) ? art : ToNative(path);
         }
 
-        public static bool IsSolutionRaldeMex()
+        public static bool IsSolutionWinBC()
         {
-            return SolutionTypeIs("RaldeMex");
+            return SolutionTypeIs("WinBC");
         }
 
         public static bool IsSolutionCAS()

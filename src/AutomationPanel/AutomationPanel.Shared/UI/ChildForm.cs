@@ -165,7 +165,7 @@ namespace Console
                 if (icp != null)
                 {
                     icp.ReadOnly = MainFrame.ReadOnly;
-                    icp.CircuitIndex = RaldeMex.GetCircuitIndex(ParentLayout.CircuitID);
+                    icp.CircuitIndex = WinBC.GetCircuitIndex(ParentLayout.CircuitID);
                 }
                 ConsolePanelBase p;
                 if (n != null) // layout load...size based on entity param setting of saved template (AP external form has is fixed size by layout template)

@@ -291,8 +291,8 @@ namespace Console
 			//  Let the user select a display from Tool Window
 			StringBuilder sb = new StringBuilder(256);
 			const uint filter = 4;
-			bool SolutionRaldeMex = INI.IsSolutionRaldeMex();
-			if(1 == Displays.SelectChannelNameEx(Initial, sb, sb.Capacity, filter, SolutionRaldeMex, ""))
+			bool SolutionWinBC = INI.IsSolutionWinBC();
+			if(1 == Displays.SelectChannelNameEx(Initial, sb, sb.Capacity, filter, SolutionWinBC, ""))
 			{
 				//  Update the grid and data source
 				Edit.EditValue = sb.ToString();

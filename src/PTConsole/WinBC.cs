@@ -8,7 +8,7 @@ using System.Text;
 
 namespace Console.Shared
 {
-    public struct RaldeMex
+    public struct WinBC
     {
         private enum UserVarType
         {
@@ -75,7 +75,7 @@ namespace Console.Shared
         //From a Circuit's channel name (i.e Cct3.StateInfo.TestStep.CurStepNbr), return the Channel name in person:
         // i.e: Cct6.WBDCap3.Step07.StateInfo.TestStep.CurStepNbr
         // If the given dataset name is already in person mode, just return it
-        public static string GetRaldeMexChannelName(string strChanName, int CircuitIndex)
+        public static string GetWinBCChannelName(string strChanName, int CircuitIndex)
         {
             string retval = strChanName;
             if (CircuitIndex == -1)

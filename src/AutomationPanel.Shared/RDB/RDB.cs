@@ -907,9 +907,9 @@ public struct RDB
   public static string GetChannelDisplayLabel(string channame, string strLabelField)
   {
     string strReturn = channame;
-    StringBuilder stringBuilder1 = new StringBuilder(128);
-    if (RDBGetHandleRead(channame, strLabelField, stringBuilder1) == 0 && stringBuilder1.Length > 0)
-      strReturn = stringBuilder1.ToString();
+    StringBuilder sb = new StringBuilder(128);
+    if (RDBGetHandleRead(channame, strLabelField, sb) == 0 && sb.Length > 0)
+      strReturn = sb.ToString();
     return strReturn;
   }
 

@@ -42,20 +42,20 @@ namespace Console.Shared
 				}
 			}
 
-			object o1 = value;
+			object result = value;
 			if (!_InEdit)
 			{
 				this._InEdit = true;
-				o1 = EditValue(apid, value);
+				result = EditValue(apid, value);
 				this._InEdit = false;
 			}
-			return o1;
+			return result;
 		}
 
 		public object EditValue(string apid, object value)
 		{
 			StringBuilder sb = new StringBuilder(256);
-			string a = value as string;
+			string initial = value as string;
 			uint flags = 4;
 			if (this.CASTrace)
 				flags |= 16u;
@@ -64,7 +64,7 @@ namespace Console.Shared
 			
 			while (true)
 			{
-				if (1 == Displays.SelectChannelNameEx(a, sb, sb.Capacity, flags, INI.IsSolutionWinBC(), apid))
+				if (1 == Displays.SelectChannelNameEx(initial, sb, sb.Capacity, flags, INI.IsSolutionWinBC(), apid))
 				{
 
 					if (this.NumericOnly && RDB.GetChanType(RDB.GetChannelType(sb.ToString())).StartsWith("Virtual String"))

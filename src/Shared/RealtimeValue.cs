@@ -69,7 +69,7 @@ namespace Console.Shared
 		public double DisplayValueMin => UnitsConvert(_dEUmin);
 		protected double _dEUmax = -1.0E+30;
 		public double DisplayValueMax => UnitsConvert(_dEUmax);
-		protected double _UnitsGain = (double)1.0f;
+		protected double _UnitsGain = 1.0;
 		protected double _UnitsOffset = 0.0;
 		protected string _UnitsDefault = "";
 		protected string _UnitsDisplay = "";
@@ -272,9 +272,9 @@ namespace Console.Shared
 
 				if (GetDisplayValue(ref dVal))
 				{
-					if (1.0E+30 == dVal)
+					if (RDB.RMISS == dVal)
 					{
-						return "*********";
+						return RDB.RMISS_TEXT;
 					}
 					if (DisplayAsTime)
 					{
@@ -376,7 +376,6 @@ namespace Console.Shared
 			set
 			{
 				_LabelField = value;
-				EnumDescriptionConverter edconv = new EnumDescriptionConverter(typeof(LABEL_FIELD_TYPE));
 				string sLabelField = GetLabelField(_LabelField);
 				if (!string.IsNullOrEmpty(sLabelField))
 					UpdateLabel(sLabelField);
@@ -439,7 +438,7 @@ namespace Console.Shared
 		}
 		public string FormatValue(double dValue)
 		{
-			return ((1.0E+30 <= dValue) ? "*********" : dValue.ToString(NumericFormat));
+			return ((RDB.RMISS <= dValue) ? RDB.RMISS_TEXT : dValue.ToString(NumericFormat));
 		}
 
 		protected string _UnitsDisplayActive = "";
@@ -509,10 +508,10 @@ namespace Console.Shared
 		{
 			RTFieldReaderInfo rti = new RTFieldReaderInfo(null, -1);
 			RDB.FieldType eType = RDB.FieldType.NO_TYPE;
-			short asps = 0;
-			int hStringValue = -1;
+			short fieldLen = 0;
+			int hField = -1;
 			string sField = GetFieldName(idxField);
-			bool bRes = RDB.RDBGetHandleEx(_Name, sField, ref eType, ref asps, ref hStringValue) == 0;
+			bool bRes = RDB.RDBGetHandleEx(_Name, sField, ref eType, ref fieldLen, ref hField) == 0;
 			if (bRes)
 			{
 				RDBReaderHelper rdr = null;
@@ -523,7 +522,7 @@ namespace Console.Shared
 				}
 				else
 					rdr = _Readers[eType];
-				var idx = rdr.AddHandle(hStringValue, true);
+				var idx = rdr.AddHandle(hField, true);
 				rti = new RTFieldReaderInfo(rdr, idx);
 			}
 			_ReaderFields.Add(rti);
@@ -544,8 +543,8 @@ namespace Console.Shared
 			_hDoubleValueIndex = -1;
 			_hGlobalLimitStatusIndex = -1;
 			RDB.FieldType eType = RDB.FieldType.NO_TYPE;
-			short asps = 0;
-			bool bRes = RDB.RDBGetHandleEx(_Name, "String Value", ref eType, ref asps, ref _hStringValue) == 0;
+			short fieldLen = 0;
+			bool bRes = RDB.RDBGetHandleEx(_Name, "String Value", ref eType, ref fieldLen, ref _hStringValue) == 0;
 			if (bRes)
 			{
 				if (null != _SharedStringReader)

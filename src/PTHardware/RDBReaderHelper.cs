@@ -363,9 +363,8 @@ namespace Console.Shared
                 {
                     if (IntPtr.Zero != pValues)
                     {
-                        long* plvalue = (long*)pValues;
-                        ulong* pt5 = (ulong*)plvalue;
-                        result = *(pt5 + Index);
+                        ulong* pulvalue = (ulong*)pValues;
+                        result = *(pulvalue + Index);
                     }
                 }
             }

@@ -502,24 +502,24 @@ namespace Console.Shared
 
         public static string[] GetBTSParameterDBFiles(bool CheckExists = false)
         {
-            string districtStr = INI.Read("BTSPARAMDBFILES", "", "").Trim();
-            if (districtStr.Length == 0)
+            string strDBFiles = INI.Read("BTSPARAMDBFILES", "", "").Trim();
+            if (strDBFiles.Length == 0)
                 return new string[] { };
-            String[] districts = districtStr.Split(',');
+            String[] dbFiles = strDBFiles.Split(',');
             List<string> retval = new List<string>();
             string rootpath = "";
-            for (int i = 0; i < districts.Length; i++)
+            for (int i = 0; i < dbFiles.Length; i++)
             {
-                if (!String.IsNullOrEmpty(districts[i]))
+                if (!String.IsNullOrEmpty(dbFiles[i]))
                 {
                     if (CheckExists)
                     {
                         if (String.IsNullOrEmpty(rootpath))
                             rootpath = INI.Read("", "$SUPPORTDIR", "");
-                        if (!File.Exists(Path.Combine(rootpath, "DB", districts[i])))
+                        if (!File.Exists(Path.Combine(rootpath, "DB", dbFiles[i])))
                             continue;
                     }
-                    retval.Add(Path.GetFileNameWithoutExtension(districts[i]));
+                    retval.Add(Path.GetFileNameWithoutExtension(dbFiles[i]));
                 }
             }
             return retval.ToArray();

@@ -161,18 +161,18 @@ namespace Console.Shared
                 }
                 if (aryIdx != -1 & szValue != "") //Only convert the special fields, not those fields with an existing value
                 {
-                    string szValue2 = szValue;
-                    if (WinBC.IsArrayChannel(szValue2)) //append the index i.e. MyID[aryIdx]
+                    string szValueChan = szValue;
+                    if (WinBC.IsArrayChannel(szValueChan)) //append the index i.e. MyID[aryIdx]
                     {
-                        szValue2 = szValue2 + "[" + aryIdx.ToString() + "]";
+                        szValueChan = szValueChan + "[" + aryIdx.ToString() + "]";
                     }
                     double dValue = 0.0;
                     StringBuilder sb = new StringBuilder(256);
-                    if (RDB.RDBGetHandleRead(szValue2, "String Value", sb) == 0)
+                    if (RDB.RDBGetHandleRead(szValueChan, "String Value", sb) == 0)
                     {
                         szValue = sb.ToString();
                     }
-                    else if (RDB.RDBGetHandleRead(szValue2, "dEU", ref dValue) == 0)
+                    else if (RDB.RDBGetHandleRead(szValueChan, "dEU", ref dValue) == 0)
                     {
                         szValue = dValue.ToString();
                     }

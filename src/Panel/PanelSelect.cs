@@ -169,7 +169,7 @@ namespace Console
             {
                 this.labelControl1.Text = Caption;
             }
-            bool IsWinBC = INI.IsSolutionRaldeMex();
+            bool IsWinBC = INI.IsSolutionWinBC();
             bool IsWinMD = INI.IsSolutionPackOrModule();
             TreeListNode rootForTilePanel = null;
             List<PanelItem> lst = GetPanels();

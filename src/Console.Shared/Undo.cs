@@ -72,7 +72,7 @@ namespace Console.Shared
 		{
 			if (Editor != null)
 			{
-				if (Editor as UserControl is UserControl uc)
+				if (Editor is UserControl uc)
 				{
 					if (uc.ActiveControl == null)
 						return false;
@@ -84,13 +84,13 @@ namespace Console.Shared
 					Editor = c;
 				}
 
-				if (Editor as GridControl is GridControl gc)
+				if (Editor is GridControl gc)
 					Editor = gc.MainView;
 
-				if (Editor as BaseView is BaseView bv)
+				if (Editor is BaseView bv)
 					return bv.IsEditing;
 
-				if (Editor as TreeList is TreeList tl)
+				if (Editor is TreeList tl)
 					return tl.ActiveEditor != null;
 			}
 
@@ -212,7 +212,7 @@ namespace Console.Shared
 					var item = _RedoItems[i];
 					if (CheckSubItems)
 					{
-						if (item as IUndoItemsObject is IUndoItemsObject io)
+						if (item is IUndoItemsObject io)
 						{
 							if (io.ContainsObject(o))
 								return item;
@@ -236,7 +236,7 @@ namespace Console.Shared
 
 					if (CheckSubItems)
 					{
-						if (item as IUndoItemsObject is IUndoItemsObject io)
+						if (item is IUndoItemsObject io)
 						{
 							if (io.ContainsObject(o))
 								return item;
@@ -261,7 +261,7 @@ namespace Console.Shared
 			{
 				var item = list[i];
 
-				if (item as IUndoItemsObject is IUndoItemsObject iuio)
+				if (item is IUndoItemsObject iuio)
 				{
 					if (iuio.RemoveObject(o, bUndo))
 						bRemoved = true;
@@ -270,7 +270,7 @@ namespace Console.Shared
 						listRemove.Add(item);
 				}
 
-				if (item as IUndoItemObject is IUndoItemObject iuo)
+				if (item is IUndoItemObject iuo)
 				{
 					if (iuo.Object == o)
 					{
@@ -337,7 +337,7 @@ namespace Console.Shared
 			object value = Undo ? _OldValue : _NewValue;
 
 			PropertyInfo pi = _Object.GetType().GetProperty(_PropertyName);
-			if (pi != (PropertyInfo)null)
+			if (pi != null)
 			{
 				try
 				{
@@ -388,7 +388,7 @@ namespace Console.Shared
 			object value = Undo ? _oldValue : _newValue;
 
 			PropertyInfo pi = _edit.GetType().GetProperty(_editProperty);
-			if (pi != (PropertyInfo)null)
+			if (pi != null)
 			{
 				try
 				{
@@ -704,7 +704,7 @@ namespace Console.Shared
 
 			foreach (var item in _items)
 			{
-				if (item as IUndoItemObject is IUndoItemObject iuio)
+				if (item is IUndoItemObject iuio)
 				{
 					if (Object == iuio.Object)
 						return true;
@@ -736,13 +736,13 @@ namespace Console.Shared
 
 			foreach (var item in _items.Reverse())
 			{
-				if (item as IUndoItemsObject is IUndoItemsObject iuiothis)
+				if (item is IUndoItemsObject iuiothis)
 				{
 					if (iuiothis.RemoveObject(o, bUndo))
 						b = true;
 				}
 
-				if (item as IUndoItemObject is IUndoItemObject iuio)
+				if (item is IUndoItemObject iuio)
 				{
 					if (o == iuio.Object)
 					{

@@ -54,7 +54,7 @@ namespace Console.Shared
 
             public void Load()
             {
-                if ((PropertiesObject as IPropertiesObject) is IPropertiesObject obj && !obj.Loaded)
+                if (PropertiesObject is IPropertiesObject obj && !obj.Loaded)
                 {
                     obj.Load();
                 }
@@ -381,7 +381,7 @@ namespace Console.Shared
                 return -1;
             }
             string sType = "";
-            if ((od.PropertiesObject as IPropertiesObject) is IPropertiesObject ipo)
+            if (od.PropertiesObject is IPropertiesObject ipo)
             {
                 sType = ipo.GetType().Name;
             }
@@ -427,7 +427,7 @@ namespace Console.Shared
                 }
                 if (iIndex < 0)
                 {
-                    if ((od.Object as IConsolePanel) is IConsolePanel icp)
+                    if (od.Object is IConsolePanel icp)
                     {
                         iIndex = _IndexPanel;
                     }
@@ -1548,7 +1548,7 @@ namespace Console.Shared
                             treeList1.MakeNodeVisible(n);
                             return;
                         }
-                        var ctrl = ((Keys)ModifierKeys).HasFlag(Keys.Control);
+                        var ctrl = ModifierKeys.HasFlag(Keys.Control);
                         if (ctrl && MouseButtons.HasLeft())
                         {
                             n.Selected = !SelectionMgr.IsSelected(n2);

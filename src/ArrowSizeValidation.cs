@@ -14,7 +14,7 @@ namespace Console {
 
         protected override ValidationResult IsValid(object o, ValidationContext ctx) {
 
-            bool ret = false;
+            bool bNeedsComma = false;
 
             try {
 
@@ -26,7 +26,7 @@ namespace Console {
 
                 if (!string.IsNullOrEmpty(str)) {
                     if (!str.Contains(",")) {
-                        ret = true;
+                        bNeedsComma = true;
                     }
 
                     System.Drawing.Size sz = (System.Drawing.Size)TypeDescriptor.GetConverter(typeof(System.Drawing.Size)).ConvertFrom(o);
@@ -43,11 +43,11 @@ namespace Console {
                 _result = new ValidationResult(Shared.Resources.ArrowSize_Validation);
             }
 
-            if (ret && _resultNeedsComma == null) {
-                _resultNeedsComma = new ValidationResult(string.Format(Shared.Resources.ArrowSize_Validation_NeedsComma));
+            if (bNeedsComma && _resultNeedsComma == null) {
+                _resultNeedsComma = new ValidationResult(Shared.Resources.ArrowSize_Validation_NeedsComma);
             }
             
-            if (!ret) {
+            if (!bNeedsComma) {
                 return _result;
             }else {
                 return _resultNeedsComma;

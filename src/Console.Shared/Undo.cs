@@ -100,7 +100,7 @@ namespace Console.Shared
 		public void UndoRedo(bool Undo, object Editor = null)
 		{
 			var list = Undo ? _UndoItems : _RedoItems;   // undo from undo list
-			var list2 = Undo ? _RedoItems : _UndoItems;   // redo from redo list
+			var listTo = Undo ? _RedoItems : _UndoItems;   // redo from redo list
 			if (list.Count <= 0)
 				return;
 
@@ -114,7 +114,7 @@ namespace Console.Shared
 				if (item.UndoRedo(Undo))
 				{
 					list.RemoveAt(index);
-					list2.Add(item);
+					listTo.Add(item);
 
 					FireUndoCalled(Undo, item);
 
@@ -296,10 +296,10 @@ namespace Console.Shared
 
 		public void Remove(object o)
 		{
-			bool b = Remove(o, true);
+			bool bRemoved = Remove(o, true);
 			Remove(o, false);
 
-			if (b)
+			if (bRemoved)
 				OnChanged();
 		}
 	}
@@ -446,9 +446,9 @@ namespace Console.Shared
 
 		public bool RemoveObject(object o, bool bUndo)
 		{
-			var list1 = _List.FindAll(x => x.Object == o);
+			var listRemove = _List.FindAll(x => x.Object == o);
 
-			foreach (var item in list1)
+			foreach (var item in listRemove)
 			{
 				if (bUndo)
 					item.UndoRedo(true);
@@ -456,7 +456,7 @@ namespace Console.Shared
 				_List.Remove(item);
 			}
 
-			return (list1.Count > 0);
+			return (listRemove.Count > 0);
 		}
 
 		public IUndoItem[] SubItems { get { return _List.ToArray(); } }
@@ -719,10 +719,10 @@ namespace Console.Shared
 			if (listRemove == null || listRemove.Count == 0)
 				return;
 
-			var list2 = new Queue<IUndoItem>(_items);
+			var itemsOld = new Queue<IUndoItem>(_items);
 			_items.Clear();
 
-			foreach (var item in list2)
+			foreach (var item in itemsOld)
 			{
 				if (listRemove.Contains(item) == false)
 					_items.Enqueue(item);
@@ -731,7 +731,7 @@ namespace Console.Shared
 
 		public bool RemoveObject(object o, bool bUndo)
 		{
-			bool b = false;
+			bool bRemoved = false;
 			var listRemove = new List<IUndoItem>();
 
 			foreach (var item in _items.Reverse())
@@ -739,7 +739,7 @@ namespace Console.Shared
 				if (item is IUndoItemsObject iuiothis)
 				{
 					if (iuiothis.RemoveObject(o, bUndo))
-						b = true;
+						bRemoved = true;
 				}
 
 				if (item is IUndoItemObject iuio)
@@ -749,14 +749,14 @@ namespace Console.Shared
 						if (bUndo)
 							iuio.UndoRedo(bUndo);
 						listRemove.Add(item);
-						b = true;
+						bRemoved = true;
 					}
 				}
 			}
 
 			Remove(listRemove);
 
-			return b;
+			return bRemoved;
 		}
 
 		IUndoItem[] IUndoItemsObject.SubItems { get { return _items.ToArray(); } }

@@ -105,9 +105,9 @@ namespace Console.Shared
                                 PropertyManager.ObjectData od = tln.Tag as PropertyManager.ObjectData;
                                 if (od != null)
                                 {
-                                    object o2 = od.Object;
+                                    object nodeObject = od.Object;
                                     object NewValue = null;
-                                    if (!PropertyManager.GetCompoundProperty(o2, _Name, ref NewValue))
+                                    if (!PropertyManager.GetCompoundProperty(nodeObject, _Name, ref NewValue))
                                         NewValue = null;
 
                                     tln.SetValue("Name", NewValue);
@@ -169,10 +169,10 @@ namespace Console.Shared
                     SubObjects.Add(p.GetValue(o, null));
                 else
                 {
-                    foreach (object o2 in poe)
+                    foreach (object subObject in poe)
                     {
-                        SubObjects.Add(o2);
-                        GetSubObjects(o2, SubObjects);
+                        SubObjects.Add(subObject);
+                        GetSubObjects(subObject, SubObjects);
                     }
                 }
             }
@@ -369,8 +369,8 @@ namespace Console.Shared
                         }
                         else
                         {
-                            int iNum2 = mapIDToNum[baseid];
-                            if (iNum > iNum2)
+                            int iNumMax = mapIDToNum[baseid];
+                            if (iNum > iNumMax)
                                 mapIDToNum[baseid] = iNum;
                         }
                     }
@@ -525,8 +525,8 @@ namespace Console.Shared
                             for (int i = 0; i < ary.Length; ++i)
                             {
                                 object o = ary.GetValue(i);
-                                int o2 = (int)o;
-                                if (iVal == o2)
+                                int iEnumValue = (int)o;
+                                if (iVal == iEnumValue)
                                 {
                                     _propinfo.SetValue(_target, o, null);
                                     break;
@@ -725,12 +725,12 @@ namespace Console.Shared
                     ParameterInfo[] paa = pi.GetIndexParameters();
                     if (paa != null && paa.Length != 0)
                         continue;
-                    IEnumerable<object> o2 = pi.GetValue(o, null) as IEnumerable<object>;
-                    if (o2 == null)
+                    IEnumerable<object> subObjects = pi.GetValue(o, null) as IEnumerable<object>;
+                    if (subObjects == null)
                         continue;
-                    foreach (object o3 in o2)
+                    foreach (object subObject in subObjects)
                     {
-                        AddObject(o3, ref mapAutoProps, null);
+                        AddObject(subObject, ref mapAutoProps, null);
                     }
                 }
                 catch(Exception) { }

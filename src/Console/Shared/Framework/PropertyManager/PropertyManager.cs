@@ -1060,10 +1060,10 @@ namespace Console.Shared
             var pi = o.GetType().GetProperties().FirstOrDefault(p => p.Name == "HideProperties");
             if (null != pi)
             {
-                var o2 = pi.GetValue(o, null);
-                if (o2 != null)
+                var hideValue = pi.GetValue(o, null);
+                if (hideValue != null)
                 {
-                    bHide = (bool)o2;
+                    bHide = (bool)hideValue;
                 }
             }
             if (bHide)
@@ -1315,17 +1315,17 @@ namespace Console.Shared
                     return;
                 }
             }
-            object val2 = o;
+            object propValue = o;
             var arProps = e.Row.Properties.FieldName.Split('.');
             PropertyInfo pi = null;
             for (int i = 0; i < arProps.Length; ++i)
             {
                 try
                 {
-                    pi = val2.GetType().GetProperty(arProps[i]);
+                    pi = propValue.GetType().GetProperty(arProps[i]);
                     if (null != pi)
                     {
-                        val2 = pi.GetValue(val2, null);
+                        propValue = pi.GetValue(propValue, null);
                     }
                 }
                 catch (Exception)
@@ -1538,8 +1538,8 @@ namespace Console.Shared
                 var od = n.Tag as ObjectData;
                 if (od != null)
                 {
-                    var n2 = od.Object;
-                    if (n2 == o)
+                    var nodeObject = od.Object;
+                    if (nodeObject == o)
                     {
                         if (!AppInfo.DesignMode)
                         {
@@ -1551,7 +1551,7 @@ namespace Console.Shared
                         var ctrl = ModifierKeys.HasFlag(Keys.Control);
                         if (ctrl && MouseButtons.HasLeft())
                         {
-                            n.Selected = !SelectionMgr.IsSelected(n2);
+                            n.Selected = !SelectionMgr.IsSelected(nodeObject);
                             if (!n.Selected)
                             {
                                 break;
@@ -1559,21 +1559,21 @@ namespace Console.Shared
                             treeList1.MakeNodeVisible(n);
                             return;
                         }
-                        var ias = n2 as IAutomationSupport;
+                        var ias = nodeObject as IAutomationSupport;
                         var parent = ias?.AutomationParent;
                         var parentctrl = parent as UserControl;
                         var form = parentctrl?.ParentForm;
                         if (null != (form as IConsolePanelHost))
                         {
-                            (form as IConsolePanelHost).SubObjectsSelected(new List<object> { n2 });
+                            (form as IConsolePanelHost).SubObjectsSelected(new List<object> { nodeObject });
                             return;
                         }
-                        bool bClear = !ctrl || (!SelectionMgr.IsSelected(n2) || MouseButtons.HasFlag(MouseButtons.Left));
-                        bool bMulti = SelectedObjects.Count > 1 && SelectedObjects.Contains(n2);
+                        bool bClear = !ctrl || (!SelectionMgr.IsSelected(nodeObject) || MouseButtons.HasFlag(MouseButtons.Left));
+                        bool bMulti = SelectedObjects.Count > 1 && SelectedObjects.Contains(nodeObject);
                         bool bGrouped = true;
                         if (SelectedObjects.Count > 0)
                         {
-                            string sGrp1 = GetGroupID(n2);
+                            string sGrp1 = GetGroupID(nodeObject);
                             string sGrp2 = GetGroupID(SelectedObjects[0]);
                             bGrouped = !string.IsNullOrEmpty(sGrp1) && !string.IsNullOrEmpty(sGrp2) && sGrp1 == sGrp2;
                         }

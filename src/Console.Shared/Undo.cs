@@ -72,7 +72,7 @@ namespace Console.Shared
 		{
 			if (Editor != null)
 			{
-				if (Editor as UserControl is UserControl uc)
+				if (Editor is UserControl uc)
 				{
 					if (uc.ActiveControl == null)
 						return false;
@@ -84,13 +84,13 @@ namespace Console.Shared
 					Editor = c;
 				}
 
-				if (Editor as GridControl is GridControl gc)
+				if (Editor is GridControl gc)
 					Editor = gc.MainView;
 
-				if (Editor as BaseView is BaseView bv)
+				if (Editor is BaseView bv)
 					return bv.IsEditing;
 
-				if (Editor as TreeList is TreeList tl)
+				if (Editor is TreeList tl)
 					return tl.ActiveEditor != null;
 			}
 
@@ -100,7 +100,7 @@ namespace Console.Shared
 		public void UndoRedo(bool Undo, object Editor = null)
 		{
 			var list = Undo ? _UndoItems : _RedoItems;   // undo from undo list
-			var list2 = Undo ? _RedoItems : _UndoItems;   // redo from redo list
+			var listTo = Undo ? _RedoItems : _UndoItems;   // redo from redo list
 			if (list.Count <= 0)
 				return;
 
@@ -114,7 +114,7 @@ namespace Console.Shared
 				if (item.UndoRedo(Undo))
 				{
 					list.RemoveAt(index);
-					list2.Add(item);
+					listTo.Add(item);
 
 					FireUndoCalled(Undo, item);
 
@@ -212,7 +212,7 @@ namespace Console.Shared
 					var item = _RedoItems[i];
 					if (CheckSubItems)
 					{
-						if (item as IUndoItemsObject is IUndoItemsObject io)
+						if (item is IUndoItemsObject io)
 						{
 							if (io.ContainsObject(o))
 								return item;
@@ -236,7 +236,7 @@ namespace Console.Shared
 
 					if (CheckSubItems)
 					{
-						if (item as IUndoItemsObject is IUndoItemsObject io)
+						if (item is IUndoItemsObject io)
 						{
 							if (io.ContainsObject(o))
 								return item;
@@ -261,7 +261,7 @@ namespace Console.Shared
 			{
 				var item = list[i];
 
-				if (item as IUndoItemsObject is IUndoItemsObject iuio)
+				if (item is IUndoItemsObject iuio)
 				{
 					if (iuio.RemoveObject(o, bUndo))
 						bRemoved = true;
@@ -270,7 +270,7 @@ namespace Console.Shared
 						listRemove.Add(item);
 				}
 
-				if (item as IUndoItemObject is IUndoItemObject iuo)
+				if (item is IUndoItemObject iuo)
 				{
 					if (iuo.Object == o)
 					{
@@ -296,10 +296,10 @@ namespace Console.Shared
 
 		public void Remove(object o)
 		{
-			bool b = Remove(o, true);
+			bool bRemoved = Remove(o, true);
 			Remove(o, false);
 
-			if (b)
+			if (bRemoved)
 				OnChanged();
 		}
 	}
@@ -337,7 +337,7 @@ namespace Console.Shared
 			object value = Undo ? _OldValue : _NewValue;
 
 			PropertyInfo pi = _Object.GetType().GetProperty(_PropertyName);
-			if (pi != (PropertyInfo)null)
+			if (pi != null)
 			{
 				try
 				{
@@ -388,7 +388,7 @@ namespace Console.Shared
 			object value = Undo ? _oldValue : _newValue;
 
 			PropertyInfo pi = _edit.GetType().GetProperty(_editProperty);
-			if (pi != (PropertyInfo)null)
+			if (pi != null)
 			{
 				try
 				{
@@ -446,9 +446,9 @@ namespace Console.Shared
 
 		public bool RemoveObject(object o, bool bUndo)
 		{
-			var list1 = _List.FindAll(x => x.Object == o);
+			var listRemove = _List.FindAll(x => x.Object == o);
 
-			foreach (var item in list1)
+			foreach (var item in listRemove)
 			{
 				if (bUndo)
 					item.UndoRedo(true);
@@ -456,7 +456,7 @@ namespace Console.Shared
 				_List.Remove(item);
 			}
 
-			return (list1.Count > 0);
+			return (listRemove.Count > 0);
 		}
 
 		public IUndoItem[] SubItems { get { return _List.ToArray(); } }
@@ -704,7 +704,7 @@ namespace Console.Shared
 
 			foreach (var item in _items)
 			{
-				if (item as IUndoItemObject is IUndoItemObject iuio)
+				if (item is IUndoItemObject iuio)
 				{
 					if (Object == iuio.Object)
 						return true;
@@ -719,10 +719,10 @@ namespace Console.Shared
 			if (listRemove == null || listRemove.Count == 0)
 				return;
 
-			var list2 = new Queue<IUndoItem>(_items);
+			var itemsOld = new Queue<IUndoItem>(_items);
 			_items.Clear();
 
-			foreach (var item in list2)
+			foreach (var item in itemsOld)
 			{
 				if (listRemove.Contains(item) == false)
 					_items.Enqueue(item);
@@ -731,32 +731,32 @@ namespace Console.Shared
 
 		public bool RemoveObject(object o, bool bUndo)
 		{
-			bool b = false;
+			bool bRemoved = false;
 			var listRemove = new List<IUndoItem>();
 
 			foreach (var item in _items.Reverse())
 			{
-				if (item as IUndoItemsObject is IUndoItemsObject iuiothis)
+				if (item is IUndoItemsObject iuiothis)
 				{
 					if (iuiothis.RemoveObject(o, bUndo))
-						b = true;
+						bRemoved = true;
 				}
 
-				if (item as IUndoItemObject is IUndoItemObject iuio)
+				if (item is IUndoItemObject iuio)
 				{
 					if (o == iuio.Object)
 					{
 						if (bUndo)
 							iuio.UndoRedo(bUndo);
 						listRemove.Add(item);
-						b = true;
+						bRemoved = true;
 					}
 				}
 			}
 
 			Remove(listRemove);
 
-			return b;
+			return bRemoved;
 		}
 
 		IUndoItem[] IUndoItemsObject.SubItems { get { return _items.ToArray(); } }

@@ -3092,10 +3092,10 @@ namespace Console
             {
                 foreach(var item in Connectors.Items)
                 {
-                    var i2 = item as ConnectorDraw.ICDItem2;
-                    if(i2!=null && strGrpID.Equals(i2.GroupID, StringComparison.OrdinalIgnoreCase))
+                    var groupItem = item as ConnectorDraw.ICDGroupItem;
+                    if(groupItem!=null && strGrpID.Equals(groupItem.GroupID, StringComparison.OrdinalIgnoreCase))
                     {
-                        i2.Visible = bShow;
+                        groupItem.Visible = bShow;
                     }
                 }
             }
@@ -3121,8 +3121,8 @@ namespace Console
                 {
                     foreach(var item in Connectors.Items)
                     {
-                        var i = item as ConnectorDraw.ICDItem2;
-                        if(i!=null && strGrpID.Equals(i.GroupID, StringComparison.OrdinalIgnoreCase))
+                        var groupItem = item as ConnectorDraw.ICDGroupItem;
+                        if(groupItem!=null && strGrpID.Equals(groupItem.GroupID, StringComparison.OrdinalIgnoreCase))
                         {
                             l.Add(item);
                         }

@@ -933,7 +933,7 @@ namespace Console
             set { _SnapGridSpacing = Math.Max(value, 1); Invalidate(); IsDirty = true; }
         }
 
-        private int _iSnapGridSpacing
+        private int EffectiveSnapGridSpacing
         {
             get
             {
@@ -1385,11 +1385,11 @@ namespace Console
 
 			bool IUndoItem.UndoRedo(bool Undo)
 			{
-                Rectangle rcToSet = _rcOld;
-                rcToSet.Offset(_cfPanel.ParentLayout.DisplayRectangle.X, _cfPanel.ParentLayout.DisplayRectangle.Y);
-                Rectangle rcToSet2 = _rcNew;
-                rcToSet2.Offset(_cfPanel.ParentLayout.DisplayRectangle.X, _cfPanel.ParentLayout.DisplayRectangle.Y);
-                _cfPanel.Bounds = Undo ? rcToSet : rcToSet2;
+                Rectangle rcOld = _rcOld;
+                rcOld.Offset(_cfPanel.ParentLayout.DisplayRectangle.X, _cfPanel.ParentLayout.DisplayRectangle.Y);
+                Rectangle rcNew = _rcNew;
+                rcNew.Offset(_cfPanel.ParentLayout.DisplayRectangle.X, _cfPanel.ParentLayout.DisplayRectangle.Y);
+                _cfPanel.Bounds = Undo ? rcOld : rcNew;
                 return true;
 			}
 		}
@@ -1979,7 +1979,7 @@ namespace Console
                 }
             }
 
-            if(ShowSnapGrid && _iSnapGridSpacing>1)
+            if(ShowSnapGrid && EffectiveSnapGridSpacing>1)
             {
                 int left = e.ClipRectangle.Left;
                 for (; left <= e.ClipRectangle.Right; left += 1)
@@ -2224,12 +2224,12 @@ namespace Console
                 }
                 else
                 {
-                    var i2 = item as ConnectorDraw.CDItem;
+                    var connector = item as ConnectorDraw.CDItem;
                     if (item != null)
                     {
                         if (connectors == null)
                             connectors = doc.CreateElement("Connectors");
-                        ConnectorDraw.WriteItemNode(connectors, i2);
+                        ConnectorDraw.WriteItemNode(connectors, connector);
                     }
                 }
             }
@@ -2396,23 +2396,23 @@ namespace Console
 
             if (KeyCode == Keys.Right)
             {
-                Location.X += _iSnapGridSpacing;
-                Location.X -= Location.X % _iSnapGridSpacing;
+                Location.X += EffectiveSnapGridSpacing;
+                Location.X -= Location.X % EffectiveSnapGridSpacing;
             }
             else if (KeyCode == Keys.Left)
             {
-                Location.X -= _iSnapGridSpacing;
-                Location.X -= Location.X % _iSnapGridSpacing;
+                Location.X -= EffectiveSnapGridSpacing;
+                Location.X -= Location.X % EffectiveSnapGridSpacing;
             }
             else if (KeyCode == Keys.Up)
             {
-                Location.Y -= _iSnapGridSpacing;
-                Location.Y -= Location.Y % _iSnapGridSpacing;
+                Location.Y -= EffectiveSnapGridSpacing;
+                Location.Y -= Location.Y % EffectiveSnapGridSpacing;
             }
             else if (KeyCode == Keys.Down)
             {
-                Location.Y += _iSnapGridSpacing;
-                Location.Y -= Location.Y % _iSnapGridSpacing;
+                Location.Y += EffectiveSnapGridSpacing;
+                Location.Y -= Location.Y % EffectiveSnapGridSpacing;
             }
 
             if (Location.X < 0)
@@ -3512,9 +3512,9 @@ namespace Console
 
                 MainFrame.UpdatePanelBackground(cfPanel);
             }
-            catch (Exception by)
+            catch (Exception ex)
             {
-                throw by;
+                throw ex;
             }
 
             return cfPanel;
@@ -3755,9 +3755,9 @@ namespace Console
             var xms = ucPanel as IXmlNodeSerialize;
             if (xms != null)
             {
-                XmlNode xms2 = xDoc.CreateElement("Properties");
-                xms.ReadWrite(false, xms2);
-                Panel.AppendChild(xms2);
+                XmlNode nProperties = xDoc.CreateElement("Properties");
+                xms.ReadWrite(false, nProperties);
+                Panel.AppendChild(nProperties);
             }
         }
 
@@ -4143,10 +4143,10 @@ namespace Console
 					{
 						Type t = null;
 						string name = "";
-						bool si = false;
-						int x = 0;
-						PanelItem.GetPanelTypeInfo(type, ref t, ref name, ref si, ref x);
-						if (si)
+						bool bSingleInstance = false;
+						int iMaxInstanceLimit = 0;
+						PanelItem.GetPanelTypeInfo(type, ref t, ref name, ref bSingleInstance, ref iMaxInstanceLimit);
+						if (bSingleInstance)
 							Errors.Add(string.Format(Resources.ERR_MULTIPLE_SINGLEINSTANCE_PANEL, name));
 					}
 				}

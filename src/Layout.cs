@@ -481,8 +481,7 @@ namespace Console
                     foreach(var p in points) action(p);
                     continue;                    
                 }
-                var p2 = item as ConnectorDraw.CDPoint;
-                action(p2);
+                action(item as ConnectorDraw.CDPoint);
             }
             r.X = l;
             r.Y = t;
@@ -833,8 +832,7 @@ namespace Console
                         RemovePanels();
                     else if (Control.ModifierKeys == Keys.Control)
                     {
-                        Keys KeyCode = (Keys)(int)m.WParam;
-                        if (KeyCode == Keys.C || KeyCode == Keys.X)
+                        if (key == Keys.C || key == Keys.X)
                         {
                             List<object> SelectedItems = new List<object>();
                             GetSelectedConnectors<object>(SelectedItems);
@@ -843,7 +841,7 @@ namespace Console
                                 return false;
                         }
 
-                        switch (KeyCode)
+                        switch (key)
                         {
                             case Keys.W:
                                 break;
@@ -2249,8 +2247,7 @@ namespace Console
             MainFrame?.UndoManager?.BatchBegin(false);
             foreach (var item in listSelected)
             {
-                var objSelect = item as object;
-                var select = objSelect as ChildForm;
+                var select = item as ChildForm;
                 if (select != null)
                 {
                     if (select.ConnectorHandles != null)
@@ -2264,7 +2261,7 @@ namespace Console
                 }
                 else
                 {
-                    var connector = objSelect as ConnectorDraw.CDItem;
+                    var connector = item as ConnectorDraw.CDItem;
                     if (connector != null)
                     {
                         if (Items == null)
@@ -2449,7 +2446,7 @@ namespace Console
             XmlDocument xmlStorage = new XmlDocument();
             xmlStorage.LoadXml(sXml);
             MainFrame.UndoManager?.BatchBegin(false);
-            List<XmlNode> Panels = xmlStorage.SelectNodes("/Layout/Panels/Panel").Cast<XmlNode>().Select(x => (XmlNode)x).ToList();
+            List<XmlNode> Panels = xmlStorage.SelectNodes("/Layout/Panels/Panel").Cast<XmlNode>().ToList();
 
             if(SelectOne && Panels.Count>1)
             {
@@ -4093,8 +4090,7 @@ namespace Console
 		#region SetCircuit funcs
 		private void Panel_Changed(object sender, EventArgs e)
 		{
-            var panel = PanelHelper.GetPanelUserControl(sender as ChildForm) as UserControl;
-            var cpb = panel as ConsolePanelBase;
+            var cpb = PanelHelper.GetPanelUserControl(sender as ChildForm) as ConsolePanelBase;
             if (cpb!=null)
             {
                 cpb.NotifyPropertyChanged("PanelLocation");

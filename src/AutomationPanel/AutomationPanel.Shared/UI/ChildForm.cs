@@ -271,11 +271,11 @@ namespace Console
 
                 if (ModifierKeys.HasFlag(Keys.Alt) && Control.MouseButtons.HasFlag(MouseButtons.Left))
                 {
-                    m.Result = new IntPtr(2);
+                    m.Result = new IntPtr(HTCAPTION);
                     ht = m.Result.ToInt32();
                 }
 
-                if (2 == ht)
+                if (HTCAPTION == ht)
                 {
                     if(RO || !_Movable)
                         m.Result = IntPtr.Zero;
@@ -342,7 +342,7 @@ namespace Console
                     PostMessage(this.Handle, WM_SYSCOMMAND, (IntPtr)0xF010, (IntPtr)0); // SC_MOVE
                 }
             }
-            else if ((0x202 == m.Msg) || (WM_NCLBUTTONUP == m.Msg)) // WM_LBUTTONUP
+            else if ((WM_LBUTTONUP == m.Msg) || (WM_NCLBUTTONUP == m.Msg))
             {
                 _IsNcLButtonDown = false;
             }
@@ -398,7 +398,7 @@ namespace Console
             {
                 int ht = (int)m.LParam & 0xffff;
 
-                if (2 == ht && !ParentLayout.ShowPanelBorder)
+                if (HTCAPTION == ht && !ParentLayout.ShowPanelBorder)
                 {
                     Cursor.Current = Cursors.SizeAll;
                     m.Result = new IntPtr(1);
@@ -528,7 +528,7 @@ namespace Console
 
             base.WndProc(ref m);
 
-            if (( (m.Msg == 133) || (m.Msg == 33))
+            if (( (m.Msg == WM_NCPAINT) || (m.Msg == 33))
                 && (AppInfo.DesignMode == true) && (ParentLayout.ShowPanelBorder == true) // Hide border only in design mode
                 && Panel != null && SelectionMgr.IsSelected(Panel))
                 NCPaint(ref m);

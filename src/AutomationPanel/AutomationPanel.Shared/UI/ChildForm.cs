@@ -324,8 +324,8 @@ namespace Console
                     LayoutForm lf = ParentLayout;
                     if (!AppInfo.DesignMode && cb_ != null)
                     {
-                        foreach (ChildForm dr in lf.SelectedPanels)
-                            (dr.Panel as ConsolePanelBase).Selected = false;
+                        foreach (ChildForm cf in lf.SelectedPanels)
+                            (cf.Panel as ConsolePanelBase).Selected = false;
                         cb_.Selected = true;
                     }
                     if (lf != null) lf.Panel_ContextMenu(this, new EventArgs()); // if user selected via small context in design mode, use the parent for main context menu
@@ -411,28 +411,28 @@ namespace Console
                 {
                     RECT rc = (RECT)Marshal.PtrToStructure(m.LParam, typeof(RECT));
                     Rectangle r = Rectangle.FromLTRB(rc.Left, rc.Top, rc.Right, rc.Bottom);
-                    Rectangle r2 = ParentLayout.RectangleToClient(r);
-                    r2.Offset(-ParentLayout.AutoScrollPosition.X, -ParentLayout.AutoScrollPosition.Y);
+                    Rectangle rcLayout = ParentLayout.RectangleToClient(r);
+                    rcLayout.Offset(-ParentLayout.AutoScrollPosition.X, -ParentLayout.AutoScrollPosition.Y);
 
-                    Point ptNewLocation = r2.Location;
+                    Point ptNewLocation = rcLayout.Location;
 
                     if (ParentLayout.SnapToGrid)
                     {
 
-                        ptNewLocation.X = (int)(Math.Round((double)(r2.Left + _ptOffsetTopLeft.X) / ParentLayout.SnapGridSpacing)) * ParentLayout.SnapGridSpacing;
-                        ptNewLocation.Y = (int)(Math.Round((double)(r2.Top + _ptOffsetTopLeft.Y) / ParentLayout.SnapGridSpacing)) * ParentLayout.SnapGridSpacing;
+                        ptNewLocation.X = (int)(Math.Round((double)(rcLayout.Left + _ptOffsetTopLeft.X) / ParentLayout.SnapGridSpacing)) * ParentLayout.SnapGridSpacing;
+                        ptNewLocation.Y = (int)(Math.Round((double)(rcLayout.Top + _ptOffsetTopLeft.Y) / ParentLayout.SnapGridSpacing)) * ParentLayout.SnapGridSpacing;
 
-                        _ptOffsetTopLeft.X = r2.Location.X + _ptOffsetTopLeft.X - ptNewLocation.X;
-                        _ptOffsetTopLeft.Y = r2.Location.Y + _ptOffsetTopLeft.Y - ptNewLocation.Y;
+                        _ptOffsetTopLeft.X = rcLayout.Location.X + _ptOffsetTopLeft.X - ptNewLocation.X;
+                        _ptOffsetTopLeft.Y = rcLayout.Location.Y + _ptOffsetTopLeft.Y - ptNewLocation.Y;
                     }
 
                     ptNewLocation.X = Math.Max(0, ptNewLocation.X);
                     ptNewLocation.Y = Math.Max(0, ptNewLocation.Y);
 
-                    r2.Location = ptNewLocation;
-                    r2.Offset(ParentLayout.AutoScrollPosition);
+                    rcLayout.Location = ptNewLocation;
+                    rcLayout.Offset(ParentLayout.AutoScrollPosition);
 
-                    r = ParentLayout.RectangleToScreen(r2);
+                    r = ParentLayout.RectangleToScreen(rcLayout);
                     rc.Left = r.Left;
                     rc.Top = r.Top;
                     rc.Right = r.Right;
@@ -449,60 +449,60 @@ namespace Console
                     int side = m.WParam.ToInt32();
                     RECT rc = (RECT)Marshal.PtrToStructure(m.LParam, typeof(RECT));
                     Rectangle r = Rectangle.FromLTRB(rc.Left, rc.Top, rc.Right, rc.Bottom);
-                    Rectangle r2 = ParentLayout.RectangleToClient(r);
-                    r2.Offset(-ParentLayout.AutoScrollPosition.X, -ParentLayout.AutoScrollPosition.Y);
-                    Point ptNewTopLeftCorner = r2.Location;
-                    Point ptNewBottomRightCorner = new Point(r2.Right, r2.Bottom);
+                    Rectangle rcLayout = ParentLayout.RectangleToClient(r);
+                    rcLayout.Offset(-ParentLayout.AutoScrollPosition.X, -ParentLayout.AutoScrollPosition.Y);
+                    Point ptNewTopLeftCorner = rcLayout.Location;
+                    Point ptNewBottomRightCorner = new Point(rcLayout.Right, rcLayout.Bottom);
 
                     if (ParentLayout.SnapToGrid)
                     {
-                        ptNewTopLeftCorner.X = (int)(Math.Round((double)r2.Left / ParentLayout.SnapGridSpacing)) * ParentLayout.SnapGridSpacing;
-                        ptNewTopLeftCorner.Y = (int)(Math.Round((double)r2.Top / ParentLayout.SnapGridSpacing)) * ParentLayout.SnapGridSpacing;
+                        ptNewTopLeftCorner.X = (int)(Math.Round((double)rcLayout.Left / ParentLayout.SnapGridSpacing)) * ParentLayout.SnapGridSpacing;
+                        ptNewTopLeftCorner.Y = (int)(Math.Round((double)rcLayout.Top / ParentLayout.SnapGridSpacing)) * ParentLayout.SnapGridSpacing;
 
-                        ptNewBottomRightCorner.X = (int)(Math.Round((double)r2.Right / ParentLayout.SnapGridSpacing)) * ParentLayout.SnapGridSpacing;
-                        ptNewBottomRightCorner.Y = (int)(Math.Round((double)r2.Bottom / ParentLayout.SnapGridSpacing)) * ParentLayout.SnapGridSpacing;
+                        ptNewBottomRightCorner.X = (int)(Math.Round((double)rcLayout.Right / ParentLayout.SnapGridSpacing)) * ParentLayout.SnapGridSpacing;
+                        ptNewBottomRightCorner.Y = (int)(Math.Round((double)rcLayout.Bottom / ParentLayout.SnapGridSpacing)) * ParentLayout.SnapGridSpacing;
                     }
 
                     ptNewTopLeftCorner.X = Math.Max(ptNewTopLeftCorner.X, 0);
                     ptNewTopLeftCorner.Y = Math.Max(ptNewTopLeftCorner.Y, 0);
 
                     int gridGap = ParentLayout.SnapToGrid ? Math.Max(ParentLayout.SnapGridSpacing, _cGrip) : _cGrip;
-                    ptNewTopLeftCorner.X = Math.Min(ptNewTopLeftCorner.X, r2.Right - gridGap);
-                    ptNewTopLeftCorner.Y = Math.Min(ptNewTopLeftCorner.Y, r2.Bottom - gridGap);
+                    ptNewTopLeftCorner.X = Math.Min(ptNewTopLeftCorner.X, rcLayout.Right - gridGap);
+                    ptNewTopLeftCorner.Y = Math.Min(ptNewTopLeftCorner.Y, rcLayout.Bottom - gridGap);
 
-                    ptNewBottomRightCorner.X = Math.Max(ptNewBottomRightCorner.X, r2.Left + gridGap);
-                    ptNewBottomRightCorner.Y = Math.Max(ptNewBottomRightCorner.Y, r2.Top + gridGap);
+                    ptNewBottomRightCorner.X = Math.Max(ptNewBottomRightCorner.X, rcLayout.Left + gridGap);
+                    ptNewBottomRightCorner.Y = Math.Max(ptNewBottomRightCorner.Y, rcLayout.Top + gridGap);
 
                     switch (side)
                     {
                         case WMSZ_LEFT: // Moving the left border
-                            r2 = Rectangle.FromLTRB(ptNewTopLeftCorner.X, r2.Top, r2.Right, r2.Bottom);
+                            rcLayout = Rectangle.FromLTRB(ptNewTopLeftCorner.X, rcLayout.Top, rcLayout.Right, rcLayout.Bottom);
                             break;
                         case WMSZ_RIGHT: // Moving the right border
-                            r2 = Rectangle.FromLTRB(r2.Left, r2.Top, ptNewBottomRightCorner.X, r2.Bottom);
+                            rcLayout = Rectangle.FromLTRB(rcLayout.Left, rcLayout.Top, ptNewBottomRightCorner.X, rcLayout.Bottom);
                             break;
                         case WMSZ_TOP: // Moving the top border
-                            r2 = Rectangle.FromLTRB(r2.Left, ptNewTopLeftCorner.Y, r2.Right, r2.Bottom);
+                            rcLayout = Rectangle.FromLTRB(rcLayout.Left, ptNewTopLeftCorner.Y, rcLayout.Right, rcLayout.Bottom);
                             break;
                         case WMSZ_TOPLEFT:
-                            r2 = Rectangle.FromLTRB(ptNewTopLeftCorner.X, ptNewTopLeftCorner.Y, r2.Right, r2.Bottom);
+                            rcLayout = Rectangle.FromLTRB(ptNewTopLeftCorner.X, ptNewTopLeftCorner.Y, rcLayout.Right, rcLayout.Bottom);
                             break;
                         case WMSZ_TOPRIGHT:
-                            r2 = Rectangle.FromLTRB(r2.Left, ptNewTopLeftCorner.Y, ptNewBottomRightCorner.X, r2.Bottom);
+                            rcLayout = Rectangle.FromLTRB(rcLayout.Left, ptNewTopLeftCorner.Y, ptNewBottomRightCorner.X, rcLayout.Bottom);
                             break;
                         case WMSZ_BOTTOM:
-                            r2 = Rectangle.FromLTRB(r2.Left, r2.Top, r2.Right, ptNewBottomRightCorner.Y);
+                            rcLayout = Rectangle.FromLTRB(rcLayout.Left, rcLayout.Top, rcLayout.Right, ptNewBottomRightCorner.Y);
                             break;
                         case WMSZ_BOTTOMLEFT:
-                            r2 = Rectangle.FromLTRB(ptNewTopLeftCorner.X, r2.Top, r2.Right, ptNewBottomRightCorner.Y);
+                            rcLayout = Rectangle.FromLTRB(ptNewTopLeftCorner.X, rcLayout.Top, rcLayout.Right, ptNewBottomRightCorner.Y);
                             break;
                         case WMSZ_BOTTOMRIGHT:
-                            r2 = Rectangle.FromLTRB(r2.Left, r2.Top, ptNewBottomRightCorner.X, ptNewBottomRightCorner.Y);
+                            rcLayout = Rectangle.FromLTRB(rcLayout.Left, rcLayout.Top, ptNewBottomRightCorner.X, ptNewBottomRightCorner.Y);
                             break;
                     }
 
-                    r2.Offset(ParentLayout.AutoScrollPosition);
-                    r = ParentLayout.RectangleToScreen(r2);
+                    rcLayout.Offset(ParentLayout.AutoScrollPosition);
+                    r = ParentLayout.RectangleToScreen(rcLayout);
                     rc.Left = r.Left;
                     rc.Top = r.Top;
                     rc.Right = r.Right;
@@ -596,8 +596,8 @@ namespace Console
 
             foreach (Point pt in corners)
             {
-                Rectangle rc1 = new Rectangle(pt.X - 2, pt.Y - 2, 5, 5);
-                g.FillRectangle(Brushes.Green, rc1);
+                Rectangle rcGrabPoint = new Rectangle(pt.X - 2, pt.Y - 2, 5, 5);
+                g.FillRectangle(Brushes.Green, rcGrabPoint);
             }
         }
 

@@ -1720,10 +1720,10 @@ namespace Console
                     return false;
             }
 
-            var b = Save(strFilePath);
-            if (b & string.IsNullOrEmpty(FileName))
+            var bSaved = Save(strFilePath);
+            if (bSaved & string.IsNullOrEmpty(FileName))
                 FileName = strName;
-            return b;
+            return bSaved;
         }
 
         public bool Save(string FilePath, bool OverwriteExisting = true)
@@ -3100,17 +3100,17 @@ namespace Console
 
         public List<object> GetGroup(ChildForm cf)
         {
-            var l = new List<object>();
+            var group = new List<object>();
             Console.Shared.ConsolePanelBase cpb = cf.Panel as Console.Shared.ConsolePanelBase;
             string strGrpID = cpb != null? cpb.GroupID : "";
             if (!string.IsNullOrEmpty(strGrpID))
             {
                 foreach (ChildForm panel in Panels)
                 {
-                    var cpb2 = panel.Panel as Console.Shared.ConsolePanelBase;
-                    if(cpb2 != null && cpb2.GroupID.Equals(strGrpID, StringComparison.OrdinalIgnoreCase))
+                    var cpbMember = panel.Panel as Console.Shared.ConsolePanelBase;
+                    if(cpbMember != null && cpbMember.GroupID.Equals(strGrpID, StringComparison.OrdinalIgnoreCase))
                     {
-                        l.Add(cpb2);
+                        group.Add(cpbMember);
                     }
                 }
 
@@ -3121,12 +3121,12 @@ namespace Console
                         var groupItem = item as ConnectorDraw.ICDGroupItem;
                         if(groupItem!=null && strGrpID.Equals(groupItem.GroupID, StringComparison.OrdinalIgnoreCase))
                         {
-                            l.Add(item);
+                            group.Add(item);
                         }
                     }
                 }
             }
-            return l;
+            return group;
         }
 
         private void menuShowInvisiblePanels_CheckedChanged(object sender, ItemClickEventArgs e)

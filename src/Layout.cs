@@ -3355,15 +3355,15 @@ namespace Console
                 {
                     if ('#' == ID[ID.Length - 1])
                     {
-                        var num = ID.Substring(0, ID.Length - 1);
+                        var baseID = ID.Substring(0, ID.Length - 1);
                         int instance = -1;
-                        if (mapIDToNum.ContainsKey(num))
+                        if (mapIDToNum.ContainsKey(baseID))
                         {
-                            instance = mapIDToNum[num];
+                            instance = mapIDToNum[baseID];
                         }
                         instance++;
-                        mapIDToNum[num] = instance;
-                        node.InnerText = num + instance.ToString();
+                        mapIDToNum[baseID] = instance;
+                        node.InnerText = baseID + instance.ToString();
                     }
                 }
             }
@@ -3826,16 +3826,16 @@ namespace Console
 		#region New Panel
 		private void menuNewPanel_ItemClick(object sender, ItemClickEventArgs e)
 		{
-            var cf = AddPanel();
-            if(cf!=null && cf.Count > 0)
+            var adds = AddPanel();
+            if(adds!=null && adds.Count > 0)
             {
                 MainFrame?.UndoManager?.BatchBegin(false);
-                foreach (var c in cf)
+                foreach (var cf in adds)
                 {
-                    MainFrame.OnPanelAdded(c.Panel);
+                    MainFrame.OnPanelAdded(cf.Panel);
 
                     if (AppInfo.DesignMode)
-                        MainFrame.UndoManager?.Add(new UndoPanelAddRemove(this, c, false));
+                        MainFrame.UndoManager?.Add(new UndoPanelAddRemove(this, cf, false));
                 }
                 MainFrame?.UndoManager?.BatchEnd();
 

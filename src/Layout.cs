@@ -481,8 +481,7 @@ namespace Console
                     foreach(var p in points) action(p);
                     continue;                    
                 }
-                var p2 = item as ConnectorDraw.CDPoint;
-                action(p2);
+                action(item as ConnectorDraw.CDPoint);
             }
             r.X = l;
             r.Y = t;
@@ -833,8 +832,7 @@ namespace Console
                         RemovePanels();
                     else if (Control.ModifierKeys == Keys.Control)
                     {
-                        Keys KeyCode = (Keys)(int)m.WParam;
-                        if (KeyCode == Keys.C || KeyCode == Keys.X)
+                        if (key == Keys.C || key == Keys.X)
                         {
                             List<object> SelectedItems = new List<object>();
                             GetSelectedConnectors<object>(SelectedItems);
@@ -843,7 +841,7 @@ namespace Console
                                 return false;
                         }
 
-                        switch (KeyCode)
+                        switch (key)
                         {
                             case Keys.W:
                                 break;
@@ -933,7 +931,7 @@ namespace Console
             set { _SnapGridSpacing = Math.Max(value, 1); Invalidate(); IsDirty = true; }
         }
 
-        private int _iSnapGridSpacing
+        private int EffectiveSnapGridSpacing
         {
             get
             {
@@ -1385,11 +1383,11 @@ namespace Console
 
 			bool IUndoItem.UndoRedo(bool Undo)
 			{
-                Rectangle rcToSet = _rcOld;
-                rcToSet.Offset(_cfPanel.ParentLayout.DisplayRectangle.X, _cfPanel.ParentLayout.DisplayRectangle.Y);
-                Rectangle rcToSet2 = _rcNew;
-                rcToSet2.Offset(_cfPanel.ParentLayout.DisplayRectangle.X, _cfPanel.ParentLayout.DisplayRectangle.Y);
-                _cfPanel.Bounds = Undo ? rcToSet : rcToSet2;
+                Rectangle rcOld = _rcOld;
+                rcOld.Offset(_cfPanel.ParentLayout.DisplayRectangle.X, _cfPanel.ParentLayout.DisplayRectangle.Y);
+                Rectangle rcNew = _rcNew;
+                rcNew.Offset(_cfPanel.ParentLayout.DisplayRectangle.X, _cfPanel.ParentLayout.DisplayRectangle.Y);
+                _cfPanel.Bounds = Undo ? rcOld : rcNew;
                 return true;
 			}
 		}
@@ -1722,10 +1720,10 @@ namespace Console
                     return false;
             }
 
-            var b = Save(strFilePath);
-            if (b & string.IsNullOrEmpty(FileName))
+            var bSaved = Save(strFilePath);
+            if (bSaved & string.IsNullOrEmpty(FileName))
                 FileName = strName;
-            return b;
+            return bSaved;
         }
 
         public bool Save(string FilePath, bool OverwriteExisting = true)
@@ -1979,7 +1977,7 @@ namespace Console
                 }
             }
 
-            if(ShowSnapGrid && _iSnapGridSpacing>1)
+            if(ShowSnapGrid && EffectiveSnapGridSpacing>1)
             {
                 int left = e.ClipRectangle.Left;
                 for (; left <= e.ClipRectangle.Right; left += 1)
@@ -2224,12 +2222,12 @@ namespace Console
                 }
                 else
                 {
-                    var i2 = item as ConnectorDraw.CDItem;
+                    var connector = item as ConnectorDraw.CDItem;
                     if (item != null)
                     {
                         if (connectors == null)
                             connectors = doc.CreateElement("Connectors");
-                        ConnectorDraw.WriteItemNode(connectors, i2);
+                        ConnectorDraw.WriteItemNode(connectors, connector);
                     }
                 }
             }
@@ -2249,8 +2247,7 @@ namespace Console
             MainFrame?.UndoManager?.BatchBegin(false);
             foreach (var item in listSelected)
             {
-                var objSelect = item as object;
-                var select = objSelect as ChildForm;
+                var select = item as ChildForm;
                 if (select != null)
                 {
                     if (select.ConnectorHandles != null)
@@ -2264,7 +2261,7 @@ namespace Console
                 }
                 else
                 {
-                    var connector = objSelect as ConnectorDraw.CDItem;
+                    var connector = item as ConnectorDraw.CDItem;
                     if (connector != null)
                     {
                         if (Items == null)
@@ -2396,23 +2393,23 @@ namespace Console
 
             if (KeyCode == Keys.Right)
             {
-                Location.X += _iSnapGridSpacing;
-                Location.X -= Location.X % _iSnapGridSpacing;
+                Location.X += EffectiveSnapGridSpacing;
+                Location.X -= Location.X % EffectiveSnapGridSpacing;
             }
             else if (KeyCode == Keys.Left)
             {
-                Location.X -= _iSnapGridSpacing;
-                Location.X -= Location.X % _iSnapGridSpacing;
+                Location.X -= EffectiveSnapGridSpacing;
+                Location.X -= Location.X % EffectiveSnapGridSpacing;
             }
             else if (KeyCode == Keys.Up)
             {
-                Location.Y -= _iSnapGridSpacing;
-                Location.Y -= Location.Y % _iSnapGridSpacing;
+                Location.Y -= EffectiveSnapGridSpacing;
+                Location.Y -= Location.Y % EffectiveSnapGridSpacing;
             }
             else if (KeyCode == Keys.Down)
             {
-                Location.Y += _iSnapGridSpacing;
-                Location.Y -= Location.Y % _iSnapGridSpacing;
+                Location.Y += EffectiveSnapGridSpacing;
+                Location.Y -= Location.Y % EffectiveSnapGridSpacing;
             }
 
             if (Location.X < 0)
@@ -2449,7 +2446,7 @@ namespace Console
             XmlDocument xmlStorage = new XmlDocument();
             xmlStorage.LoadXml(sXml);
             MainFrame.UndoManager?.BatchBegin(false);
-            List<XmlNode> Panels = xmlStorage.SelectNodes("/Layout/Panels/Panel").Cast<XmlNode>().Select(x => (XmlNode)x).ToList();
+            List<XmlNode> Panels = xmlStorage.SelectNodes("/Layout/Panels/Panel").Cast<XmlNode>().ToList();
 
             if(SelectOne && Panels.Count>1)
             {
@@ -3092,10 +3089,10 @@ namespace Console
             {
                 foreach(var item in Connectors.Items)
                 {
-                    var i2 = item as ConnectorDraw.ICDItem2;
-                    if(i2!=null && strGrpID.Equals(i2.GroupID, StringComparison.OrdinalIgnoreCase))
+                    var groupItem = item as ConnectorDraw.ICDGroupItem;
+                    if(groupItem!=null && strGrpID.Equals(groupItem.GroupID, StringComparison.OrdinalIgnoreCase))
                     {
-                        i2.Visible = bShow;
+                        groupItem.Visible = bShow;
                     }
                 }
             }
@@ -3103,17 +3100,17 @@ namespace Console
 
         public List<object> GetGroup(ChildForm cf)
         {
-            var l = new List<object>();
+            var group = new List<object>();
             Console.Shared.ConsolePanelBase cpb = cf.Panel as Console.Shared.ConsolePanelBase;
             string strGrpID = cpb != null? cpb.GroupID : "";
             if (!string.IsNullOrEmpty(strGrpID))
             {
                 foreach (ChildForm panel in Panels)
                 {
-                    var cpb2 = panel.Panel as Console.Shared.ConsolePanelBase;
-                    if(cpb2 != null && cpb2.GroupID.Equals(strGrpID, StringComparison.OrdinalIgnoreCase))
+                    var cpbMember = panel.Panel as Console.Shared.ConsolePanelBase;
+                    if(cpbMember != null && cpbMember.GroupID.Equals(strGrpID, StringComparison.OrdinalIgnoreCase))
                     {
-                        l.Add(cpb2);
+                        group.Add(cpbMember);
                     }
                 }
 
@@ -3121,15 +3118,15 @@ namespace Console
                 {
                     foreach(var item in Connectors.Items)
                     {
-                        var i = item as ConnectorDraw.ICDItem2;
-                        if(i!=null && strGrpID.Equals(i.GroupID, StringComparison.OrdinalIgnoreCase))
+                        var groupItem = item as ConnectorDraw.ICDGroupItem;
+                        if(groupItem!=null && strGrpID.Equals(groupItem.GroupID, StringComparison.OrdinalIgnoreCase))
                         {
-                            l.Add(item);
+                            group.Add(item);
                         }
                     }
                 }
             }
-            return l;
+            return group;
         }
 
         private void menuShowInvisiblePanels_CheckedChanged(object sender, ItemClickEventArgs e)
@@ -3358,15 +3355,15 @@ namespace Console
                 {
                     if ('#' == ID[ID.Length - 1])
                     {
-                        var num = ID.Substring(0, ID.Length - 1);
+                        var baseID = ID.Substring(0, ID.Length - 1);
                         int instance = -1;
-                        if (mapIDToNum.ContainsKey(num))
+                        if (mapIDToNum.ContainsKey(baseID))
                         {
-                            instance = mapIDToNum[num];
+                            instance = mapIDToNum[baseID];
                         }
                         instance++;
-                        mapIDToNum[num] = instance;
-                        node.InnerText = num + instance.ToString();
+                        mapIDToNum[baseID] = instance;
+                        node.InnerText = baseID + instance.ToString();
                     }
                 }
             }
@@ -3512,9 +3509,9 @@ namespace Console
 
                 MainFrame.UpdatePanelBackground(cfPanel);
             }
-            catch (Exception by)
+            catch (Exception ex)
             {
-                throw by;
+                throw ex;
             }
 
             return cfPanel;
@@ -3755,9 +3752,9 @@ namespace Console
             var xms = ucPanel as IXmlNodeSerialize;
             if (xms != null)
             {
-                XmlNode xms2 = xDoc.CreateElement("Properties");
-                xms.ReadWrite(false, xms2);
-                Panel.AppendChild(xms2);
+                XmlNode nProperties = xDoc.CreateElement("Properties");
+                xms.ReadWrite(false, nProperties);
+                Panel.AppendChild(nProperties);
             }
         }
 
@@ -3829,16 +3826,16 @@ namespace Console
 		#region New Panel
 		private void menuNewPanel_ItemClick(object sender, ItemClickEventArgs e)
 		{
-            var cf = AddPanel();
-            if(cf!=null && cf.Count > 0)
+            var adds = AddPanel();
+            if(adds!=null && adds.Count > 0)
             {
                 MainFrame?.UndoManager?.BatchBegin(false);
-                foreach (var c in cf)
+                foreach (var cf in adds)
                 {
-                    MainFrame.OnPanelAdded(c.Panel);
+                    MainFrame.OnPanelAdded(cf.Panel);
 
                     if (AppInfo.DesignMode)
-                        MainFrame.UndoManager?.Add(new UndoPanelAddRemove(this, c, false));
+                        MainFrame.UndoManager?.Add(new UndoPanelAddRemove(this, cf, false));
                 }
                 MainFrame?.UndoManager?.BatchEnd();
 
@@ -4093,8 +4090,7 @@ namespace Console
 		#region SetCircuit funcs
 		private void Panel_Changed(object sender, EventArgs e)
 		{
-            var panel = PanelHelper.GetPanelUserControl(sender as ChildForm) as UserControl;
-            var cpb = panel as ConsolePanelBase;
+            var cpb = PanelHelper.GetPanelUserControl(sender as ChildForm) as ConsolePanelBase;
             if (cpb!=null)
             {
                 cpb.NotifyPropertyChanged("PanelLocation");
@@ -4143,10 +4139,10 @@ namespace Console
 					{
 						Type t = null;
 						string name = "";
-						bool si = false;
-						int x = 0;
-						PanelItem.GetPanelTypeInfo(type, ref t, ref name, ref si, ref x);
-						if (si)
+						bool bSingleInstance = false;
+						int iMaxInstanceLimit = 0;
+						PanelItem.GetPanelTypeInfo(type, ref t, ref name, ref bSingleInstance, ref iMaxInstanceLimit);
+						if (bSingleInstance)
 							Errors.Add(string.Format(Resources.ERR_MULTIPLE_SINGLEINSTANCE_PANEL, name));
 					}
 				}

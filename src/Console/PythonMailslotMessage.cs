@@ -95,19 +95,19 @@ namespace Console
             for (iPos = 0; iPos < Arguments.Count; iPos++)
             {
                 Arguments[iPos] = Arguments[iPos].Trim();
-                string a = Arguments[iPos];
-                if (a.Length == 0)
+                string arg = Arguments[iPos];
+                if (arg.Length == 0)
                     return false;
-                if (a.Length >= 2)
+                if (arg.Length >= 2)
                 {
-                    bool HasLeadingQuote = ('\"' == a[0]);
-                    bool HasTrailngQuote = ('\"' == a[a.Length - 1]);
+                    bool HasLeadingQuote = ('\"' == arg[0]);
+                    bool HasTrailngQuote = ('\"' == arg[arg.Length - 1]);
                     if (HasLeadingQuote != HasTrailngQuote)
                         return false;
 
                     if (!HasLeadingQuote && !HasTrailngQuote)
                     {
-                        if (a.IndexOf(' ') >= 0)
+                        if (arg.IndexOf(' ') >= 0)
                             return false;
                     }
                 }
@@ -117,10 +117,6 @@ namespace Console
             this.FunctionName = args[2];
             this._Arguments = Arguments;
             return true;
-        }
-
-        public static void Test()
-        {
         }
     }
 

@@ -80,7 +80,7 @@ namespace Console.Shared
                 {
                 }
                 // Go round again until the MaxCount is reached.
-                if (Messages.Count >= (int)MessageQueues.Event.MaxCount)
+                if (Messages.Count >= MessageQueues.Event.MaxCount)
                 {
                     break;
                 }

@@ -18,7 +18,7 @@ namespace Console.Shared
         [DllImport(PTLIB_DLL_NAME, EntryPoint = "MacroSubstituteFile", CallingConvention = CallingConvention.Cdecl)]
         public static extern short MacroSubstituteFile(string inValue, [MarshalAs(UnmanagedType.LPStr)]StringBuilder retValue, int maxlen, [MarshalAs(UnmanagedType.LPStr)]string filepath);
 
-        [DllImport(PTLIB_DLL_NAME, EntryPoint = "?ShowAboutDialog@@YAXPEAD0@Z", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(PTLIB_DLL_NAME, EntryPoint = SHOW_ABOUT_DIALOG_PROC, CallingConvention = CallingConvention.Cdecl)]
         public static extern void ShowAboutDialog(string ExePath, string Name);
 
         [DllImport(PTLIB_DLL_NAME, EntryPoint = "HtmlHelpW", CallingConvention = CallingConvention.Cdecl)]

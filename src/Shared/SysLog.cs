@@ -101,8 +101,8 @@ namespace Console.Shared
             UInt32 UTCtime = BitConverter.ToUInt32(Data, 4);
             UInt32 UTCmillisec = BitConverter.ToUInt32(Data, 8);
             System.DateTime timestamp = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
-            timestamp = timestamp.AddSeconds((double)UTCtime);
-            timestamp = timestamp.AddMilliseconds((double)(UTCmillisec/1000));
+            timestamp = timestamp.AddSeconds(UTCtime);
+            timestamp = timestamp.AddMilliseconds(UTCmillisec/1000);
             e.Time = timestamp.ToLocalTime();
 
             byte[] TextBytes = new byte[cbSize - 12 - 1];

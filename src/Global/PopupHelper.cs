@@ -36,10 +36,10 @@ namespace Console.Shared
                 }
             }
 
-            foreach (LinkPersistInfo info2 in popupMenu.LinksPersistInfo)
+            foreach (LinkPersistInfo info in popupMenu.LinksPersistInfo)
             {
-                BarItemLink link = popups.AddItem(info2.Item);
-                if (info2.Link.BeginGroup)
+                BarItemLink link = popups.AddItem(info.Item);
+                if (info.Link.BeginGroup)
                 {
                     link.BeginGroup = true;
                 }

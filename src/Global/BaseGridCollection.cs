@@ -241,7 +241,7 @@ namespace Console.Shared
         }
 
         #endregion
-        #region Rage
+        #region Overridable hooks
         public virtual void OnRemoveAt(int Index){}
         public virtual void OnAdd(object value){}
         public virtual void OnBeforeAdd(){}
